@@ -1277,8 +1277,8 @@ namespace ZenFulcrum.EmbeddedBrowser
                     //Parametri di Base
                     UmSystem =
                         (ApplicationPreference.mnUM == (int)UmSystemType.MetricSystem)
-                            ? AlgoUmSystemType.Metric
-                            : AlgoUmSystemType.Imperial,
+                            ? AlgoUmSystemType.MetricSystem
+                            : AlgoUmSystemType.ImperialSystem,
                     Altitude = (LvlAltitude)scubaDive.mnLvlAltitudine,
                     SafetyFactor = (LvlSafetyFactor)scubaDive.mnLvlSafetyFactor,
 

@@ -22,7 +22,7 @@ namespace Evbetro
 			
 			try
             {
-				if (_um == UmSystemType.Metric)
+				if (_um == UmSystemType.MetricSystem)
 				{
 					ToggleMetriche.GetComponent<Toggle>().isOn = true;
 					ToggleImperiali.GetComponent<Toggle>().isOn = false;

@@ -15,6 +15,15 @@ namespace Evbetro
 
 		public GameObject if_nomeSub;
 
+		public void FillData()
+		{
+			if (Globals.ConnectedDevice != null)
+			{
+				if_nomeDev.GetComponent<InputField>().text = Globals.ConnectedDevice.msname;
+				if_nomeSub.GetComponent<InputField>().text = Globals.ConnectedDevice.msNomeSub;
+			}
+		}
+
 		public void saveData()
 		{
 			string text = if_nomeDev.GetComponent<InputField>().text;

@@ -1,0 +1,11 @@
+namespace Evbetro.Converter
+{
+    /// <summary>
+    /// Unità di misura del PC (ConfigEvbetroUCI.UM)
+    /// </summary>
+    public enum UmSystemType
+    {
+        MetricSystem = 0,
+        ImperialSystem = 1
+    }
+}

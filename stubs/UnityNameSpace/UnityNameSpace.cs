@@ -1,0 +1,7 @@
+// Stand-in dello spazio dei nomi UnityNameSpace (degli asset): GUIManager lo importa senza usarne niente.
+namespace UnityNameSpace
+{
+    internal static class Segnaposto
+    {
+    }
+}

@@ -11,7 +11,10 @@ namespace Paroxe.SuperCalendar
         /// <summary>L'ultimo calendario in cui è stata scelta una data (i gestori OnCalendar...Changed lo leggono)</summary>
         public static Calendar Current { get; private set; }
 
-        /// <summary>La data scelta (all'inizio oggi); sceglierla rende il calendario Current</summary>
+        /// <summary>Chiamato quando la data cambia (la scena lo collega ai gestori OnCalendar...Changed)</summary>
+        public Action onDateChanged;
+
+        /// <summary>La data scelta (all'inizio oggi); sceglierla rende il calendario Current e avvisa onDateChanged</summary>
         public DateTime DateTime
         {
             get { return this.data; }
@@ -19,6 +22,8 @@ namespace Paroxe.SuperCalendar
             {
                 this.data = value;
                 Current = this;
+                if (this.onDateChanged != null)
+                    this.onDateChanged();
             }
         }
     }

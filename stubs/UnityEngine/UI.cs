@@ -10,9 +10,14 @@ namespace UnityEngine.UI
         public Color color { get; set; }
     }
 
+    /// <summary>Il testo del campo è quello del Text dello stesso oggetto (la sua etichetta)</summary>
     public class InputField : Component
     {
-        public string text { get; set; } = "";
+        public string text
+        {
+            get { return this.GetComponent<Text>().text; }
+            set { this.GetComponent<Text>().text = value; }
+        }
     }
 
     public class Toggle : Component

@@ -35,7 +35,7 @@ public class IrdaApiV3 : IrdaApiBase
         Debug.LogError((object) "Errore: SerialPort = Null");
       yield return (object) new IrdaResult<FreeLogbookRaw>(ErrorCodeType.SerialPortNotSet);
     }
-    else if (IrdaApiV3.commandRun)
+    else if (irdaApiV3.commandRun)
     {
       if (Globals.isDebug)
         Debug.LogError((object) "Errore: precedente comando ancora in esecuzione");
@@ -44,7 +44,7 @@ public class IrdaApiV3 : IrdaApiBase
     else
     {
       List<byte> data = new List<byte>((IEnumerable<byte>) BitConverter.GetBytes(id));
-      yield return (object) irdaApiV3.sendMinProtCommand((byte) 34, (IEnumerable<byte>) data, irdaApiV3.TIMEOUT_MIN_PROT);
+      yield return (object) irdaApiV3.sendMinProtCommand((byte) 34, (IEnumerable<byte>) data, IrdaApiV3.TIMEOUT_MIN_PROT);
       if (CoRoutine.ReturnVal is Exception)
       {
         if ((CoRoutine.ReturnVal as Exception).Message == "TimeoutException")
@@ -58,7 +58,7 @@ public class IrdaApiV3 : IrdaApiBase
       {
         if (Globals.isDebug)
           Debug.Log((object) "ACK ricevuto");
-        yield return (object) irdaApiV3.receiveXModemData(irdaApiV3.TIMEOUT_XMODEM);
+        yield return (object) irdaApiV3.receiveXModemData(IrdaApiV3.TIMEOUT_XMODEM);
         if (CoRoutine.ReturnVal is Exception)
         {
           Exception returnVal = CoRoutine.ReturnVal as Exception;
@@ -119,7 +119,7 @@ public class IrdaApiV3 : IrdaApiBase
         Debug.LogError((object) "Errore: SerialPort = Null");
       yield return (object) new IrdaResult<GaugeLogbookRaw>(ErrorCodeType.SerialPortNotSet);
     }
-    else if (IrdaApiV3.commandRun)
+    else if (irdaApiV3.commandRun)
     {
       if (Globals.isDebug)
         Debug.LogError((object) "Errore: precedente comando ancora in esecuzione");
@@ -128,7 +128,7 @@ public class IrdaApiV3 : IrdaApiBase
     else
     {
       List<byte> data = new List<byte>((IEnumerable<byte>) BitConverter.GetBytes(id));
-      yield return (object) irdaApiV3.sendMinProtCommand((byte) 34, (IEnumerable<byte>) data, irdaApiV3.TIMEOUT_MIN_PROT);
+      yield return (object) irdaApiV3.sendMinProtCommand((byte) 34, (IEnumerable<byte>) data, IrdaApiV3.TIMEOUT_MIN_PROT);
       if (CoRoutine.ReturnVal is Exception)
       {
         if ((CoRoutine.ReturnVal as Exception).Message == "TimeoutException")
@@ -143,7 +143,7 @@ public class IrdaApiV3 : IrdaApiBase
       {
         if (Globals.isDebug)
           Debug.Log((object) "ACK ricevuto");
-        yield return (object) irdaApiV3.receiveXModemData(irdaApiV3.TIMEOUT_XMODEM);
+        yield return (object) irdaApiV3.receiveXModemData(IrdaApiV3.TIMEOUT_XMODEM);
         if (CoRoutine.ReturnVal is Exception)
         {
           Exception returnVal = CoRoutine.ReturnVal as Exception;
@@ -204,7 +204,7 @@ public class IrdaApiV3 : IrdaApiBase
         Debug.LogError((object) "Errore: SerialPort = Null");
       yield return (object) new IrdaResult<Evbetro.IrdaApi.Data.ScubaLogbookRaw>(ErrorCodeType.SerialPortNotSet);
     }
-    else if (IrdaApiV3.commandRun)
+    else if (irdaApiV3.commandRun)
     {
       if (Globals.isDebug)
         Debug.LogError((object) "Errore: precedente comando ancora in esecuzione");
@@ -213,7 +213,7 @@ public class IrdaApiV3 : IrdaApiBase
     else
     {
       List<byte> data = new List<byte>((IEnumerable<byte>) BitConverter.GetBytes(id));
-      yield return (object) irdaApiV3.sendMinProtCommand((byte) 34, (IEnumerable<byte>) data, irdaApiV3.TIMEOUT_MIN_PROT);
+      yield return (object) irdaApiV3.sendMinProtCommand((byte) 34, (IEnumerable<byte>) data, IrdaApiV3.TIMEOUT_MIN_PROT);
       if (CoRoutine.ReturnVal is Exception)
       {
         if ((CoRoutine.ReturnVal as Exception).Message == "TimeoutException")
@@ -227,7 +227,7 @@ public class IrdaApiV3 : IrdaApiBase
       {
         if (Globals.isDebug)
           Debug.Log((object) "ACK ricevuto");
-        yield return (object) irdaApiV3.receiveXModemData(irdaApiV3.TIMEOUT_XMODEM);
+        yield return (object) irdaApiV3.receiveXModemData(IrdaApiV3.TIMEOUT_XMODEM);
         if (CoRoutine.ReturnVal is Exception)
         {
           Exception returnVal = CoRoutine.ReturnVal as Exception;

@@ -9,7 +9,7 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Threading;
-using Paroxe.SuperCalendar;
+using Calendar = Paroxe.SuperCalendar.Calendar;
 using SLS.Widgets.Table;
 using UnityEngine;
 using UnityEngine.UI;
@@ -57,6 +57,8 @@ namespace Evbetro.Host
             { "GameManager.NavPuntoImmersione", "btnPuntoImmersione" },
             { "GameManager.NavImpostazioni", "btnImpostazioni" },
             { "GameManager.NavNote", "btnNote" },
+            { "GameManager.BtnApriFiltri", "btnApriFiltri" },
+            { "GameManager.BtnChiudiFiltri", "PnlFiltriAperto/btnChiudiFiltri" },
             { "TableManager.PnlAggiungiSubacqueo", "PanelAggiungiSub" },
             { "TableManager.PnlAggiungiSito", "PanelAggiungiSito" },
             { "PnlAggiungiSub.InputFieldDanPass", "InputFieldDanPassword" },

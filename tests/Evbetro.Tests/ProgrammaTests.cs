@@ -88,8 +88,8 @@ namespace Evbetro.Tests
             Assert.Equal(new[] { "Relitto", "Secca" }, Globals.DtSiti.Rows.Skip(1).Select(r => r["nome_sito"].ToString()));
             Assert.Equal("43,5", Globals.DtSiti.Rows.Single(r => r["nome_sito"].ToString() == "Secca")["latitudine"].ToString());
 
-            Esegui("GrigliaSiti Table.SetSelected 0 2", "InputFieldNomeSito = Secca Grande", "SaveSito SaveSito.SaveDataSito",
-                "AppManager GUIManager.OpenPopup PanelListaSiti", "GrigliaSiti Table.SetSelected 1 1");
+            Esegui("GrigliaSiti Table.SetSelected 0 1", "InputFieldNomeSito = Secca Grande", "SaveSito SaveSito.SaveDataSito",
+                "AppManager GUIManager.OpenPopup PanelListaSiti", "GrigliaSiti Table.SetSelected 1 0");
             Assert.Equal(new[] { "Secca Grande" }, Globals.DtSiti.Rows.Skip(1).Select(r => r["nome_sito"].ToString()));
         }
 
@@ -129,10 +129,14 @@ namespace Evbetro.Tests
         }
 
         [Fact]
-        public void ListaDelLogbookDopoIlRipristinoEFiltri()
+        public void ListaDelLogbookDopoIlRipristinoFiltriECambioDispositivo()
         {
             Avvia();
             Ripristina();
+            // dopo il ripristino il dispositivo è l'ultimo registrato; si passa all'altro dalla tendina
+            Assert.Equal(new[] { "01/09/2024 08:15:00 | Air | Anna Bianchi | Secca della Meloria" }, Lista());
+            Esegui("AppManager GameManager.changeTAB Tab1", "PanelLeft/DropdownDevices = 0");
+            Assert.Equal("123456", Globals.ConnectedDevice.msserial_number);
             Assert.Equal(4, Lista().Length);
             Assert.Contains("15/07/2024 11:00:00 | Free dive | Mario Rossi | Secca della Meloria", Lista());
 
@@ -140,14 +144,10 @@ namespace Evbetro.Tests
                 "PnlFiltriAperto PnlFiltriApertoManager.ApplicaFiltriClick");
             Assert.Equal(2, Lista().Length);
             Esegui("nomeSubacqueo = anna", "PnlFiltriAperto PnlFiltriApertoManager.ApplicaFiltriClick");
-            Assert.Single(Lista());
+            Assert.Equal(new[] { "20/08/2023 14:00:00 | Gauge | Anna Bianchi |" }, Lista());
             Esegui("PnlFiltriAperto PnlFiltriApertoManager.RimuoviFiltriClick", "AppManager GUIManager.OpenCloseFilter btnApriFiltri",
                 "DropdownPuntoImmersione = 2", "PnlFiltriAperto/Calendar = 2024-06-01", "PnlFiltriAperto PnlFiltriApertoManager.ApplicaFiltriClick");
-            Assert.Equal(2, Lista().Length);
-
-            // l'altro dispositivo
-            Esegui("PanelLeft/DropdownDevices = 1");
-            Assert.Equal("654321", Globals.ConnectedDevice.msserial_number);
+            Assert.Equal(new[] { "15/07/2024 11:00:00 | Free dive | Mario Rossi | Secca della Meloria" }, Lista());
         }
 
         private static string[] Lista()
@@ -169,7 +169,7 @@ namespace Evbetro.Tests
             File("AppManager GUIManager.Restore", backup);
             Scena.Attendi(1.5);
             Assert.Equal("Ripristino effettuato", Testo("StatusText"));
-            Assert.Equal(4, Lista().Length);
+            Assert.Single(Lista());
             Assert.Equal(new[] { "Anna", "Mario" }, Globals.DtSubacquei.Rows.Skip(1).Select(r => r["nome"].ToString()));
         }
     }

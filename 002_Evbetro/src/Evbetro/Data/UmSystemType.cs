@@ -1,4 +1,4 @@
-namespace Evbetro.Converter
+namespace Evbetro.Data
 {
     /// <summary>
     /// Unità di misura del PC (ConfigEvbetroUCI.UM)

@@ -108,13 +108,13 @@ namespace UnityEngine
                 if (!NomiCampi.TryGetValue(c.GetType().Name + "." + f.Name, out nome))
                     nome = f.Name;
                 if (f.FieldType == typeof(GameObject))
-                    f.SetValue(c, GameObject.Cerca(nome, true) ?? new GameObject(nome));
+                    f.SetValue(c, GameObject.Cerca(nome, true) ?? GameObject.Crea(nome));
                 else if (f.FieldType == typeof(Sprite))
                     f.SetValue(c, new Sprite());
                 else if (typeof(Component).IsAssignableFrom(f.FieldType) && f.FieldType.Assembly != typeof(Motore).Assembly)
                     f.SetValue(c, Componenti.FirstOrDefault(x => f.FieldType.IsInstanceOfType(x)));
                 else if (typeof(Component).IsAssignableFrom(f.FieldType))
-                    f.SetValue(c, (GameObject.Cerca(nome, true) ?? new GameObject(nome)).GetComponent(f.FieldType));
+                    f.SetValue(c, (GameObject.Cerca(nome, true) ?? GameObject.Crea(nome)).GetComponent(f.FieldType));
             }
         }
     }

@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using Evbetro.Data;
 
 namespace Evbetro.Converter
@@ -25,7 +24,7 @@ namespace Evbetro.Converter
 
         public object Convert(object value, object parameter)
         {
-            float celsius = System.Convert.ToSingle(value, CultureInfo.InvariantCulture);
+            float celsius = System.Convert.ToSingle(value);
             return Math.Round(_um == UmSystemType.ImperialSystem ? TemperatureConverter.CelsiusToFahrenheit(celsius) : celsius, 1);
         }
     }

@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using Evbetro.Data;
 
 namespace Evbetro.Converter
@@ -25,7 +24,7 @@ namespace Evbetro.Converter
 
         public object Convert(object value, object parameter)
         {
-            double dm = System.Convert.ToDouble(value, CultureInfo.InvariantCulture);
+            double dm = System.Convert.ToDouble(value);
             return Math.Round(_um == UmSystemType.ImperialSystem ? dm / 3.048 : dm / 10, 1);
         }
     }

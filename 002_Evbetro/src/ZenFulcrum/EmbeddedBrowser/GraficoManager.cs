@@ -868,7 +868,7 @@ namespace ZenFulcrum.EmbeddedBrowser
                     Enum.GetName(typeof(LvlSafetyFactor), int.Parse(_drHeader["LvlSafetyFactor"].ToString()));
                 Altitudine
                     .GetComponent<Text>().text =
-                    Enum.GetName(typeof(LvlSafetyFactor), int.Parse(_drHeader["LvlAltitudine"].ToString()));
+                    Enum.GetName(typeof(LvlAltitude), int.Parse(_drHeader["LvlAltitudine"].ToString()));
             }
 
             TestoNote.GetComponent<InputField>().text = _drHeader["Note"].ToString();

@@ -5,7 +5,6 @@ using System.IO;
 using SixLabors.ImageSharp;
 using SixLabors.ImageSharp.Formats.Jpeg;
 using SixLabors.ImageSharp.PixelFormats;
-using SixLabors.ImageSharp.Processing;
 
 namespace UnityEngine
 {
@@ -28,7 +27,7 @@ namespace UnityEngine
 
         public void ReadPixels(Rect source, int destX, int destY)
         {
-            this.Immagine.Mutate(x => x.BackgroundColor(SixLabors.ImageSharp.Color.White));
+            this.Immagine = new Image<Rgb24>(this.width, this.height, new Rgb24(255, 255, 255));
         }
 
         public void Apply()

@@ -34,7 +34,7 @@ namespace Evbetro.IrdaApi.Data
         public ushort Gas
         {
             get;
-            private set;
+            protected set;
         }
 
         public ScubaDepthFrame(ushort rawValue)

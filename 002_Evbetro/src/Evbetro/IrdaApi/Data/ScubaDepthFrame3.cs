@@ -1,5 +1,3 @@
-using Evbetro.IrdaApi.Interface;
-
 namespace Evbetro.IrdaApi.Data
 {
     /// <summary>
@@ -11,42 +9,10 @@ namespace Evbetro.IrdaApi.Data
     ///  - bit 15:    spare
     /// </pre>
     /// </summary>
-    public class ScubaDepthFrame3 : IFrameRaw
+    public class ScubaDepthFrame3 : ScubaDepthFrame
     {
-        public FrameRawType FrameType
+        public ScubaDepthFrame3(ushort rawValue) : base(rawValue)
         {
-            get;
-            private set;
-        }
-
-        /// <summary>
-        /// Profondita' dmSW
-        /// </summary>
-        public ushort Depth
-        {
-            get;
-            private set;
-        }
-
-        /// <summary>
-        /// Indice del gas in uso
-        /// </summary>
-        public ushort Gas
-        {
-            get;
-            private set;
-        }
-
-        public ScubaDepthFrame3(ushort rawValue)
-        {
-            //Controllo codice frame
-            if ((rawValue & 0x03) != 0x00)
-            {
-                throw new FrameFormatException();
-            }
-
-            this.FrameType = FrameRawType.ScubaDepthFrame;
-            this.Depth = (ushort)((rawValue >> 2) & 0x07FF);
             this.Gas = (ushort)((rawValue >> 13) & 0x03);
         }
     }

@@ -1,4 +1,4 @@
-// Stand-in for sharpPDF.Enumerators (the enums of the sharpPDF library): only the values PrintScreen uses.
+// Stand-in di sharpPDF.Enumerators (gli enum della libreria sharpPDF): solo i valori che usa PrintScreen.
 namespace sharpPDF.Enumerators
 {
 	public enum predefinedFont

@@ -1,6 +1,6 @@
-// Stand-in for sharpPDF (the PDF writer library): only the members PrintScreen calls, handing on to PdfSharpCore.
-// Coordinates are sharpPDF's: points from the page's bottom-left corner, y growing upward; text at its baseline,
-// an image by its bottom-left corner (at its pixel size), a table by its top-left corner.
+// Stand-in di sharpPDF (la libreria che scrive i PDF): solo i membri che chiama PrintScreen, passando a PdfSharpCore.
+// Coordinate di sharpPDF: punti dall'angolo in basso a sinistra della pagina, y verso l'alto; il testo sulla sua linea
+// di base, un'immagine dal suo angolo in basso a sinistra (alla sua misura in pixel), una tabella dall'angolo in alto a sinistra.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -29,7 +29,7 @@ namespace sharpPDF
 			_documento.Info.Author = author;
 		}
 
-		/// <summary>Adds a page of the given height and width (points).</summary>
+		/// <summary>Aggiunge una pagina dell'altezza e della larghezza date (punti).</summary>
 		public pdfPage addPage(int height, int width)
 		{
 			PdfPage pagina = _documento.AddPage();
@@ -72,7 +72,7 @@ namespace sharpPDF
 			_g.DrawString(text, Font(font, size), new XSolidBrush(color.Colore), x, _altezza - y);
 		}
 
-		/// <summary>Loads the JPEG at a file URL ("file://" + path) and draws it at its pixel size; the work is done when iterated.</summary>
+		/// <summary>Carica il JPEG di un URL di file ("file://" + percorso) e lo disegna alla sua misura; il lavoro si fa quando si itera.</summary>
 		public IEnumerator newAddImage(string url, int x, int y)
 		{
 			byte[] dati = File.ReadAllBytes(url.Substring("file://".Length));
@@ -148,7 +148,7 @@ namespace sharpPDF
 
 		internal readonly List<pdfTableRow> Righe = new List<pdfTableRow>();
 
-		/// <summary>A row with one empty cell per header column, aligned as its column.</summary>
+		/// <summary>Una riga con una cella vuota per colonna dell'intestazione, allineata come la sua colonna.</summary>
 		public pdfTableRow createRow()
 		{
 			return new pdfTableRow(tableHeader.Colonne.ConvertAll(c => new pdfTableCell("", c.Allineamento)));
@@ -230,7 +230,7 @@ namespace sharpPDF
 		}
 	}
 
-	/// <summary>Gives PdfSharpCore the DejaVu Sans faces (fonts-dejavu-core) for the Helvetica ones.</summary>
+	/// <summary>Dà a PdfSharpCore i caratteri DejaVu Sans (fonts-dejavu-core) al posto degli Helvetica.</summary>
 	internal class DejaVuFontResolver : IFontResolver
 	{
 		public string DefaultFontName => "Helvetica";

@@ -129,6 +129,7 @@ namespace Evbetro.Host
                 "PanelListaSubacquei/SelectedID", "PanelListaSiti/SelectedID", "PanelListaLocalita/SelectedID" })
                 Oggetto(nome).GetComponent<Text>().text = "0";
             Oggetto("SelectedDiveType").GetComponent<Text>().text = "-1";
+            Oggetto("StatusText").GetComponent<Text>().text = "";
             foreach (string nome in new[] { "FlagTipoAria", "FlagTipoNitrox", "FlagTipoApnea", "FlagTipoGauge" })
                 Oggetto("PnlFiltriAperto/" + nome).GetComponent<Toggle>().isOn = true;
             Oggetto("PnlFiltriAperto/Calendar").GetComponent<Calendar>().DateTime = new DateTime(2017, 1, 1);

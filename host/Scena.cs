@@ -67,6 +67,7 @@ namespace Evbetro.Host
             { "PnlImpostaUM.ToggleImperiali", "PanelImpostaUM/ToggleImperiali" },
             { "PnlImpostaUMDevice.ToggleMetriche", "PanelImpostaUMDevice/ToggleMetriche" },
             { "PnlImpostaUMDevice.ToggleImperiali", "PanelImpostaUMDevice/ToggleImperiali" },
+            { "PnlFormatoOra.ToggleFormatoOra", "PanelFormatoOra/ToggleFormatoOra" },
             { "PnlDataOra.btnPulsante", "PanelDataOra/btnPulsante" },
             { "PnlSincronizzaLogbook.btnPulsante", "PanelSincronizza/btnPulsante" },
             { "GraficoManager.NomeSub", "pnlGenerale/txtSubacqueo" },

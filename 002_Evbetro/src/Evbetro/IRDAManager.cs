@@ -407,7 +407,7 @@ namespace Evbetro
                             }
                             if (_firmware >= 900)
                             {
-                                _irdaApiActiveVersion = new IrdaApiV2()
+                                _irdaApiActiveVersion = new IrdaApiV3()
                                 {
                                     resultReadFW = new IrdaResult<int>(_firmware),
                                     resultReadSN = new IrdaResult<uint>(_sn),

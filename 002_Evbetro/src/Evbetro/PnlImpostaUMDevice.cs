@@ -49,7 +49,7 @@ namespace Evbetro
                 _um = ((current_UM == UMSystemType.Metric) ? 0 : 1 );
                 if (Globals.isDebug) Debug.Log("UM IMPOSTATA SU DISPOSITIVO " + _um);
 
-                if (_um == 1)
+                if (_um == 0)
                 {
                     ToggleMetriche.GetComponent<Toggle>().isOn = true;
                     ToggleImperiali.GetComponent<Toggle>().isOn = false;

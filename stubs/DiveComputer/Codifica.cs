@@ -72,7 +72,7 @@ namespace DiveComputer
         public List<Gas> Gases;
         public int Altitude, SafetyFactor, RgbmN, PMaxPrev, SurfaceTime, Cns;
         public bool DeepStop;
-        /// <summary>Tensioni di N2 dei 9 tessuti in mbar (l'header le tiene x 16)</summary>
+        /// <summary>Tensioni di N2 dei 9 tessuti in mbar (l'header le tiene x 16, x 16 x 2^14 in V0-V1: IrdaApiV0/V1 dividono per 2^14)</summary>
         public double[] Tissues = new double[9];
     }
 
@@ -96,7 +96,7 @@ namespace DiveComputer
     /// </summary>
     class Misure
     {
-        public int Id, Frames, Durata, Max, Media, MinT, Tuffi, Superficie, Fondo, Migliore;
+        public int Id, Api, Frames, Durata, Max, Media, MinT, Tuffi, Superficie, Fondo, Migliore;
         public uint Indirizzo;
         public DateTime Inizio, Fine;
     }
@@ -172,7 +172,7 @@ namespace DiveComputer
             for (int i = 0; i < 9; i++)
             {
                 int t = i;
-                Campi.Add((Scuba, 0, 37 + 4 * t, 4, (d, m) => (long)Math.Round(d.Tissues[t] * 16)));
+                Campi.Add((Scuba, 0, 37 + 4 * t, 4, (d, m) => (long)Math.Round(d.Tissues[t] * 16 * (m.Api < 2 ? 16384 : 1))));
             }
         }
 
@@ -224,6 +224,7 @@ namespace DiveComputer
             var m = new Misure
             {
                 Id = id,
+                Api = api,
                 Indirizzo = indirizzo,
                 Frames = frames.Count,
                 Inizio = d.Start,

@@ -261,16 +261,7 @@ namespace Evbetro.Host
                 else
                     valori[i] = Valore(argomenti[i], pi[i].ParameterType);
             }
-            try
-            {
-                object r = mi.Invoke(c, valori);
-                if (r is System.Collections.IEnumerator && c is MonoBehaviour)
-                    ((MonoBehaviour)c).StartCoroutine((System.Collections.IEnumerator)r);
-            }
-            catch (TargetInvocationException e)
-            {
-                UnityEngine.Debug.LogError(e.InnerException);
-            }
+            Motore.Invoca(c, mi, valori);
         }
 
         private static bool Adatto(ParameterInfo[] pi, int n)

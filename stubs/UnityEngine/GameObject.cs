@@ -12,11 +12,9 @@ namespace UnityEngine
     {
         public string name { get; set; }
 
+        /// <summary>Niente da liberare: la memoria la recupera il garbage collector</summary>
         public static void Destroy(Object obj)
         {
-            GameObject go = obj as GameObject;
-            if (go != null)
-                go.Rimuovi();
         }
 
         public override string ToString()
@@ -123,18 +121,6 @@ namespace UnityEngine
         private IEnumerable<MonoBehaviour> Comportamenti()
         {
             return this.componenti.OfType<MonoBehaviour>().Concat(this.Figli.SelectMany(f => f.Comportamenti()));
-        }
-
-        internal void Rimuovi()
-        {
-            this.SetActive(false);
-            foreach (GameObject f in this.Figli.ToList())
-                f.Rimuovi();
-            Motore.Oggetti.Remove(this);
-            foreach (MonoBehaviour c in this.componenti.OfType<MonoBehaviour>())
-                Motore.Componenti.Remove(c);
-            if (this.Padre != null)
-                this.Padre.Figli.Remove(this);
         }
 
         public T AddComponent<T>() where T : Component

@@ -71,6 +71,13 @@ namespace UnityEngine
             MethodInfo mi = Metodo(obj.GetType(), metodo, argomenti.Length);
             if (mi == null)
                 return false;
+            Invoca(obj, mi, argomenti);
+            return true;
+        }
+
+        /// <summary>Chiama il metodo; se restituisce una coroutine la avvia; un'eccezione viene registrata</summary>
+        public static void Invoca(object obj, MethodInfo mi, object[] argomenti)
+        {
             try
             {
                 object r = mi.Invoke(obj, argomenti);
@@ -81,19 +88,22 @@ namespace UnityEngine
             {
                 Debug.LogError(e.InnerException);
             }
-            return true;
         }
+
+        // Metodi già cercati (Update e Start si cercano a ogni frame)
+        private static readonly Dictionary<string, MethodInfo> Metodi = new Dictionary<string, MethodInfo>();
 
         public static MethodInfo Metodo(Type tipo, string nome, int parametri)
         {
-            for (Type t = tipo; t != null; t = t.BaseType)
-            {
-                MethodInfo mi = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+            string chiave = tipo.FullName + "." + nome + "/" + parametri;
+            MethodInfo mi;
+            if (Metodi.TryGetValue(chiave, out mi))
+                return mi;
+            for (Type t = tipo; t != null && mi == null; t = t.BaseType)
+                mi = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
                     .FirstOrDefault(m => m.Name == nome && m.GetParameters().Length == parametri);
-                if (mi != null)
-                    return mi;
-            }
-            return null;
+            Metodi[chiave] = mi;
+            return mi;
         }
 
         // Ogni campo pubblico non impostato di tipo GameObject punta all'oggetto col nome del campo,

@@ -145,6 +145,8 @@ namespace Evbetro.Host
             Oggetto("OraInizio").GetComponent<Calendar>().onDateChanged = bottom.OnCalendarOraInizioChanged;
             Oggetto("PanelLeft/DropdownDevices").GetComponent<Dropdown>().onValueChanged =
                 v => Oggetto("PanelLeft/DropdownDevices").GetComponent<DropdownDeviceManager>().DropdownDevicesValueChanged();
+            GruppoUM("PanelImpostaUM", Oggetto("PanelImpostaUM").GetComponent<PnlImpostaUM>().setUM);
+            GruppoUM("PanelImpostaUMDevice", Oggetto("PanelImpostaUMDevice").GetComponent<PnlImpostaUMDevice>().setUM);
 
             foreach (string nome in Inattivi)
                 Oggetto(nome).SetActive(false);
@@ -152,6 +154,28 @@ namespace Evbetro.Host
             Motore.Avvia();
             Orologio.Restart();
             Frame(5);
+            // Le tendine delle condizioni ci sono prima che si scelga un'immersione: Awake del pannello, che resta nascosto
+            Oggetto("pnlPuntoImmersione").SetActive(true);
+            Oggetto("pnlPuntoImmersione").SetActive(false);
+        }
+
+        // Le due unità del pannello sono un gruppo: accenderne una spegne l'altra e chiama setUM (0 metriche, 1 imperiali)
+        private static void GruppoUM(string pannello, Action<int> setUM)
+        {
+            Toggle[] coppia = { Oggetto(pannello + "/ToggleMetriche").GetComponent<Toggle>(), Oggetto(pannello + "/ToggleImperiali").GetComponent<Toggle>() };
+            for (int um = 0; um < 2; um++)
+            {
+                Toggle altro = coppia[1 - um];
+                int valore = um;
+                coppia[um].onValueChanged = acceso =>
+                {
+                    if (acceso)
+                    {
+                        altro.isOn = false;
+                        setUM(valore);
+                    }
+                };
+            }
         }
 
         private static GameObject Oggetto(string nome)
@@ -289,7 +313,7 @@ namespace Evbetro.Host
             Dropdown tendina = go.Componenti.OfType<Dropdown>().FirstOrDefault();
             Toggle interruttore = go.Componenti.OfType<Toggle>().FirstOrDefault();
             if (calendario != null)
-                calendario.DateTime = DateTime.ParseExact(valore, "yyyy-MM-dd", CultureInfo.InvariantCulture);
+                calendario.DateTime = DateTime.ParseExact(valore, new[] { "yyyy-MM-dd", "yyyy-MM-dd HH:mm" }, CultureInfo.InvariantCulture, DateTimeStyles.None);
             else if (tendina != null)
                 tendina.value = int.Parse(valore);
             else if (interruttore != null)

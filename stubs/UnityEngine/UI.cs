@@ -22,7 +22,24 @@ namespace UnityEngine.UI
 
     public class Toggle : Component
     {
-        public bool isOn { get; set; }
+        private bool acceso;
+
+        /// <summary>Chiamato quando lo stato cambia (la scena lo collega)</summary>
+        public Action<bool> onValueChanged;
+
+        /// <summary>Un cambio avvisa onValueChanged</summary>
+        public bool isOn
+        {
+            get { return this.acceso; }
+            set
+            {
+                if (value == this.acceso)
+                    return;
+                this.acceso = value;
+                if (this.onValueChanged != null)
+                    this.onValueChanged(value);
+            }
+        }
     }
 
     public class Image : Component

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Linq;
 using Evbetro.Host;
 using UnityEngine;
@@ -102,9 +103,16 @@ namespace Evbetro.Tests
         {
             AvviaConImmersioni();
             Esegui("ScrollerController ScrollerController.Seleziona 2", "PanelBottom PnlBottom.OpenListaSub", "GrigliaSub Table.SetSelected 0 1",
-                "PanelBottom PnlBottom.SaveData");
-            Esegui("AppManager GameManager.changeBottomNav btnPuntoImmersione", "PanelBottom PnlBottom.OpenListaSiti", "GrigliaSiti Table.SetSelected 0 2");
-            Assert.Equal("position (10,22, 43,55) zoom 7 markers: Secca della Meloria (10,22, 43,55)", GameObject.Cerca("Map", false).GetComponent<OnlineMaps>().ToString());
+                "OraInizio = 2024-05-10 14:35", "PanelBottom PnlBottom.SaveData");
+            // le coordinate salvate con la virgola vanno sulla mappa anche se il sistema usa il punto;
+            // alla prima apertura del pannello le tendine mostrano le condizioni dell'immersione
+            CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+            Esegui("AppManager GameManager.changeBottomNav btnPuntoImmersione");
+            Assert.Equal(3, GameObject.Cerca("pnlPuntoImmersione/DropdownVisibilita", false).GetComponent<UnityEngine.UI.Dropdown>().value);
+            Assert.Equal("position (10.22, 43.55) zoom 7 markers: Secca della Meloria (10.22, 43.55)", GameObject.Cerca("Map", false).GetComponent<OnlineMaps>().ToString());
+            Esegui("PanelBottom PnlBottom.OpenListaSiti", "GrigliaSiti Table.SetSelected 0 2");
+            Assert.Equal("position (10.22, 43.55) zoom 7 markers: Secca della Meloria (10.22, 43.55)", GameObject.Cerca("Map", false).GetComponent<OnlineMaps>().ToString());
+            CultureInfo.CurrentCulture = new CultureInfo("it-IT");
             Esegui("PanelBottom PnlBottom.OpenListaSiti", "GrigliaSiti Table.SetSelected 0 1");
             Assert.Contains("Sito non impostato", GameObject.Cerca("Map", false).GetComponent<OnlineMaps>().ToString());
             Esegui("pnlPuntoImmersione/DropdownMeteo = 3", "pnlPuntoImmersione/InputFieldTempAria = 21,5", "PanelBottom PnlBottom.SaveData",
@@ -116,7 +124,8 @@ namespace Evbetro.Tests
             Assert.Equal("21,5", Testo("pnlPuntoImmersione/InputFieldTempAria"));
             Assert.Equal("Visto un polpo", Testo("pnlNote/InputNote"));
             Assert.Equal(3, GameObject.Cerca("pnlPuntoImmersione/DropdownMeteo", false).GetComponent<UnityEngine.UI.Dropdown>().value);
-            Assert.Equal("10/05/2024 09:30:00 | Air | Anna Bianchi | Relitto", Scena.Stato(GameObject.Cerca("ScrollerController", false)).Split('\n')[3].Trim(' ', '*'));
+            Assert.Equal(3, GameObject.Cerca("pnlPuntoImmersione/DropdownVisibilita", false).GetComponent<UnityEngine.UI.Dropdown>().value);
+            Assert.Equal("10/05/2024 14:35:00 | Air | Anna Bianchi | Relitto", Scena.Stato(GameObject.Cerca("ScrollerController", false)).Split('\n')[3].Trim(' ', '*'));
         }
     }
 }

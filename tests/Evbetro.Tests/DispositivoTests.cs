@@ -79,6 +79,11 @@ namespace Evbetro.Tests
             c.Attendi(() => c.Attivo("PanelCambiaNome"));
             c.Esegui("if_nomeDev = Il mio GOA", "if_nomeSub = Anna Bianchi", "PanelCambiaNome SaveNomeDevice.saveData");
             Assert.Equal(new[] { "Il mio GOA|Anna Bianchi" }, c.Query("SELECT name, NomeSub FROM Device"));
+            // riaperto, il popup mostra i nomi nuovi: cambiato solo il subacqueo, il nome resta
+            c.Esegui("AppManager GUIManager.OpenCambiaNome");
+            Assert.Equal("Il mio GOA", c.Testo("if_nomeDev"));
+            c.Esegui("if_nomeSub = Sara Viola", "PanelCambiaNome SaveNomeDevice.saveData");
+            Assert.Equal(new[] { "Il mio GOA|Sara Viola" }, c.Query("SELECT name, NomeSub FROM Device"));
 
             // l'orologio: aprire il pannello scrive l'ora del PC
             DateTime ora = DateTime.Now;
@@ -93,7 +98,7 @@ namespace Evbetro.Tests
             Letto(c, "PanelFormatoOra", "ToggleFormatoOra", true);
             c.Esegui("AppManager GUIManager.ClosePopup PanelFormatoOra");
             Letto(c, "PanelImpostaUMDevice", "ToggleMetriche", true);
-            c.Esegui("PanelImpostaUMDevice PnlImpostaUMDevice.setUM 1", "SaveUMDevice SaveUMDevice.saveDataUm");
+            c.Esegui("PanelImpostaUMDevice/ToggleImperiali = true", "SaveUMDevice SaveUMDevice.saveDataUm");
             c.Attendi(() => c.Log.Contains("0x10 [FF] -> ACK"));
             Letto(c, "PanelImpostaUMDevice", "ToggleImperiali", true);
 

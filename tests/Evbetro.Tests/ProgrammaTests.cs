@@ -123,7 +123,7 @@ namespace Evbetro.Tests
         public void UnitaDelPcImpostateESalvate()
         {
             Avvia();
-            Esegui("AppManager GUIManager.OpenPopup PanelImpostaUM", "PanelImpostaUM PnlImpostaUM.setUM 1", "SaveUM SaveUM.saveDataUm");
+            Esegui("AppManager GUIManager.OpenPopup PanelImpostaUM", "PanelImpostaUM/ToggleImperiali = true", "SaveUM SaveUM.saveDataUm");
             Assert.Equal(1, new ConfigEvbetroUCI(1, Globals.Db).mnUM);
             Assert.Equal(1, Globals.ApplicationPreference.mnUM);
         }

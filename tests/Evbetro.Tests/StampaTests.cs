@@ -1,3 +1,4 @@
+using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -19,9 +20,14 @@ namespace Evbetro.Tests
             Host.Scena.Attendi(1);
             Assert.Empty(Directory.GetFiles(cartella));
 
+            // il PDF scritto si apre col visore del sistema (xdg-open), senza eccezioni
+            var errori = new StringWriter();
+            Console.SetError(errori);
             Esegui("AppManager GameManager.changeTAB Tab1", "PanelLeft/DropdownDevices = 0", "ScrollerController ScrollerController.Seleziona 1",
                 "PrintScreen PrintScreen.print");
             Host.Scena.Attendi(1.5);
+            Console.SetError(new StreamWriter(Console.OpenStandardError()) { AutoFlush = true });
+            Assert.DoesNotContain("Exception", errori.ToString());
             string pdf = Directory.GetFiles(cartella).Single();
             Process p = Process.Start(new ProcessStartInfo("pdftotext", "\"" + pdf + "\" -") { RedirectStandardOutput = true });
             string testo = p.StandardOutput.ReadToEnd();

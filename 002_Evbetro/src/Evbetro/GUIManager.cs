@@ -3,6 +3,7 @@ using System.IO;
 using System.Collections;
 using System.Text;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
@@ -175,14 +176,14 @@ namespace Evbetro
                             {
                                 float lat = 0;
                                 float lon = 0;
-                                bool ok_lon = float.TryParse(Globals.LogbookDataSelected.Longitude, out lon);
-                                bool ok_lat = float.TryParse(Globals.LogbookDataSelected.Latitude, out lat);
+                                bool ok_lon = float.TryParse(Globals.LogbookDataSelected.Longitude.Replace(",", "."), NumberStyles.Float, CultureInfo.InvariantCulture, out lon);
+                                bool ok_lat = float.TryParse(Globals.LogbookDataSelected.Latitude.Replace(",", "."), NumberStyles.Float, CultureInfo.InvariantCulture, out lat);
                                 if (ok_lon && ok_lat)//converte le stringhe lat e long in float
                                 {
                                     GameObject.Find("Map").GetComponent<OnlineMaps>().RemoveAllMarkers();
                                     GameObject.Find("Map").GetComponent<OnlineMaps>().zoom = 7;
-                                    GameObject.Find("Map").GetComponent<OnlineMaps>().position = new Vector2((float.Parse(Globals.LogbookDataSelected.Longitude)), (float.Parse(Globals.LogbookDataSelected.Latitude)));
-                                    GameObject.Find("Map").GetComponent<OnlineMaps>().AddMarker(new Vector2((float.Parse(Globals.LogbookDataSelected.Longitude)), (float.Parse(Globals.LogbookDataSelected.Latitude))), Globals.LogbookDataSelected.NomeSitoImmersione.ToString());
+                                    GameObject.Find("Map").GetComponent<OnlineMaps>().position = new Vector2((float.Parse(Globals.LogbookDataSelected.Longitude.Replace(",", "."), CultureInfo.InvariantCulture)), (float.Parse(Globals.LogbookDataSelected.Latitude.Replace(",", "."), CultureInfo.InvariantCulture)));
+                                    GameObject.Find("Map").GetComponent<OnlineMaps>().AddMarker(new Vector2((float.Parse(Globals.LogbookDataSelected.Longitude.Replace(",", "."), CultureInfo.InvariantCulture)), (float.Parse(Globals.LogbookDataSelected.Latitude.Replace(",", "."), CultureInfo.InvariantCulture))), Globals.LogbookDataSelected.NomeSitoImmersione.ToString());
                                 }
                                 else
                                 {

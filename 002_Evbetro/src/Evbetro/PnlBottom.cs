@@ -6,6 +6,7 @@ using Paroxe.SuperCalendar;
 using SLS.Widgets.Table;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -144,14 +145,14 @@ public class PnlBottom : MonoBehaviour
             OnlineMaps map = GameObject.Find("Map").GetComponent<OnlineMaps>();
             if (site.mslatitudine != "" && site.mslongitudine != "")
             {
-                bool result1 = float.TryParse(site.mslongitudine, out _);
-                bool result2 = float.TryParse(site.mslatitudine, out _);
+                bool result1 = float.TryParse(site.mslongitudine.Replace(",", "."), NumberStyles.Float, CultureInfo.InvariantCulture, out _);
+                bool result2 = float.TryParse(site.mslatitudine.Replace(",", "."), NumberStyles.Float, CultureInfo.InvariantCulture, out _);
                 if (result1 && result2)
                 {
                     map.RemoveAllMarkers();
                     map.zoom = 7;
-                    map.position = new Vector2(float.Parse(site.mslongitudine), float.Parse(site.mslatitudine));
-                    map.AddMarker(new Vector2(float.Parse(site.mslongitudine), float.Parse(site.mslatitudine)), site.msnome_sito);
+                    map.position = new Vector2(float.Parse(site.mslongitudine.Replace(",", "."), CultureInfo.InvariantCulture), float.Parse(site.mslatitudine.Replace(",", "."), CultureInfo.InvariantCulture));
+                    map.AddMarker(new Vector2(float.Parse(site.mslongitudine.Replace(",", "."), CultureInfo.InvariantCulture), float.Parse(site.mslatitudine.Replace(",", "."), CultureInfo.InvariantCulture)), site.msnome_sito);
                 }
                 else
                 {

@@ -282,7 +282,7 @@ namespace Evbetro
 			yield return StartCoroutine(myFirstPage.newAddImage(w.url, 40, 850));
 			myDoc.createPDF(_filePath);
 			GameObject.Find("StatusText").GetComponent<Text>().text = "OK!";
-			Process.Start(_filePath);
+			Process.Start(new ProcessStartInfo(_filePath) { UseShellExecute = true });
 			yield return null;
 			NascondiGraficoChiaro();
 		}

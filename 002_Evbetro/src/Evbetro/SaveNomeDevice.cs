@@ -19,8 +19,9 @@ namespace Evbetro
 		{
 			if (Globals.ConnectedDevice != null)
 			{
-				if_nomeDev.GetComponent<InputField>().text = Globals.ConnectedDevice.msname;
-				if_nomeSub.GetComponent<InputField>().text = Globals.ConnectedDevice.msNomeSub;
+				Evbetro.Data.Device device = Evbetro.Data.Device.GetBySerialNumber(Globals.Db, Globals.ConnectedDevice.msserial_number, Globals.ConnectedDevice.mnmodel_type);
+				if_nomeDev.GetComponent<InputField>().text = device.msname;
+				if_nomeSub.GetComponent<InputField>().text = device.msNomeSub;
 			}
 		}
 

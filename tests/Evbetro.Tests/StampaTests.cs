@@ -21,12 +21,13 @@ namespace Evbetro.Tests
             Assert.Empty(Directory.GetFiles(cartella));
 
             // il PDF scritto si apre col visore del sistema (xdg-open), senza eccezioni
+            TextWriter stderr = Console.Error;
             var errori = new StringWriter();
             Console.SetError(errori);
             Esegui("AppManager GameManager.changeTAB Tab1", "PanelLeft/DropdownDevices = 0", "ScrollerController ScrollerController.Seleziona 1",
                 "PrintScreen PrintScreen.print");
             Host.Scena.Attendi(1.5);
-            Console.SetError(new StreamWriter(Console.OpenStandardError()) { AutoFlush = true });
+            Console.SetError(stderr);
             Assert.DoesNotContain("Exception", errori.ToString());
             string pdf = Directory.GetFiles(cartella).Single();
             Process p = Process.Start(new ProcessStartInfo("pdftotext", "\"" + pdf + "\" -") { RedirectStandardOutput = true });

@@ -182,8 +182,8 @@ namespace Evbetro
                                 {
                                     GameObject.Find("Map").GetComponent<OnlineMaps>().RemoveAllMarkers();
                                     GameObject.Find("Map").GetComponent<OnlineMaps>().zoom = 7;
-                                    GameObject.Find("Map").GetComponent<OnlineMaps>().position = new Vector2((float.Parse(Globals.LogbookDataSelected.Longitude.Replace(",", "."), CultureInfo.InvariantCulture)), (float.Parse(Globals.LogbookDataSelected.Latitude.Replace(",", "."), CultureInfo.InvariantCulture)));
-                                    GameObject.Find("Map").GetComponent<OnlineMaps>().AddMarker(new Vector2((float.Parse(Globals.LogbookDataSelected.Longitude.Replace(",", "."), CultureInfo.InvariantCulture)), (float.Parse(Globals.LogbookDataSelected.Latitude.Replace(",", "."), CultureInfo.InvariantCulture))), Globals.LogbookDataSelected.NomeSitoImmersione.ToString());
+                                    GameObject.Find("Map").GetComponent<OnlineMaps>().position = new Vector2(lon, lat);
+                                    GameObject.Find("Map").GetComponent<OnlineMaps>().AddMarker(new Vector2(lon, lat), Globals.LogbookDataSelected.NomeSitoImmersione.ToString());
                                 }
                                 else
                                 {

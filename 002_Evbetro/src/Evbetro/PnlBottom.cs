@@ -145,14 +145,14 @@ public class PnlBottom : MonoBehaviour
             OnlineMaps map = GameObject.Find("Map").GetComponent<OnlineMaps>();
             if (site.mslatitudine != "" && site.mslongitudine != "")
             {
-                bool result1 = float.TryParse(site.mslongitudine.Replace(",", "."), NumberStyles.Float, CultureInfo.InvariantCulture, out _);
-                bool result2 = float.TryParse(site.mslatitudine.Replace(",", "."), NumberStyles.Float, CultureInfo.InvariantCulture, out _);
+                bool result1 = float.TryParse(site.mslongitudine.Replace(",", "."), NumberStyles.Float, CultureInfo.InvariantCulture, out float longitudine);
+                bool result2 = float.TryParse(site.mslatitudine.Replace(",", "."), NumberStyles.Float, CultureInfo.InvariantCulture, out float latitudine);
                 if (result1 && result2)
                 {
                     map.RemoveAllMarkers();
                     map.zoom = 7;
-                    map.position = new Vector2(float.Parse(site.mslongitudine.Replace(",", "."), CultureInfo.InvariantCulture), float.Parse(site.mslatitudine.Replace(",", "."), CultureInfo.InvariantCulture));
-                    map.AddMarker(new Vector2(float.Parse(site.mslongitudine.Replace(",", "."), CultureInfo.InvariantCulture), float.Parse(site.mslatitudine.Replace(",", "."), CultureInfo.InvariantCulture)), site.msnome_sito);
+                    map.position = new Vector2(longitudine, latitudine);
+                    map.AddMarker(new Vector2(longitudine, latitudine), site.msnome_sito);
                 }
                 else
                 {

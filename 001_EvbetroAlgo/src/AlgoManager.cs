@@ -364,6 +364,11 @@ namespace Evbetro.Algo
                 {
                     this.deepStopStatus = DeepStopStatus.Define;
                 }
+                else if (this.deepStopStatus == DeepStopStatus.Execution
+                    && depth >= this.DeepStop.First().DepthDmSw + DEEPSTOP_RANGE_DEFINE_MAX)
+                {//ridisceso sotto il range di definizione: la tappa non è più in esecuzione
+                    this.deepStopStatus = DeepStopStatus.Define;
+                }
                 else if (depth < this.DeepStop.First().DepthDmSw + DEEPSTOP_RANGE_INSTOP_MIN
                     && depth > this.DeepStop.First().DepthDmSw - DEEPSTOP_RANGE_INSTOP_MAX)
                 {
@@ -478,7 +483,7 @@ namespace Evbetro.Algo
         private void DecoStopUpdate()
         {
             List<StopDive> stops = new List<StopDive>();
-            double[] mStar = new double[this.Tissues.Count - 1];
+            double[] mStar = new double[this.Tissues.Count];
             if (DecoLevel == 0)
             {
                 this.DecoStop.Clear();
@@ -496,7 +501,7 @@ namespace Evbetro.Algo
                 for (int i = 0; i < DecoLevel; i++)
                 {
                     stopTime = TimeSpan.Zero;
-                    for (int j = 0; j < this.Tissues.Count - 1; j++)
+                    for (int j = 0; j < this.Tissues.Count; j++)
                     {
                         mStar[j] = this.Get_M0effe(j) + ((DecoLevel - i - 1) * this.Get_DeltaMeffe(j));
                     }
@@ -506,7 +511,7 @@ namespace Evbetro.Algo
                     {
                         this.tissueManager.Update(tisLocal, TimeSpan.FromMinutes(1), DmSwToPPN2(DecoStopDepthDmSw[DecoLevel - i]));
                         stopTime = stopTime.Add(TimeSpan.FromMinutes(1));
-                        for (int k = 0; k < this.Tissues.Count - 1; k++)
+                        for (int k = 0; k < this.Tissues.Count; k++)
                         {
                             if (tisLocal.ElementAt(k).TissuePressure > mStar[k])
                             {
@@ -648,7 +653,7 @@ namespace Evbetro.Algo
         private int TotalTimeCalculation()
         {
             double totalTimeSeconds = 0.0;
-            totalTimeSeconds += this.DepthDmSw * speedMax;
+            totalTimeSeconds += this.DepthDmSw / speedMax;
             foreach (StopDive stop in this.DeepStop)
             {
                 totalTimeSeconds += stop.StopTime.TotalSeconds;

@@ -82,7 +82,7 @@ namespace Evbetro.Algo
                 str += string.Format("Tissue{0}: {1}\n", i, this.TissueValue.ElementAt(i).TissuePressure);
             }
 
-            if (this.DeepStop.Count() > 0)
+            if (this.DeepStop != null && this.DeepStop.Count() > 0)
             {
                 str += "Soste Deep: \n";
                 foreach (StopDive stopdive in this.DeepStop)
@@ -97,7 +97,7 @@ namespace Evbetro.Algo
                 else
                 {
                     str += "Soste Deco: \n";
-                    foreach (StopDive stopdive in this.DecoStop)
+                    foreach (StopDive stopdive in this.DecoStop ?? Enumerable.Empty<StopDive>())
                     {
                         str += string.Format("{0}dmSw per {1}\n", stopdive.DepthDmSw, stopdive.StopTime);
                     }

@@ -35,6 +35,8 @@ namespace Evbetro.Tests
             Assert.True(dopo15.NDLTime > TimeSpan.Zero);
             Assert.True(dopo15.NDLTime < dopo5.NDLTime);
             Assert.True(profondo.NDLTime < dopo5.NDLTime);
+            // risalita da 20 m a 1,5 dm/s più i 3 minuti di sicurezza
+            Assert.Equal(314, dopo15.TotalTime.TotalSeconds);
         }
 
         [Fact]
@@ -48,6 +50,14 @@ namespace Evbetro.Tests
             Assert.All(tappe, t => Assert.True(t.StopTime > TimeSpan.Zero));
             Assert.True(stato.TotalTime.TotalSeconds > tappe.Sum(t => t.StopTime.TotalSeconds));
             Assert.Equal(tappe[0].DepthDmSw, stato.NextStop.DepthDmSw);
+            Assert.Contains("Soste Deco", new AlgoStatus { TissueValue = stato.TissueValue }.ToString());
+
+            // la tappa dovuta al solo tessuto più lento conta anche quello
+            AlgoManager lungo = Nuovo();
+            do
+                stato = lungo.AlgoUpdate(TimeSpan.FromMinutes(30), 57, 0);
+            while (!stato.DecoStop.Any());
+            Assert.Equal(TimeSpan.FromMinutes(2), stato.DecoStop.Single().StopTime);
         }
 
         [Fact]
@@ -55,6 +65,13 @@ namespace Evbetro.Tests
         {
             Assert.NotEmpty(Immersione(Nuovo(deepStop: true), 350, 20).DeepStop);
             Assert.Empty(Immersione(Nuovo(), 350, 20).DeepStop);
+
+            // ridisceso durante la tappa profonda: la tappa resta da fare
+            AlgoManager algo = Nuovo(deepStop: true);
+            StopDive tappa = Immersione(algo, 350, 20).DeepStop.First();
+            TimeSpan tempo = tappa.StopTime;
+            algo.AlgoUpdate(TimeSpan.FromSeconds(10), tappa.DepthDmSw, 0);
+            Assert.Equal(tempo - TimeSpan.FromSeconds(10), Immersione(algo, tappa.DepthDmSw + 50, 3).DeepStop.First().StopTime);
         }
 
         [Fact]

@@ -47,6 +47,17 @@ namespace Evbetro.Tests
 
             letto.Delete();
             Assert.Equal(int.MinValue, new Subacqueo(sub.mnID, db).mnID);
+
+            // una colonna NULL si legge vuota, non zero
+            object nullo = Query(db, "SELECT NULL AS n")[0]["n"];
+            int? intero = 1; long? lungo = 1; decimal? dec = 1; double? reale = 1; double d = 1;
+            DB.GetDbValue(nullo, ref intero);
+            DB.GetDbValue(nullo, ref lungo);
+            DB.GetDbValue(nullo, ref dec);
+            DB.GetDbValue(nullo, ref reale);
+            DB.GetDbValue(nullo, ref d);
+            Assert.False(intero.HasValue || lungo.HasValue || dec.HasValue || reale.HasValue);
+            Assert.Equal(int.MinValue, d);
         }
 
         [Fact]

@@ -119,8 +119,14 @@ namespace Dalsavex.Data
                     try
                     {
                         SQLiteQuery qq = new SQLiteQuery(_db, query);
-                        qq.Step();
-                        qq.Release();
+                        try
+                        {
+                            qq.Step();
+                        }
+                        finally
+                        {
+                            qq.Release();
+                        }
                     }
                     catch (Exception ex)
                     {
@@ -183,6 +189,7 @@ namespace Dalsavex.Data
             }
             if(Sqlite3.sqlite3_reset(stmt) != 0)
             {
+                Sqlite3.sqlite3_finalize(stmt);
                 throw new Exception("Error with sqlite3_reset!");
             }
             if(Sqlite3.sqlite3_finalize(stmt) != 0)
@@ -322,19 +329,25 @@ namespace Dalsavex.Data
 
         public static void GetDbValue(object DbValue, ref double DestVar)
         {
+            if (DbValue == System.DBNull.Value || DbValue == null)
             DestVar = Int32.MinValue;
+            else
             DestVar = Convert.ToDouble(DbValue);
         }
 
         public static void GetDbValue(object DbValue, ref Single DestVar)
        {
+       if (DbValue == System.DBNull.Value || DbValue == null)
        DestVar = (Single)Int32.MinValue;
+       else
        DestVar = Convert.ToSingle(DbValue);
        }
 
         public static void GetDbValue(object DbValue, ref decimal DestVar)
         {
+            if (DbValue == System.DBNull.Value || DbValue == null)
             DestVar = Int32.MinValue;
+            else
             DestVar = Convert.ToDecimal(DbValue);
          }
 
@@ -346,7 +359,7 @@ namespace Dalsavex.Data
 
         public static void GetDbValue(object DbValue, ref int? DestVar)
         {
-            if (DbValue == System.DBNull.Value)
+            if (DbValue == System.DBNull.Value || DbValue == null)
            DestVar = new Nullable<int>();
            else
           DestVar = new Nullable<int>(Convert.ToInt32(DbValue));
@@ -354,7 +367,7 @@ namespace Dalsavex.Data
 
         public static void GetDbValue(object DbValue, ref decimal? DestVar)
         {
-           if (DbValue == System.DBNull.Value)
+           if (DbValue == System.DBNull.Value || DbValue == null)
            DestVar = new Nullable<decimal>();
            else
            DestVar = new Nullable<decimal>(Convert.ToDecimal(DbValue));
@@ -362,7 +375,7 @@ namespace Dalsavex.Data
 
         public static void GetDbValue(object DbValue, ref double? DestVar)
         {
-            if (DbValue == System.DBNull.Value)
+            if (DbValue == System.DBNull.Value || DbValue == null)
             DestVar = new Nullable<double>();
             else
             DestVar = new Nullable<double>(Convert.ToDouble(DbValue));
@@ -389,7 +402,7 @@ namespace Dalsavex.Data
           public static void GetDbValue(object DbValue, ref Int64? DestVar)
          {
 
-         if (DbValue == System.DBNull.Value)
+         if (DbValue == System.DBNull.Value || DbValue == null)
         DestVar = new Nullable<Int64>();
        else
        DestVar = new Nullable<Int64>(Convert.ToInt64(DbValue));

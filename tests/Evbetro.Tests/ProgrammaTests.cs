@@ -160,6 +160,12 @@ namespace Evbetro.Tests
         {
             Avvia();
             Ripristina();
+            // virgolette e barra rovescia passano per il JSON
+            Esegui("AppManager GUIManager.OpenPopup PanelListaSubacquei", "AppManager GUIManager.OpenPopup PanelAggiungiSub",
+                "InputFieldNomeSub = Lu\"ca\\", "SaveSub SaveSub.saveDataSub");
+            // un backup che non si può scrivere lo dice
+            File("AppManager GUIManager.BackUp", Path.Combine(Home, "manca", "copia.json"));
+            Assert.Equal("Backup danneggiato", Testo("StatusText"));
             string backup = Path.Combine(Home, "copia.json");
             File("AppManager GUIManager.BackUp", backup);
             Assert.True(System.IO.File.Exists(backup));
@@ -170,7 +176,12 @@ namespace Evbetro.Tests
             Scena.Attendi(1.5);
             Assert.Equal("Ripristino effettuato", Testo("StatusText"));
             Assert.Single(Lista());
-            Assert.Equal(new[] { "Anna", "Mario" }, Globals.DtSubacquei.Rows.Skip(1).Select(r => r["nome"].ToString()));
+            Assert.Equal(new[] { "Anna", "Lu\"ca\\", "Mario" }, Globals.DtSubacquei.Rows.Skip(1).Select(r => r["nome"].ToString()));
+
+            // un file che non è JSON non blocca il programma
+            File("AppManager GUIManager.Restore", typeof(ProgrammaTests).Assembly.Location);
+            Scena.Attendi(1.5);
+            Assert.False(Attivo("PanelBlocker"));
         }
     }
 }

@@ -438,7 +438,7 @@ namespace Evbetro
                         {
                             sqlInsert.Append(",");
                         }
-                        sqlInsert.Append(columnNameArray[i].ToString() + ":\"" + values[i].ToString() + "\"");
+                        sqlInsert.Append(columnNameArray[i].ToString() + ":" + JsonConvert.ToString(values[i].ToString()));
                     }
                     sqlInsert.Append("}");
                     j++;
@@ -464,7 +464,7 @@ namespace Evbetro
                         {
                             sqlInsert.Append(",");
                         }
-                        sqlInsert.Append(columnNameArray[i].ToString() + ":\"" + values[i].ToString() + "\"");
+                        sqlInsert.Append(columnNameArray[i].ToString() + ":" + JsonConvert.ToString(values[i].ToString()));
                     }
                     sqlInsert.Append("}");
                     j++;
@@ -491,7 +491,7 @@ namespace Evbetro
                         {
                             sqlInsert.Append(",");
                         }
-                        sqlInsert.Append(columnNameArray[i].ToString() + ":\"" + values[i].ToString() + "\"");
+                        sqlInsert.Append(columnNameArray[i].ToString() + ":" + JsonConvert.ToString(values[i].ToString()));
                     }
                     sqlInsert.Append("}");
                     j++;
@@ -516,7 +516,7 @@ namespace Evbetro
                         {
                             sqlInsert.Append(",");
                         }
-                        sqlInsert.Append(columnNameArray[i].ToString() + ":\"" + values[i].ToString() + "\"");
+                        sqlInsert.Append(columnNameArray[i].ToString() + ":" + JsonConvert.ToString(values[i].ToString()));
                     }
                     sqlInsert.Append("}");
                     j++;
@@ -542,7 +542,7 @@ namespace Evbetro
                         {
                             sqlInsert.Append(",");
                         }
-                        sqlInsert.Append(columnNameArray[i].ToString() + ":\"" + values[i].ToString() + "\"");
+                        sqlInsert.Append(columnNameArray[i].ToString() + ":" + JsonConvert.ToString(values[i].ToString()));
                     }
                     sqlInsert.Append("}");
                     j++;
@@ -568,7 +568,7 @@ namespace Evbetro
                         {
                             sqlInsert.Append(",");
                         }
-                        sqlInsert.Append(columnNameArray[i].ToString() + ":\"" + values[i].ToString() + "\"");
+                        sqlInsert.Append(columnNameArray[i].ToString() + ":" + JsonConvert.ToString(values[i].ToString()));
                     }
                     sqlInsert.Append("}");
                     j++;
@@ -595,7 +595,7 @@ namespace Evbetro
                         {
                             sqlInsert.Append(",");
                         }
-                        sqlInsert.Append(columnNameArray[i].ToString() + ":\"" + values[i].ToString().Replace(",",".") + "\"");
+                        sqlInsert.Append(columnNameArray[i].ToString() + ":" + JsonConvert.ToString(values[i].ToString().Replace(",",".")));
                     }
                     sqlInsert.Append("}");
                     j++;
@@ -622,7 +622,7 @@ namespace Evbetro
                         {
                             sqlInsert.Append(",");
                         }
-                        sqlInsert.Append(columnNameArray[i].ToString() + ":\"" + values[i].ToString() + "\"");
+                        sqlInsert.Append(columnNameArray[i].ToString() + ":" + JsonConvert.ToString(values[i].ToString()));
                     }
                     sqlInsert.Append("}");
                     j++;
@@ -650,7 +650,7 @@ namespace Evbetro
                         {
                             sqlInsert.Append(",");
                         }
-                        sqlInsert.Append(columnNameArray[i].ToString() + ":\"" + values[i].ToString().Replace(",", ".") + "\"");
+                        sqlInsert.Append(columnNameArray[i].ToString() + ":" + JsonConvert.ToString(values[i].ToString().Replace(",", ".")));
                     }
                     sqlInsert.Append("}");
                     j++;
@@ -675,7 +675,7 @@ namespace Evbetro
                         {
                             sqlInsert.Append(",");
                         }
-                        sqlInsert.Append(columnNameArray[i].ToString() + ":\"" + values[i].ToString() + "\"");
+                        sqlInsert.Append(columnNameArray[i].ToString() + ":" + JsonConvert.ToString(values[i].ToString()));
                     }
                     sqlInsert.Append("}");
                     j++;
@@ -700,7 +700,7 @@ namespace Evbetro
                         {
                             sqlInsert.Append(",");
                         }
-                        sqlInsert.Append(columnNameArray[i].ToString() + ":\"" + values[i].ToString().Replace(",", ".") + "\"");
+                        sqlInsert.Append(columnNameArray[i].ToString() + ":" + JsonConvert.ToString(values[i].ToString().Replace(",", ".")));
                     }
                     sqlInsert.Append("}");
                     j++;
@@ -712,6 +712,8 @@ namespace Evbetro
             }
             catch (System.Exception ex)
             {
+                Globals.Db.Close();
+                GameObject.Find("StatusText").GetComponent<Text>().text = I2.Loc.LocalizationManager.GetTranslation("BackupCorrotto");
             }
 
             PanelBlocker.SetActive(false);
@@ -733,9 +735,21 @@ namespace Evbetro
         {
             StringBuilder sqlInsert = new System.Text.StringBuilder();
 
-            string[] lines = System.IO.File.ReadAllLines(path);
-            var str = string.Join("", lines);
-            JObject obj = JObject.Parse(str);
+            string[] lines;
+            JObject obj;
+            try
+            {
+                lines = System.IO.File.ReadAllLines(path);
+                var str = string.Join("", lines);
+                obj = JObject.Parse(str);
+            }
+            catch (Exception)
+            {//file illeggibile o non JSON: si sbloccano i pannelli
+                GameObject.Find("StatusText").GetComponent<Text>().text = I2.Loc.LocalizationManager.GetTranslation("BackupCorrotto");
+                PanelBlocker.SetActive(false);
+                TextBlocker.SetActive(false);
+                yield break;
+            }
 
             yield return new WaitForSeconds(1);
             if (obj.First.ToString().IndexOf("ConfigEvbetroUCI") == 1)
@@ -814,7 +828,10 @@ namespace Evbetro
                                     sqlInsert.Length = 0;
                                     GameObject.Find("StatusText").GetComponent<Text>().text = I2.Loc.LocalizationManager.GetTranslation("RipristinoDatabase");
                                 }
-                                catch (Exception e){}
+                                catch (Exception e)
+                                {
+                                    Globals.Db.Close();
+                                }
                             }
                         }
                     }
@@ -833,6 +850,7 @@ namespace Evbetro
                 }
                 catch(Exception e)
                 {
+                    Globals.Db.Close();
                     GameObject.Find("StatusText").GetComponent<Text>().text = I2.Loc.LocalizationManager.GetTranslation("BackupCorrotto");
                 }
                 

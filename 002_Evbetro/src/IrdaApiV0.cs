@@ -390,10 +390,16 @@ public class IrdaApiV0 : IrdaApiBase
                 }
 
                 Evbetro.Globals.Db.Open();
-                // eseguo query
-                Evbetro.Globals.Db.ExecuteNonQuery(sb.ToString());
-                // chiudo DB
-                Evbetro.Globals.Db.Close();
+                try
+                {
+                    // eseguo query
+                    Evbetro.Globals.Db.ExecuteNonQuery(sb.ToString());
+                }
+                finally
+                {
+                    // chiudo DB
+                    Evbetro.Globals.Db.Close();
+                }
 
                 // Fine Save Profilo
                 res = true;
@@ -523,10 +529,16 @@ public class IrdaApiV0 : IrdaApiBase
                 }
 
                 Evbetro.Globals.Db.Open();
-                // eseguo query
-                Evbetro.Globals.Db.ExecuteNonQuery(sb.ToString());
-                // chiudo DB
-                Evbetro.Globals.Db.Close();
+                try
+                {
+                    // eseguo query
+                    Evbetro.Globals.Db.ExecuteNonQuery(sb.ToString());
+                }
+                finally
+                {
+                    // chiudo DB
+                    Evbetro.Globals.Db.Close();
+                }
 
                 // Fine Save Profilo
                 res = true;
@@ -649,10 +661,16 @@ public class IrdaApiV0 : IrdaApiBase
                 }
 
                 Evbetro.Globals.Db.Open();
-                // eseguo query
-                Evbetro.Globals.Db.ExecuteNonQuery(sb.ToString());
-                // chiudo DB
-                Evbetro.Globals.Db.Close();
+                try
+                {
+                    // eseguo query
+                    Evbetro.Globals.Db.ExecuteNonQuery(sb.ToString());
+                }
+                finally
+                {
+                    // chiudo DB
+                    Evbetro.Globals.Db.Close();
+                }
                 // Fine Save Profilo
 
 

@@ -366,8 +366,14 @@ public class IrdaApiV1 : IrdaApiBase {
 
 
 				Globals.Db.Open();
-	            Globals.Db.ExecuteNonQuery(sqlInsert.ToString());
-	            Globals.Db.Close();
+	            try
+	            {
+	                Globals.Db.ExecuteNonQuery(sqlInsert.ToString());
+	            }
+	            finally
+	            {
+	                Globals.Db.Close();
+	            }
 	            result = true;
 
 				if (Globals.isDebug) {
@@ -484,8 +490,14 @@ public class IrdaApiV1 : IrdaApiBase {
 	            { }
 
 	            Globals.Db.Open();
-	            Globals.Db.ExecuteNonQuery(sqlInsert.ToString());
-	            Globals.Db.Close();
+	            try
+	            {
+	                Globals.Db.ExecuteNonQuery(sqlInsert.ToString());
+	            }
+	            finally
+	            {
+	                Globals.Db.Close();
+	            }
 	            result = true;
 
 				if (Globals.isDebug) {
@@ -589,8 +601,11 @@ public class IrdaApiV1 : IrdaApiBase {
 				}
 
 				Globals.Db.Open();
-				Globals.Db.ExecuteNonQuery(sqlInsert.ToString());
-				Globals.Db.Close();
+				try {
+					Globals.Db.ExecuteNonQuery(sqlInsert.ToString());
+				} finally {
+					Globals.Db.Close();
+				}
 				result = true;
 
 				if (Globals.isDebug) {

@@ -428,8 +428,14 @@ public class IrdaApiV2 : IrdaApiBase
                 catch (Exception) { }
 
                 Globals.Db.Open();
-                Globals.Db.ExecuteNonQuery(sqlInsert.ToString());
-                Globals.Db.Close();
+                try
+                {
+                    Globals.Db.ExecuteNonQuery(sqlInsert.ToString());
+                }
+                finally
+                {
+                    Globals.Db.Close();
+                }
 
                 result = true;
 
@@ -571,8 +577,14 @@ public class IrdaApiV2 : IrdaApiBase
                 catch (Exception) { }
 
                 Globals.Db.Open();
-                Globals.Db.ExecuteNonQuery(sqlInsert.ToString());
-                Globals.Db.Close();
+                try
+                {
+                    Globals.Db.ExecuteNonQuery(sqlInsert.ToString());
+                }
+                finally
+                {
+                    Globals.Db.Close();
+                }
 
                 result = true;
 
@@ -707,8 +719,14 @@ public class IrdaApiV2 : IrdaApiBase
                 catch (Exception) { }
 
                 Globals.Db.Open();
-                Globals.Db.ExecuteNonQuery(sqlInsert.ToString());
-                Globals.Db.Close();
+                try
+                {
+                    Globals.Db.ExecuteNonQuery(sqlInsert.ToString());
+                }
+                finally
+                {
+                    Globals.Db.Close();
+                }
 
                 result = true;
 

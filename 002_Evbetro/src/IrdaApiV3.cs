@@ -355,8 +355,14 @@ public class IrdaApiV3 : IrdaApiBase
         {
         }
         Globals.Db.Open();
-        Globals.Db.ExecuteNonQuery(stringBuilder.ToString());
-        Globals.Db.Close();
+        try
+        {
+          Globals.Db.ExecuteNonQuery(stringBuilder.ToString());
+        }
+        finally
+        {
+          Globals.Db.Close();
+        }
         result = true;
         if (Globals.isDebug)
           Debug.Log((object) ("Salvataggio log Free ID " + (object) id + " completato con successo."));
@@ -463,8 +469,14 @@ public class IrdaApiV3 : IrdaApiBase
           Debug.Log((object) ex.Message);
         }
         Globals.Db.Open();
-        Globals.Db.ExecuteNonQuery(stringBuilder.ToString());
-        Globals.Db.Close();
+        try
+        {
+          Globals.Db.ExecuteNonQuery(stringBuilder.ToString());
+        }
+        finally
+        {
+          Globals.Db.Close();
+        }
         result = true;
         if (Globals.isDebug)
           Debug.Log((object) ("Salvataggio log Gauge ID " + (object) id + " completato con successo."));
@@ -568,8 +580,14 @@ public class IrdaApiV3 : IrdaApiBase
         {
         }
         Globals.Db.Open();
-        Globals.Db.ExecuteNonQuery(stringBuilder.ToString());
-        Globals.Db.Close();
+        try
+        {
+          Globals.Db.ExecuteNonQuery(stringBuilder.ToString());
+        }
+        finally
+        {
+          Globals.Db.Close();
+        }
         result = true;
         if (Globals.isDebug)
           Debug.Log((object) ("Salvataggio log Scuba ID " + (object) id + " completato con successo."));

@@ -384,9 +384,11 @@ public class IrdaApiV0 : IrdaApiBase
                 {
                     freeDive.mnTotalElapsedSeconds = (int)totSec;
                     freeDive.Save();
+                    res = true;
                 }
                 catch (Exception)
                 {
+                    // tempo totale non salvato: il log risulta non scaricato
                 }
 
                 Evbetro.Globals.Db.Open();
@@ -402,8 +404,7 @@ public class IrdaApiV0 : IrdaApiBase
                 }
 
                 // Fine Save Profilo
-                res = true;
-                if (Globals.isDebug) UnityEngine.Debug.Log("Salvataggio log Free ID " + id + " completato con successo.");
+                if (Globals.isDebug && res) UnityEngine.Debug.Log("Salvataggio log Free ID " + id + " completato con successo.");
             }
             yield return res;
         }
@@ -523,9 +524,11 @@ public class IrdaApiV0 : IrdaApiBase
                 {
                     gaugeDive.mnTotalElapsedSeconds = (int)totSec;
                     gaugeDive.Save();
+                    res = true;
                 }
                 catch (Exception)
                 {
+                    // tempo totale non salvato: il log risulta non scaricato
                 }
 
                 Evbetro.Globals.Db.Open();
@@ -541,8 +544,7 @@ public class IrdaApiV0 : IrdaApiBase
                 }
 
                 // Fine Save Profilo
-                res = true;
-                if (Globals.isDebug) UnityEngine.Debug.Log("Salvataggio log Gauge ID " + id + " completato con successo.");
+                if (Globals.isDebug && res) UnityEngine.Debug.Log("Salvataggio log Gauge ID " + id + " completato con successo.");
             }
         }
         yield return res;
@@ -655,9 +657,11 @@ public class IrdaApiV0 : IrdaApiBase
                 {
                     scubaDive.mnTotalElapsedSeconds = (int)totSec;
                     scubaDive.Save();
+                    res = true;
                 }
                 catch (Exception)
                 {
+                    // tempo totale non salvato: il log risulta non scaricato
                 }
 
                 Evbetro.Globals.Db.Open();
@@ -674,8 +678,7 @@ public class IrdaApiV0 : IrdaApiBase
                 // Fine Save Profilo
 
 
-                res = true;
-                if (Globals.isDebug) UnityEngine.Debug.Log("Salvataggio log Scuba ID " + id + " completato con successo.");
+                if (Globals.isDebug && res) UnityEngine.Debug.Log("Salvataggio log Scuba ID " + id + " completato con successo.");
 
             }
 

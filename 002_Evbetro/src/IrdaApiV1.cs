@@ -360,9 +360,10 @@ public class IrdaApiV1 : IrdaApiBase {
 	            {
 	                freeDive.mnTotalElapsedSeconds = (int)totSec;
 					freeDive.Save();
+	                result = true;
 	            }
 	            catch (Exception e) 
-	            { }
+	            { } // tempo totale non salvato: il log risulta non scaricato
 
 
 				Globals.Db.Open();
@@ -374,9 +375,8 @@ public class IrdaApiV1 : IrdaApiBase {
 	            {
 	                Globals.Db.Close();
 	            }
-	            result = true;
 
-				if (Globals.isDebug) {
+				if (Globals.isDebug && result) {
 		            Debug.Log("Salvataggio log Free ID " + id.ToString() + " completato con successo.");
 				}
 			}
@@ -485,9 +485,10 @@ public class IrdaApiV1 : IrdaApiBase {
 	            {
 	                gaugeDive.mnTotalElapsedSeconds = (int)totSec;
 	                gaugeDive.Save();
+	                result = true;
 	            }
 	            catch (Exception e)
-	            { }
+	            { } // tempo totale non salvato: il log risulta non scaricato
 
 	            Globals.Db.Open();
 	            try
@@ -498,9 +499,8 @@ public class IrdaApiV1 : IrdaApiBase {
 	            {
 	                Globals.Db.Close();
 	            }
-	            result = true;
 
-				if (Globals.isDebug) {
+				if (Globals.isDebug && result) {
 		            Debug.Log("Salvataggio log Gauge ID " + id.ToString() + " completato con successo.");
 				}
             }
@@ -597,7 +597,9 @@ public class IrdaApiV1 : IrdaApiBase {
 				try {
 					scubaDive.mnTotalElapsedSeconds = (int) totSec;
 					scubaDive.Save();
+					result = true;
 				} catch (Exception e) {
+					// tempo totale non salvato: il log risulta non scaricato
 				}
 
 				Globals.Db.Open();
@@ -606,9 +608,8 @@ public class IrdaApiV1 : IrdaApiBase {
 				} finally {
 					Globals.Db.Close();
 				}
-				result = true;
 
-				if (Globals.isDebug) {
+				if (Globals.isDebug && result) {
 					Debug.Log("Salvataggio log Scuba ID " + id.ToString() + " completato con successo.");
 				}
 			}

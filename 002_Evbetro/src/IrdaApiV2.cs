@@ -424,8 +424,9 @@ public class IrdaApiV2 : IrdaApiBase
                 {
                     freeDive.mnTotalElapsedSeconds = (int)totSec;
                     freeDive.Save();
+                    result = true;
                 }
-                catch (Exception) { }
+                catch (Exception) { } // tempo totale non salvato: il log risulta non scaricato
 
                 Globals.Db.Open();
                 try
@@ -437,9 +438,7 @@ public class IrdaApiV2 : IrdaApiBase
                     Globals.Db.Close();
                 }
 
-                result = true;
-
-                if (Globals.isDebug) UnityEngine.Debug.Log("Salvataggio log Free ID " + id + " completato con successo.");
+                if (Globals.isDebug && result) UnityEngine.Debug.Log("Salvataggio log Free ID " + id + " completato con successo.");
             }
 
             yield return result;
@@ -573,8 +572,9 @@ public class IrdaApiV2 : IrdaApiBase
                 {
                     gaugeDive.mnTotalElapsedSeconds = (int)totSec;
                     gaugeDive.Save();
+                    result = true;
                 }
-                catch (Exception) { }
+                catch (Exception) { } // tempo totale non salvato: il log risulta non scaricato
 
                 Globals.Db.Open();
                 try
@@ -586,9 +586,7 @@ public class IrdaApiV2 : IrdaApiBase
                     Globals.Db.Close();
                 }
 
-                result = true;
-
-                if (Globals.isDebug) UnityEngine.Debug.Log("Salvataggio log Gauge ID " + id + " completato con successo.");
+                if (Globals.isDebug && result) UnityEngine.Debug.Log("Salvataggio log Gauge ID " + id + " completato con successo.");
             }
         }
 
@@ -715,8 +713,9 @@ public class IrdaApiV2 : IrdaApiBase
                 {
                     scubaDive.mnTotalElapsedSeconds = (int)totSec;
                     scubaDive.Save();
+                    result = true;
                 }
-                catch (Exception) { }
+                catch (Exception) { } // tempo totale non salvato: il log risulta non scaricato
 
                 Globals.Db.Open();
                 try
@@ -728,9 +727,7 @@ public class IrdaApiV2 : IrdaApiBase
                     Globals.Db.Close();
                 }
 
-                result = true;
-
-                if (Globals.isDebug) UnityEngine.Debug.Log("Salvataggio log Scuba ID " + id + " completato con successo.");
+                if (Globals.isDebug && result) UnityEngine.Debug.Log("Salvataggio log Scuba ID " + id + " completato con successo.");
 
             }
 

@@ -350,9 +350,11 @@ public class IrdaApiV3 : IrdaApiBase
         {
           freeDive.mnTotalElapsedSeconds = (int) totSec;
           freeDive.Save();
+          result = true;
         }
         catch (Exception ex)
         {
+          // tempo totale non salvato: il log risulta non scaricato
         }
         Globals.Db.Open();
         try
@@ -363,8 +365,7 @@ public class IrdaApiV3 : IrdaApiBase
         {
           Globals.Db.Close();
         }
-        result = true;
-        if (Globals.isDebug)
+        if (Globals.isDebug && result)
           Debug.Log((object) ("Salvataggio log Free ID " + (object) id + " completato con successo."));
       }
       yield return (object) result;
@@ -463,9 +464,11 @@ public class IrdaApiV3 : IrdaApiBase
         {
           gaugeDive.mnTotalElapsedSeconds = (int) totSec;
           gaugeDive.Save();
+          result = true;
         }
         catch (Exception ex)
         {
+          // tempo totale non salvato: il log risulta non scaricato
           Debug.Log((object) ex.Message);
         }
         Globals.Db.Open();
@@ -477,8 +480,7 @@ public class IrdaApiV3 : IrdaApiBase
         {
           Globals.Db.Close();
         }
-        result = true;
-        if (Globals.isDebug)
+        if (Globals.isDebug && result)
           Debug.Log((object) ("Salvataggio log Gauge ID " + (object) id + " completato con successo."));
       }
     }
@@ -575,9 +577,11 @@ public class IrdaApiV3 : IrdaApiBase
         {
           scubaDive.mnTotalElapsedSeconds = (int) totSec;
           scubaDive.Save();
+          result = true;
         }
         catch (Exception ex)
         {
+          // tempo totale non salvato: il log risulta non scaricato
         }
         Globals.Db.Open();
         try
@@ -588,8 +592,7 @@ public class IrdaApiV3 : IrdaApiBase
         {
           Globals.Db.Close();
         }
-        result = true;
-        if (Globals.isDebug)
+        if (Globals.isDebug && result)
           Debug.Log((object) ("Salvataggio log Scuba ID " + (object) id + " completato con successo."));
       }
       yield return (object) result;

@@ -406,8 +406,8 @@ public class IrdaApiV0 : IrdaApiBase
                 // Fine Save Profilo
                 if (Globals.isDebug && res) UnityEngine.Debug.Log("Salvataggio log Free ID " + id + " completato con successo.");
             }
-            yield return res;
         }
+        yield return res;
     }
 
     // Prepara un FreeDive pronto per essere scritto in DB dal FreeHeaderRaw ricevuto da IRDA
@@ -681,9 +681,8 @@ public class IrdaApiV0 : IrdaApiBase
                 if (Globals.isDebug && res) UnityEngine.Debug.Log("Salvataggio log Scuba ID " + id + " completato con successo.");
 
             }
-
-            yield return res;
         }
+        yield return res;
     }
 
 

@@ -380,8 +380,8 @@ public class IrdaApiV1 : IrdaApiBase {
 		            Debug.Log("Salvataggio log Free ID " + id.ToString() + " completato con successo.");
 				}
 			}
-			yield return result;
 		}
+		yield return result;
 	}
 
 	private FreeDive FreeHeaderRawToFreeDive(FreeHeaderRaw1 freeHeaderRaw)
@@ -613,8 +613,8 @@ public class IrdaApiV1 : IrdaApiBase {
 					Debug.Log("Salvataggio log Scuba ID " + id.ToString() + " completato con successo.");
 				}
 			}
-			yield return result;
 		}
+		yield return result;
 	}
 
 	protected ICollection<ScubaProfilePoint> FrameRawToScubaProfilePoints(IEnumerable<IFrameRaw> frames)

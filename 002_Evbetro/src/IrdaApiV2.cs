@@ -440,9 +440,8 @@ public class IrdaApiV2 : IrdaApiBase
 
                 if (Globals.isDebug && result) UnityEngine.Debug.Log("Salvataggio log Free ID " + id + " completato con successo.");
             }
-
-            yield return result;
         }
+        yield return result;
     }
 
     /// <summary>
@@ -730,10 +729,8 @@ public class IrdaApiV2 : IrdaApiBase
                 if (Globals.isDebug && result) UnityEngine.Debug.Log("Salvataggio log Scuba ID " + id + " completato con successo.");
 
             }
-
-            yield return result;
-
         }
+        yield return result;
     }
 
     /// <summary>

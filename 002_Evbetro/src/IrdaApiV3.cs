@@ -368,8 +368,8 @@ public class IrdaApiV3 : IrdaApiBase
         if (Globals.isDebug && result)
           Debug.Log((object) ("Salvataggio log Free ID " + (object) id + " completato con successo."));
       }
-      yield return (object) result;
     }
+    yield return (object) result;
   }
 
   private FreeDive FreeHeaderRawToFreeDive(FreeHeaderRaw1 freeHeaderRaw)
@@ -595,8 +595,8 @@ public class IrdaApiV3 : IrdaApiBase
         if (Globals.isDebug && result)
           Debug.Log((object) ("Salvataggio log Scuba ID " + (object) id + " completato con successo."));
       }
-      yield return (object) result;
     }
+    yield return (object) result;
   }
 
   protected ICollection<ScubaProfilePoint> FrameRawToScubaProfilePoints(IEnumerable<IFrameRaw> frames)

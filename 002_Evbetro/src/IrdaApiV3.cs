@@ -504,6 +504,8 @@ public class IrdaApiV3 : IrdaApiBase
     catch (Exception ex)
     {
       Debug.LogError((object) ex.Message);
+      // un'immersione riempita a metà non si salva: l'errore passa al download
+      throw;
     }
     return gaugeDive;
   }

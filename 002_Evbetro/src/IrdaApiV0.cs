@@ -384,23 +384,30 @@ public class IrdaApiV0 : IrdaApiBase
                 {
                     freeDive.mnTotalElapsedSeconds = (int)totSec;
                     freeDive.Save();
+                    res = true;
                 }
                 catch (Exception)
                 {
+                    // tempo totale non salvato: il log risulta non scaricato
                 }
 
                 Evbetro.Globals.Db.Open();
-                // eseguo query
-                Evbetro.Globals.Db.ExecuteNonQuery(sb.ToString());
-                // chiudo DB
-                Evbetro.Globals.Db.Close();
+                try
+                {
+                    // eseguo query
+                    Evbetro.Globals.Db.ExecuteNonQuery(sb.ToString());
+                }
+                finally
+                {
+                    // chiudo DB
+                    Evbetro.Globals.Db.Close();
+                }
 
                 // Fine Save Profilo
-                res = true;
-                if (Globals.isDebug) UnityEngine.Debug.Log("Salvataggio log Free ID " + id + " completato con successo.");
+                if (Globals.isDebug && res) UnityEngine.Debug.Log("Salvataggio log Free ID " + id + " completato con successo.");
             }
-            yield return res;
         }
+        yield return res;
     }
 
     // Prepara un FreeDive pronto per essere scritto in DB dal FreeHeaderRaw ricevuto da IRDA
@@ -517,20 +524,27 @@ public class IrdaApiV0 : IrdaApiBase
                 {
                     gaugeDive.mnTotalElapsedSeconds = (int)totSec;
                     gaugeDive.Save();
+                    res = true;
                 }
                 catch (Exception)
                 {
+                    // tempo totale non salvato: il log risulta non scaricato
                 }
 
                 Evbetro.Globals.Db.Open();
-                // eseguo query
-                Evbetro.Globals.Db.ExecuteNonQuery(sb.ToString());
-                // chiudo DB
-                Evbetro.Globals.Db.Close();
+                try
+                {
+                    // eseguo query
+                    Evbetro.Globals.Db.ExecuteNonQuery(sb.ToString());
+                }
+                finally
+                {
+                    // chiudo DB
+                    Evbetro.Globals.Db.Close();
+                }
 
                 // Fine Save Profilo
-                res = true;
-                if (Globals.isDebug) UnityEngine.Debug.Log("Salvataggio log Gauge ID " + id + " completato con successo.");
+                if (Globals.isDebug && res) UnityEngine.Debug.Log("Salvataggio log Gauge ID " + id + " completato con successo.");
             }
         }
         yield return res;
@@ -643,26 +657,32 @@ public class IrdaApiV0 : IrdaApiBase
                 {
                     scubaDive.mnTotalElapsedSeconds = (int)totSec;
                     scubaDive.Save();
+                    res = true;
                 }
                 catch (Exception)
                 {
+                    // tempo totale non salvato: il log risulta non scaricato
                 }
 
                 Evbetro.Globals.Db.Open();
-                // eseguo query
-                Evbetro.Globals.Db.ExecuteNonQuery(sb.ToString());
-                // chiudo DB
-                Evbetro.Globals.Db.Close();
+                try
+                {
+                    // eseguo query
+                    Evbetro.Globals.Db.ExecuteNonQuery(sb.ToString());
+                }
+                finally
+                {
+                    // chiudo DB
+                    Evbetro.Globals.Db.Close();
+                }
                 // Fine Save Profilo
 
 
-                res = true;
-                if (Globals.isDebug) UnityEngine.Debug.Log("Salvataggio log Scuba ID " + id + " completato con successo.");
+                if (Globals.isDebug && res) UnityEngine.Debug.Log("Salvataggio log Scuba ID " + id + " completato con successo.");
 
             }
-
-            yield return res;
         }
+        yield return res;
     }
 
 

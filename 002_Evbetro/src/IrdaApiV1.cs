@@ -360,22 +360,28 @@ public class IrdaApiV1 : IrdaApiBase {
 	            {
 	                freeDive.mnTotalElapsedSeconds = (int)totSec;
 					freeDive.Save();
+	                result = true;
 	            }
 	            catch (Exception e) 
-	            { }
+	            { } // tempo totale non salvato: il log risulta non scaricato
 
 
 				Globals.Db.Open();
-	            Globals.Db.ExecuteNonQuery(sqlInsert.ToString());
-	            Globals.Db.Close();
-	            result = true;
+	            try
+	            {
+	                Globals.Db.ExecuteNonQuery(sqlInsert.ToString());
+	            }
+	            finally
+	            {
+	                Globals.Db.Close();
+	            }
 
-				if (Globals.isDebug) {
+				if (Globals.isDebug && result) {
 		            Debug.Log("Salvataggio log Free ID " + id.ToString() + " completato con successo.");
 				}
 			}
-			yield return result;
 		}
+		yield return result;
 	}
 
 	private FreeDive FreeHeaderRawToFreeDive(FreeHeaderRaw1 freeHeaderRaw)
@@ -479,16 +485,22 @@ public class IrdaApiV1 : IrdaApiBase {
 	            {
 	                gaugeDive.mnTotalElapsedSeconds = (int)totSec;
 	                gaugeDive.Save();
+	                result = true;
 	            }
 	            catch (Exception e)
-	            { }
+	            { } // tempo totale non salvato: il log risulta non scaricato
 
 	            Globals.Db.Open();
-	            Globals.Db.ExecuteNonQuery(sqlInsert.ToString());
-	            Globals.Db.Close();
-	            result = true;
+	            try
+	            {
+	                Globals.Db.ExecuteNonQuery(sqlInsert.ToString());
+	            }
+	            finally
+	            {
+	                Globals.Db.Close();
+	            }
 
-				if (Globals.isDebug) {
+				if (Globals.isDebug && result) {
 		            Debug.Log("Salvataggio log Gauge ID " + id.ToString() + " completato con successo.");
 				}
             }
@@ -585,20 +597,24 @@ public class IrdaApiV1 : IrdaApiBase {
 				try {
 					scubaDive.mnTotalElapsedSeconds = (int) totSec;
 					scubaDive.Save();
+					result = true;
 				} catch (Exception e) {
+					// tempo totale non salvato: il log risulta non scaricato
 				}
 
 				Globals.Db.Open();
-				Globals.Db.ExecuteNonQuery(sqlInsert.ToString());
-				Globals.Db.Close();
-				result = true;
+				try {
+					Globals.Db.ExecuteNonQuery(sqlInsert.ToString());
+				} finally {
+					Globals.Db.Close();
+				}
 
-				if (Globals.isDebug) {
+				if (Globals.isDebug && result) {
 					Debug.Log("Salvataggio log Scuba ID " + id.ToString() + " completato con successo.");
 				}
 			}
-			yield return result;
 		}
+		yield return result;
 	}
 
 	protected ICollection<ScubaProfilePoint> FrameRawToScubaProfilePoints(IEnumerable<IFrameRaw> frames)

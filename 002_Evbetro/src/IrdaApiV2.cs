@@ -424,20 +424,24 @@ public class IrdaApiV2 : IrdaApiBase
                 {
                     freeDive.mnTotalElapsedSeconds = (int)totSec;
                     freeDive.Save();
+                    result = true;
                 }
-                catch (Exception) { }
+                catch (Exception) { } // tempo totale non salvato: il log risulta non scaricato
 
                 Globals.Db.Open();
-                Globals.Db.ExecuteNonQuery(sqlInsert.ToString());
-                Globals.Db.Close();
+                try
+                {
+                    Globals.Db.ExecuteNonQuery(sqlInsert.ToString());
+                }
+                finally
+                {
+                    Globals.Db.Close();
+                }
 
-                result = true;
-
-                if (Globals.isDebug) UnityEngine.Debug.Log("Salvataggio log Free ID " + id + " completato con successo.");
+                if (Globals.isDebug && result) UnityEngine.Debug.Log("Salvataggio log Free ID " + id + " completato con successo.");
             }
-
-            yield return result;
         }
+        yield return result;
     }
 
     /// <summary>
@@ -567,16 +571,21 @@ public class IrdaApiV2 : IrdaApiBase
                 {
                     gaugeDive.mnTotalElapsedSeconds = (int)totSec;
                     gaugeDive.Save();
+                    result = true;
                 }
-                catch (Exception) { }
+                catch (Exception) { } // tempo totale non salvato: il log risulta non scaricato
 
                 Globals.Db.Open();
-                Globals.Db.ExecuteNonQuery(sqlInsert.ToString());
-                Globals.Db.Close();
+                try
+                {
+                    Globals.Db.ExecuteNonQuery(sqlInsert.ToString());
+                }
+                finally
+                {
+                    Globals.Db.Close();
+                }
 
-                result = true;
-
-                if (Globals.isDebug) UnityEngine.Debug.Log("Salvataggio log Gauge ID " + id + " completato con successo.");
+                if (Globals.isDebug && result) UnityEngine.Debug.Log("Salvataggio log Gauge ID " + id + " completato con successo.");
             }
         }
 
@@ -703,22 +712,25 @@ public class IrdaApiV2 : IrdaApiBase
                 {
                     scubaDive.mnTotalElapsedSeconds = (int)totSec;
                     scubaDive.Save();
+                    result = true;
                 }
-                catch (Exception) { }
+                catch (Exception) { } // tempo totale non salvato: il log risulta non scaricato
 
                 Globals.Db.Open();
-                Globals.Db.ExecuteNonQuery(sqlInsert.ToString());
-                Globals.Db.Close();
+                try
+                {
+                    Globals.Db.ExecuteNonQuery(sqlInsert.ToString());
+                }
+                finally
+                {
+                    Globals.Db.Close();
+                }
 
-                result = true;
-
-                if (Globals.isDebug) UnityEngine.Debug.Log("Salvataggio log Scuba ID " + id + " completato con successo.");
+                if (Globals.isDebug && result) UnityEngine.Debug.Log("Salvataggio log Scuba ID " + id + " completato con successo.");
 
             }
-
-            yield return result;
-
         }
+        yield return result;
     }
 
     /// <summary>

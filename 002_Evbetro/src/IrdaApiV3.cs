@@ -350,19 +350,26 @@ public class IrdaApiV3 : IrdaApiBase
         {
           freeDive.mnTotalElapsedSeconds = (int) totSec;
           freeDive.Save();
+          result = true;
         }
         catch (Exception ex)
         {
+          // tempo totale non salvato: il log risulta non scaricato
         }
         Globals.Db.Open();
-        Globals.Db.ExecuteNonQuery(stringBuilder.ToString());
-        Globals.Db.Close();
-        result = true;
-        if (Globals.isDebug)
+        try
+        {
+          Globals.Db.ExecuteNonQuery(stringBuilder.ToString());
+        }
+        finally
+        {
+          Globals.Db.Close();
+        }
+        if (Globals.isDebug && result)
           Debug.Log((object) ("Salvataggio log Free ID " + (object) id + " completato con successo."));
       }
-      yield return (object) result;
     }
+    yield return (object) result;
   }
 
   private FreeDive FreeHeaderRawToFreeDive(FreeHeaderRaw1 freeHeaderRaw)
@@ -457,16 +464,23 @@ public class IrdaApiV3 : IrdaApiBase
         {
           gaugeDive.mnTotalElapsedSeconds = (int) totSec;
           gaugeDive.Save();
+          result = true;
         }
         catch (Exception ex)
         {
+          // tempo totale non salvato: il log risulta non scaricato
           Debug.Log((object) ex.Message);
         }
         Globals.Db.Open();
-        Globals.Db.ExecuteNonQuery(stringBuilder.ToString());
-        Globals.Db.Close();
-        result = true;
-        if (Globals.isDebug)
+        try
+        {
+          Globals.Db.ExecuteNonQuery(stringBuilder.ToString());
+        }
+        finally
+        {
+          Globals.Db.Close();
+        }
+        if (Globals.isDebug && result)
           Debug.Log((object) ("Salvataggio log Gauge ID " + (object) id + " completato con successo."));
       }
     }
@@ -490,6 +504,8 @@ public class IrdaApiV3 : IrdaApiBase
     catch (Exception ex)
     {
       Debug.LogError((object) ex.Message);
+      // un'immersione riempita a metà non si salva: l'errore passa al download
+      throw;
     }
     return gaugeDive;
   }
@@ -563,19 +579,26 @@ public class IrdaApiV3 : IrdaApiBase
         {
           scubaDive.mnTotalElapsedSeconds = (int) totSec;
           scubaDive.Save();
+          result = true;
         }
         catch (Exception ex)
         {
+          // tempo totale non salvato: il log risulta non scaricato
         }
         Globals.Db.Open();
-        Globals.Db.ExecuteNonQuery(stringBuilder.ToString());
-        Globals.Db.Close();
-        result = true;
-        if (Globals.isDebug)
+        try
+        {
+          Globals.Db.ExecuteNonQuery(stringBuilder.ToString());
+        }
+        finally
+        {
+          Globals.Db.Close();
+        }
+        if (Globals.isDebug && result)
           Debug.Log((object) ("Salvataggio log Scuba ID " + (object) id + " completato con successo."));
       }
-      yield return (object) result;
     }
+    yield return (object) result;
   }
 
   protected ICollection<ScubaProfilePoint> FrameRawToScubaProfilePoints(IEnumerable<IFrameRaw> frames)

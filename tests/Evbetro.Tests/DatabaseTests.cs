@@ -84,6 +84,11 @@ namespace Evbetro.Tests
             Assert.Equal("晴朗", Query(db, "SELECT Chinese FROM WeatherCondition WHERE ID = 1")[0]["Chinese"]);
             Assert.Equal("中等", Query(db, "SELECT Chinese FROM CurrentCondition WHERE ID = 3")[0]["Chinese"]);
             Assert.Equal("佳", Query(db, "SELECT Chinese FROM VisibilityCondition WHERE ID = 4")[0]["Chinese"]);
+            // miscele vuote nella riga, tessuti vuoti in un'immersione nuova: array vuoti
+            ScubaDive letta = new ScubaDive(1, db);
+            Assert.Empty(letta.MixPercOssigeno);
+            Assert.Empty(letta.MixPPO2Max);
+            Assert.Empty(new ScubaDive(db).PTissueStart);
         }
 
         [Fact]

@@ -172,7 +172,7 @@ namespace Evbetro.Data
         {
             get
             {
-                return Array.ConvertAll<string, double>(psPTissueStartSerialize.Split(';'), delegate (string target) { return Convert.ToDouble(target); });
+                return Array.ConvertAll<string, double>(psPTissueStartSerialize.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries), delegate (string target) { return Convert.ToDouble(target); });
             }
             set
             {
@@ -184,7 +184,7 @@ namespace Evbetro.Data
         {
             get
             {
-                return Array.ConvertAll<string, int>(psMixPercOssigenoSerialize.Split(';'), delegate (string target) { return Convert.ToInt32(target); });
+                return Array.ConvertAll<string, int>(psMixPercOssigenoSerialize.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries), delegate (string target) { return Convert.ToInt32(target); });
             }
             set
             {
@@ -196,7 +196,7 @@ namespace Evbetro.Data
         {
             get
             {
-                return Array.ConvertAll<string, float>(psMixPPO2MaxSerialize.Split(';'), delegate (string target) { return (float)Convert.ToDouble(target); });
+                return Array.ConvertAll<string, float>(psMixPPO2MaxSerialize.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries), delegate (string target) { return (float)Convert.ToDouble(target); });
             }
             set
             {

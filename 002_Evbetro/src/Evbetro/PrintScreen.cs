@@ -79,6 +79,11 @@ namespace Evbetro
 				_umDistanza = " ft";
 				_umTemperatura = " °F";
 			}
+			else
+			{
+				_umDistanza = " m";
+				_umTemperatura = " °C";
+			}
 			if (!Directory.Exists(Path.Combine(Globals.LocalFolder, "pdf")))
 			{
 				Directory.CreateDirectory(Path.Combine(Globals.LocalFolder, "pdf"));
@@ -194,7 +199,7 @@ namespace Evbetro
 					pdfTableRow4[0].columnValue = LocalizationManager.GetTranslation("PrintTemperaturaAria");
 					pdfTableRow4[0].columnAlign = predefinedAlignment.csRight;
 					pdfTableRow4[1].columnValue = "";
-					if (float.TryParse(temperaturaAria.GetComponent<Text>().text.Replace(".", ","), out num) && num > 0f)
+					if (float.TryParse(temperaturaAria.GetComponent<Text>().text.Replace(".", System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator), out num) && num > 0f)
 					{
 						pdfTableRow4[1].columnValue = num.ToString("N1") + _umTemperatura;
 					}

@@ -140,11 +140,12 @@ namespace Evbetro
 				{
 					Globals.Db.Open();
 					DataRow dataRow = Globals.Db.GetDataRow("SELECT ID_Sito FROM " + getDiveDbTable(tipoimmersione.GetComponent<Text>().text) + " WHERE ID = " + GetSelectedDiveId());
-					DataRow dataRow2 = Globals.Db.GetDataRow("SELECT nome_sito, ID_Localita FROM Siti WHERE ID = " + dataRow["ID_Sito"].ToString());
+					DataRow dataRow2 = Globals.Db.GetDataRow("SELECT nome_sito, ID_Localita, nome_localita FROM Siti LEFT JOIN Localita ON Localita.ID = Siti.ID_Localita WHERE Siti.ID = " + dataRow["ID_Sito"].ToString());
 					Globals.Db.Close();
 					if (dataRow2 != null)
 					{
 						nomesito = dataRow2["nome_sito"].ToString();
+						nomelocalita = Convert.ToString(dataRow2["nome_localita"]);
 					}
 				}
 				catch (Exception)

@@ -405,7 +405,7 @@ namespace ZenFulcrum.EmbeddedBrowser
                 int.Parse(_drHeader["DiveStart"].ToString().Substring(11, 2)),
                 int.Parse(_drHeader["DiveStart"].ToString().Substring(14, 2)),
                 int.Parse(_drHeader["DiveStart"].ToString().Substring(17, 2)));
-            var timeticks = long.Parse(_dtDetails[1]["TimeTicks"].ToString());
+            var timeticks = long.Parse(_dtDetails[0]["TimeTicks"].ToString());
 
             // Popola il grafico con i dati presenti nel dataTable precedentemente popolato
             string colore1 = "#289ae8";

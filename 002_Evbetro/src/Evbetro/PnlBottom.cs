@@ -156,12 +156,14 @@ public class PnlBottom : MonoBehaviour
                 }
                 else
                 {
+                    map.RemoveAllMarkers();
                     map.position = new Vector2(0, 0);
                     map.AddMarker(new Vector2(0, 0), "Sito non impostato");
                 }
             }
             else
             {
+                map.RemoveAllMarkers();
                 map.position = new Vector2(0, 0);
                 map.AddMarker(new Vector2(0, 0), "Sito non impostato");
             }

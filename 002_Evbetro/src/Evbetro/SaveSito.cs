@@ -20,7 +20,7 @@ namespace Evbetro
 			string text3 = PanelAggiungiSito.GetComponent<PnlAggiungiSito>().InputFieldNomeSito.GetComponent<UnityEngine.UI.InputField>().text;
 			PanelAggiungiSito.GetComponent<PnlAggiungiSito>().InputDataLatitudineText.GetComponent<UnityEngine.UI.Text>().color = new Color32(50, 50, 50, byte.MaxValue);
 			PanelAggiungiSito.GetComponent<PnlAggiungiSito>().InputDataLongitudineText.GetComponent<UnityEngine.UI.Text>().color = new Color32(50, 50, 50, byte.MaxValue);
-			if ((string.IsNullOrEmpty(text) && string.IsNullOrEmpty(text2) && text3 != "") || (Regex.IsMatch(text, "\\d*\\,\\d*", RegexOptions.IgnoreCase) && Regex.IsMatch(text2, "\\d*\\,\\d*", RegexOptions.IgnoreCase) && text3 != ""))
+			if ((string.IsNullOrEmpty(text) && string.IsNullOrEmpty(text2) && text3 != "") || (Regex.IsMatch(text, "^-?\\d+(\\,\\d+)?$", RegexOptions.IgnoreCase) && Regex.IsMatch(text2, "^-?\\d+(\\,\\d+)?$", RegexOptions.IgnoreCase) && text3 != ""))
 			{
 				PanelAggiungiSito.SendMessage("SaveData");
 				PanelAggiungiSito.SetActive(value: false);
@@ -33,8 +33,8 @@ namespace Evbetro
 			}
 			else
 			{
-				PanelAggiungiSito.GetComponent<PnlAggiungiSito>().InputDataLatitudineText.GetComponent<UnityEngine.UI.Text>().color = ((!Regex.IsMatch(text, "\\d*\\,\\d*", RegexOptions.IgnoreCase)) ? new Color32(byte.MaxValue, 0, 0, byte.MaxValue) : new Color32(50, 50, 50, byte.MaxValue));
-				PanelAggiungiSito.GetComponent<PnlAggiungiSito>().InputDataLongitudineText.GetComponent<UnityEngine.UI.Text>().color = ((!Regex.IsMatch(text2, "\\d*\\,\\d*", RegexOptions.IgnoreCase)) ? new Color32(byte.MaxValue, 0, 0, byte.MaxValue) : new Color32(50, 50, 50, byte.MaxValue));
+				PanelAggiungiSito.GetComponent<PnlAggiungiSito>().InputDataLatitudineText.GetComponent<UnityEngine.UI.Text>().color = ((!Regex.IsMatch(text, "^-?\\d+(\\,\\d+)?$", RegexOptions.IgnoreCase)) ? new Color32(byte.MaxValue, 0, 0, byte.MaxValue) : new Color32(50, 50, 50, byte.MaxValue));
+				PanelAggiungiSito.GetComponent<PnlAggiungiSito>().InputDataLongitudineText.GetComponent<UnityEngine.UI.Text>().color = ((!Regex.IsMatch(text2, "^-?\\d+(\\,\\d+)?$", RegexOptions.IgnoreCase)) ? new Color32(byte.MaxValue, 0, 0, byte.MaxValue) : new Color32(50, 50, 50, byte.MaxValue));
 			}
 		}
 	}

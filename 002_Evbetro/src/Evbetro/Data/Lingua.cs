@@ -165,6 +165,7 @@ namespace Evbetro.Data
             catch (Exception ex)
             {
                 // Nel dubbio restituisce null
+                db.Close();
                 return null;
             }
 

@@ -385,8 +385,14 @@ namespace Evbetro.Data
             if (Globals.ConnectedDevice != null)
             {
                 Globals.Db.Open();
-                Globals.ConnectedDevice.DtScuba = Globals.Db.GetDataTable("SELECT ScubaDive.ID, ID_Sito, ID_Subacqueo, ScubaDive.NomeSub, ProgressiveNumber, DiveType, DiveStart, DiveLenghtTicks, Weather, AirTemperature, [Current], Visibility, CNSStart, Rgbm_Enne, LvlAltitudine, LvlSafetyFactor, DeepStopEnabled, MixPercOssigenoSerialize, MixPPO2MaxSerialize, SurfaceTimeTicks, PMaxPrecedente, PTissueStartSerialize, Note, ID_Device, Siti.nome_sito, Siti.latitudine, Siti.longitudine FROM ScubaDive LEFT JOIN Siti ON ScubaDive.ID_Sito = Siti.ID LEFT JOIN Device ON ScubaDive.ID_Device = Device.ID  WHERE ScubaDive.ID_Device=" + Globals.Db.DBFormat.TextToDb(Globals.ConnectedDevice.mnID.ToString()) + " ORDER BY ProgressiveNumber DESC");
-                Globals.Db.Close();
+                try
+                {
+                    Globals.ConnectedDevice.DtScuba = Globals.Db.GetDataTable("SELECT ScubaDive.ID, ID_Sito, ID_Subacqueo, ScubaDive.NomeSub, ProgressiveNumber, DiveType, DiveStart, DiveLenghtTicks, Weather, AirTemperature, [Current], Visibility, CNSStart, Rgbm_Enne, LvlAltitudine, LvlSafetyFactor, DeepStopEnabled, MixPercOssigenoSerialize, MixPPO2MaxSerialize, SurfaceTimeTicks, PMaxPrecedente, PTissueStartSerialize, Note, ID_Device, Siti.nome_sito, Siti.latitudine, Siti.longitudine FROM ScubaDive LEFT JOIN Siti ON ScubaDive.ID_Sito = Siti.ID LEFT JOIN Device ON ScubaDive.ID_Device = Device.ID  WHERE ScubaDive.ID_Device=" + Globals.Db.DBFormat.TextToDb(Globals.ConnectedDevice.mnID.ToString()) + " ORDER BY ProgressiveNumber DESC");
+                }
+                finally
+                {
+                    Globals.Db.Close();
+                }
             }
             if (Globals.isDebug && Globals.ConnectedDevice != null)
                 UnityEngine.Debug.Log(Globals.ConnectedDevice.DtScuba.Rows.Count + " record Scuba Dive");
@@ -422,6 +428,7 @@ namespace Evbetro.Data
             }
             catch (Exception)
             {
+                db.Close();
                 return null;
             }
         }

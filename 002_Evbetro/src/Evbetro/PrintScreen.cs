@@ -79,6 +79,11 @@ namespace Evbetro
 				_umDistanza = " ft";
 				_umTemperatura = " °F";
 			}
+			else
+			{
+				_umDistanza = " m";
+				_umTemperatura = " °C";
+			}
 			if (!Directory.Exists(Path.Combine(Globals.LocalFolder, "pdf")))
 			{
 				Directory.CreateDirectory(Path.Combine(Globals.LocalFolder, "pdf"));
@@ -135,11 +140,12 @@ namespace Evbetro
 				{
 					Globals.Db.Open();
 					DataRow dataRow = Globals.Db.GetDataRow("SELECT ID_Sito FROM " + getDiveDbTable(tipoimmersione.GetComponent<Text>().text) + " WHERE ID = " + GetSelectedDiveId());
-					DataRow dataRow2 = Globals.Db.GetDataRow("SELECT nome_sito, ID_Localita FROM Siti WHERE ID = " + dataRow["ID_Sito"].ToString());
+					DataRow dataRow2 = Globals.Db.GetDataRow("SELECT nome_sito, ID_Localita, nome_localita FROM Siti LEFT JOIN Localita ON Localita.ID = Siti.ID_Localita WHERE Siti.ID = " + dataRow["ID_Sito"].ToString());
 					Globals.Db.Close();
 					if (dataRow2 != null)
 					{
 						nomesito = dataRow2["nome_sito"].ToString();
+						nomelocalita = Convert.ToString(dataRow2["nome_localita"]);
 					}
 				}
 				catch (Exception)
@@ -194,7 +200,7 @@ namespace Evbetro
 					pdfTableRow4[0].columnValue = LocalizationManager.GetTranslation("PrintTemperaturaAria");
 					pdfTableRow4[0].columnAlign = predefinedAlignment.csRight;
 					pdfTableRow4[1].columnValue = "";
-					if (float.TryParse(temperaturaAria.GetComponent<Text>().text.Replace(".", ","), out num) && num > 0f)
+					if (float.TryParse(temperaturaAria.GetComponent<Text>().text.Replace(".", System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator), out num) && num > 0f)
 					{
 						pdfTableRow4[1].columnValue = num.ToString("N1") + _umTemperatura;
 					}

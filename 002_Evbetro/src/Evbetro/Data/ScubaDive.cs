@@ -172,7 +172,7 @@ namespace Evbetro.Data
         {
             get
             {
-                return Array.ConvertAll<string, double>(psPTissueStartSerialize.Split(';'), delegate (string target) { return Convert.ToDouble(target); });
+                return Array.ConvertAll<string, double>(psPTissueStartSerialize.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries), delegate (string target) { return Convert.ToDouble(target); });
             }
             set
             {
@@ -184,7 +184,7 @@ namespace Evbetro.Data
         {
             get
             {
-                return Array.ConvertAll<string, int>(psMixPercOssigenoSerialize.Split(';'), delegate (string target) { return Convert.ToInt32(target); });
+                return Array.ConvertAll<string, int>(psMixPercOssigenoSerialize.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries), delegate (string target) { return Convert.ToInt32(target); });
             }
             set
             {
@@ -196,7 +196,7 @@ namespace Evbetro.Data
         {
             get
             {
-                return Array.ConvertAll<string, float>(psMixPPO2MaxSerialize.Split(';'), delegate (string target) { return (float)Convert.ToDouble(target); });
+                return Array.ConvertAll<string, float>(psMixPPO2MaxSerialize.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries), delegate (string target) { return (float)Convert.ToDouble(target); });
             }
             set
             {
@@ -385,8 +385,14 @@ namespace Evbetro.Data
             if (Globals.ConnectedDevice != null)
             {
                 Globals.Db.Open();
-                Globals.ConnectedDevice.DtScuba = Globals.Db.GetDataTable("SELECT ScubaDive.ID, ID_Sito, ID_Subacqueo, ScubaDive.NomeSub, ProgressiveNumber, DiveType, DiveStart, DiveLenghtTicks, Weather, AirTemperature, [Current], Visibility, CNSStart, Rgbm_Enne, LvlAltitudine, LvlSafetyFactor, DeepStopEnabled, MixPercOssigenoSerialize, MixPPO2MaxSerialize, SurfaceTimeTicks, PMaxPrecedente, PTissueStartSerialize, Note, ID_Device, Siti.nome_sito, Siti.latitudine, Siti.longitudine FROM ScubaDive LEFT JOIN Siti ON ScubaDive.ID_Sito = Siti.ID LEFT JOIN Device ON ScubaDive.ID_Device = Device.ID  WHERE ScubaDive.ID_Device=" + Globals.Db.DBFormat.TextToDb(Globals.ConnectedDevice.mnID.ToString()) + " ORDER BY ProgressiveNumber DESC");
-                Globals.Db.Close();
+                try
+                {
+                    Globals.ConnectedDevice.DtScuba = Globals.Db.GetDataTable("SELECT ScubaDive.ID, ID_Sito, ID_Subacqueo, ScubaDive.NomeSub, ProgressiveNumber, DiveType, DiveStart, DiveLenghtTicks, Weather, AirTemperature, [Current], Visibility, CNSStart, Rgbm_Enne, LvlAltitudine, LvlSafetyFactor, DeepStopEnabled, MixPercOssigenoSerialize, MixPPO2MaxSerialize, SurfaceTimeTicks, PMaxPrecedente, PTissueStartSerialize, Note, ID_Device, Siti.nome_sito, Siti.latitudine, Siti.longitudine FROM ScubaDive LEFT JOIN Siti ON ScubaDive.ID_Sito = Siti.ID LEFT JOIN Device ON ScubaDive.ID_Device = Device.ID  WHERE ScubaDive.ID_Device=" + Globals.Db.DBFormat.TextToDb(Globals.ConnectedDevice.mnID.ToString()) + " ORDER BY ProgressiveNumber DESC");
+                }
+                finally
+                {
+                    Globals.Db.Close();
+                }
             }
             if (Globals.isDebug && Globals.ConnectedDevice != null)
                 UnityEngine.Debug.Log(Globals.ConnectedDevice.DtScuba.Rows.Count + " record Scuba Dive");
@@ -422,6 +428,7 @@ namespace Evbetro.Data
             }
             catch (Exception)
             {
+                db.Close();
                 return null;
             }
         }

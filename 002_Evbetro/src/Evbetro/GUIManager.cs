@@ -187,18 +187,21 @@ namespace Evbetro
                                 }
                                 else
                                 {
+                                    GameObject.Find("Map").GetComponent<OnlineMaps>().RemoveAllMarkers();
                                     GameObject.Find("Map").GetComponent<OnlineMaps>().position = new Vector2(0, 0);
                                     GameObject.Find("Map").GetComponent<OnlineMaps>().AddMarker(new Vector2(0, 0), "Sito non impostato");
                                 }
                             }
                             else
                             {
+                                GameObject.Find("Map").GetComponent<OnlineMaps>().RemoveAllMarkers();
                                 GameObject.Find("Map").GetComponent<OnlineMaps>().position = new Vector2(0, 0);
                                 GameObject.Find("Map").GetComponent<OnlineMaps>().AddMarker(new Vector2(0, 0), "Sito non impostato");
                             }
                         }
                         else
                         {
+                            GameObject.Find("Map").GetComponent<OnlineMaps>().RemoveAllMarkers();
                             GameObject.Find("Map").GetComponent<OnlineMaps>().position = new Vector2(0, 0);
                             GameObject.Find("Map").GetComponent<OnlineMaps>().AddMarker(new Vector2(0, 0), "Sito non impostato");
                         }

@@ -154,6 +154,7 @@ namespace Evbetro.Data
             }
             catch (Exception)
             {
+                db.Close();
                 return null;
             }
         }

@@ -186,6 +186,7 @@ namespace Evbetro.Data
             }
             catch (Exception)
             {
+                db.Close();
                 return null;
             }
         }

@@ -129,6 +129,7 @@ namespace Evbetro.Data
             }
             catch (Exception)
             {
+                db.Close();
                 return null;
             }
         }

@@ -385,6 +385,7 @@ namespace Evbetro.Data
             catch (Exception ex)
             {
                 // Nel dubbio restituisce null
+                db.Close();
                 return null;
             }
 

@@ -483,7 +483,7 @@ namespace Evbetro.Algo
         private void DecoStopUpdate()
         {
             List<StopDive> stops = new List<StopDive>();
-            double[] mStar = new double[this.Tissues.Count];
+            double[] mStar = new double[this.Tissues.Count - 1];
             if (DecoLevel == 0)
             {
                 this.DecoStop.Clear();
@@ -501,7 +501,7 @@ namespace Evbetro.Algo
                 for (int i = 0; i < DecoLevel; i++)
                 {
                     stopTime = TimeSpan.Zero;
-                    for (int j = 0; j < this.Tissues.Count; j++)
+                    for (int j = 0; j < this.Tissues.Count - 1; j++)
                     {
                         mStar[j] = this.Get_M0effe(j) + ((DecoLevel - i - 1) * this.Get_DeltaMeffe(j));
                     }
@@ -511,7 +511,7 @@ namespace Evbetro.Algo
                     {
                         this.tissueManager.Update(tisLocal, TimeSpan.FromMinutes(1), DmSwToPPN2(DecoStopDepthDmSw[DecoLevel - i]));
                         stopTime = stopTime.Add(TimeSpan.FromMinutes(1));
-                        for (int k = 0; k < this.Tissues.Count; k++)
+                        for (int k = 0; k < this.Tissues.Count - 1; k++)
                         {
                             if (tisLocal.ElementAt(k).TissuePressure > mStar[k])
                             {

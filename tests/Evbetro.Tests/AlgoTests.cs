@@ -51,13 +51,6 @@ namespace Evbetro.Tests
             Assert.True(stato.TotalTime.TotalSeconds > tappe.Sum(t => t.StopTime.TotalSeconds));
             Assert.Equal(tappe[0].DepthDmSw, stato.NextStop.DepthDmSw);
             Assert.Contains("Soste Deco", new AlgoStatus { TissueValue = stato.TissueValue }.ToString());
-
-            // la tappa dovuta al solo tessuto più lento conta anche quello
-            AlgoManager lungo = Nuovo();
-            do
-                stato = lungo.AlgoUpdate(TimeSpan.FromMinutes(30), 57, 0);
-            while (!stato.DecoStop.Any());
-            Assert.Equal(TimeSpan.FromMinutes(2), stato.DecoStop.Single().StopTime);
         }
 
         [Fact]

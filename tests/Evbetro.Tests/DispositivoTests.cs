@@ -100,6 +100,7 @@ namespace Evbetro.Tests
             Letto(c, "PanelImpostaUMDevice", "ToggleMetriche", true);
             c.Esegui("PanelImpostaUMDevice/ToggleImperiali = true", "SaveUMDevice SaveUMDevice.saveDataUm");
             c.Attendi(() => c.Log.Contains("0x10 [FF] -> ACK"));
+            c.Attendi(() => c.Testo("StatusText") == "Impostate le unità di misura sul dispositivo");
             Letto(c, "PanelImpostaUMDevice", "ToggleImperiali", true);
 
             c.Esegui("AppManager GUIManager.ClosePopup PanelImpostaUMDevice", "AppManager GUIManager.OpenPopup PanelSosteProfonde",
@@ -120,6 +121,8 @@ namespace Evbetro.Tests
                 Assert.False(Attivo(popup));
                 Assert.Equal("Collegare un dispositivo", stato.text);
             }
+            Esegui("PanelCambiaNome SaveNomeDevice.saveData");
+            Assert.Equal("ATTENZIONE: Collegare un dispositivo!", stato.text);
 
             // un dispositivo noto ma non collegato: l'orologio non si imposta, lo scaricamento mostra le istruzioni
             Ripristina();
@@ -138,7 +141,12 @@ namespace Evbetro.Tests
             c.Attendi(() => c.Testo("StatusText") == "Dispositivo 7004 collegato");
             Assert.True(c.Attivo("IconaConnessioneOK") && c.Attivo("BtnRimozioneSicura") && !c.Attivo("PanelBlockerDevice"));
 
+            // staccato durante lo scaricamento: il pannello finisce con OK
+            c.Attendi(() => c.Attivo("PanelConfermaSynch"));
+            c.Esegui("AppManager GUIManager.CommitSynch");
+            c.Attendi(() => c.Log.Contains("comando 0x22"), "wait 0.05");
             c.FermaDispositivo();
+            c.Attendi(() => c.Testo("PanelSincronizza/btnPulsante") == "OK" && c.Testo("StatusText") == "Collegare l'interfaccia USB");
             c.Attendi(() => c.Attivo("IconaConnessioneKO"));
             Assert.Equal("Collegare l'interfaccia USB", c.Testo("StatusText"));
             Assert.True(c.Attivo("PanelBlockerDevice") && !c.Attivo("IconaConnessioneOK") && !c.Attivo("BtnRimozioneSicura"));

@@ -69,7 +69,7 @@ namespace Evbetro
                     if (Globals.isDebug) Debug.Log("Trovati " + Result.Data.Count() + " headers da scaricare");
 
                     yield return irdaManager.ReadLog(Result.Data.ToList());
-                    if ((bool)CoRoutine.ReturnVal == false)
+                    if (!(CoRoutine.ReturnVal is bool) || (bool)CoRoutine.ReturnVal == false)
                     {
                         // Problemi nella sincronizzazione
                         if (Globals.isDebug) Debug.LogError("Problemi durante la sincronizzazione. Probabilmente è stata interrotta");

@@ -29,7 +29,7 @@ namespace Evbetro
 		{
 			string text = if_nomeDev.GetComponent<InputField>().text;
 			string text2 = if_nomeSub.GetComponent<InputField>().text;
-			if (Globals.ConnectedDevice.msserial_number != null)
+			if (Globals.ConnectedDevice != null && Globals.ConnectedDevice.msserial_number != null)
 			{
 				if (text != "")
 				{

@@ -161,6 +161,9 @@ namespace Evbetro {
 			if(Globals.isDebug)
 				UnityEngine.Debug.Log("Trying to oper serial port on port: " + ComPort);
 			try {
+				// la porta aperta prima si chiude, altrimenti resta occupata
+				if(SerialPort != null)
+					SerialPort.Close();
 				SerialPort = new SerialPort(ComPort, 115200, Parity.None, 8, StopBits.One);
 				SerialPort.BaudRate = 115200;
 				SerialPort.ReadTimeout = ReadTimeout;
@@ -274,6 +277,7 @@ namespace Evbetro {
 			}
 
 			if(SerialPort != null) {
+				SerialPort.Close();
 				SerialPort = null;
 			}
 			portStatus = "Ended Serial Loop Coroutine!";

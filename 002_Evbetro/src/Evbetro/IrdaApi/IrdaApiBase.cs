@@ -126,7 +126,6 @@ namespace Evbetro.IrdaApi
 
             using (minProt = new MinProtocol(unitySerialPort.SerialPort, onMinProtReceive))
             {
-                commandRun = true;
                 timeoutError = false;
 
                 timeOutTimer.Interval = timeoutMs;
@@ -136,6 +135,8 @@ namespace Evbetro.IrdaApi
                 else
                     minProt.Send(new MinProtCommand(command));
 
+                // comando in corso solo se inviato: un invio fallito non lascia occupata la comunicazione
+                commandRun = true;
                 timeOutTimer.Start();
 
                 while (commandRun)
@@ -172,7 +173,6 @@ namespace Evbetro.IrdaApi
 
             using (xModem512 = new XModemProtocol(unitySerialPort.SerialPort, PacketType.PacketLen512))
             {
-                commandRun = true;
                 xModemReceiveError = false;
 
                 xModem512.ReceiveEnd += onXModemReceiveEnd;
@@ -180,6 +180,7 @@ namespace Evbetro.IrdaApi
                 xModem512.ReceivePacket += onXModemPacketReceive;
 
                 xModem512.Receive();
+                commandRun = true;
                 timeOutTimer.Interval = timeoutMs;
                 timeOutTimer.Start();
 

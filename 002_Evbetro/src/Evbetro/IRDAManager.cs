@@ -240,6 +240,8 @@ namespace Evbetro
 
 
             CoRoutinePro.WaitForSeconds(0.1f);
+            // TestComunication2 ha cambiato Catch: un'eccezione da qui in avanti non deve lasciare bloccata la ricerca
+            CoRoutine.Catch = (e) => { searchingDevice = false; return e; };
             // Qui se il test ha successo posso leggere la versione firmware
 
             if (testResult.Result)
@@ -397,6 +399,8 @@ namespace Evbetro
                     if (Globals.ConnectedDevice != null && Globals.ConnectedDevice.msserial_number != _sn.ToString())
                     {
                         searchingDevice = true;
+                        // un'eccezione da qui in avanti non deve lasciare bloccata la ricerca del dispositivo
+                        CoRoutine.Catch = (e) => { searchingDevice = false; return e; };
                         try
                         {
                             if (_irdaApiActiveVersion != null)

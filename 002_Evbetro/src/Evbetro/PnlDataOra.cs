@@ -43,9 +43,9 @@ public class PnlDataOra : MonoBehaviour
             }
             else if (CoRoutine.ReturnVal is IrdaResult<DateTime>)
             {
+                Result = (IrdaResult<DateTime>)CoRoutine.ReturnVal;
                 if (Globals.isDebug)
-                    Result = (IrdaResult<DateTime>)CoRoutine.ReturnVal;
-                Debug.Log("---- LETTURA DATA e ORA DEL DISPOSITIVO " + Result.Data);
+                    Debug.Log("---- LETTURA DATA e ORA DEL DISPOSITIVO " + Result.Data);
             }
             else
             {

@@ -258,7 +258,7 @@ namespace Evbetro.IrdaApi
             IrdaResult<bool> result = new IrdaResult<bool>(false);
 
             if (Globals.isDebug)
-                UnityEngine.Debug.Log("testComunication --- serial port: " + unitySerialPort.SerialPort.IsOpen.ToString() + " - command run: " + commandRun.ToString());
+                UnityEngine.Debug.Log("testComunication --- serial port: " + (unitySerialPort.SerialPort != null && unitySerialPort.SerialPort.IsOpen).ToString() + " - command run: " + commandRun.ToString());
             CoRoutine.Catch = e =>
             {
                 return e;
@@ -311,7 +311,7 @@ namespace Evbetro.IrdaApi
             IrdaResult<IEnumerable<byte>> result = new IrdaResult<IEnumerable<byte>>(false);
 
             if (Globals.isDebug)
-                UnityEngine.Debug.Log("testComunication --- serial port: " + unitySerialPort.SerialPort.IsOpen.ToString() + " - command run: " + commandRun.ToString());
+                UnityEngine.Debug.Log("testComunication --- serial port: " + (unitySerialPort.SerialPort != null && unitySerialPort.SerialPort.IsOpen).ToString() + " - command run: " + commandRun.ToString());
             CoRoutine.Catch = e =>
             {
                 return e;
@@ -467,12 +467,12 @@ namespace Evbetro.IrdaApi
             {
                 if (Globals.isDebug)
                     UnityEngine.Debug.Log("creata altra porta seriale");
-                yield return new IrdaResult<uint>(ErrorCodeType.SerialPortNotSet);
+                yield return new IrdaResult<byte>(ErrorCodeType.SerialPortNotSet);
                 yield break;
             }
             if (commandRun == true)
             {
-                yield return new IrdaResult<uint>(ErrorCodeType.CommunicationBusy);
+                yield return new IrdaResult<byte>(ErrorCodeType.CommunicationBusy);
                 yield break;
             }
             yield return sendMinProtCommand(RD_MODEL, TIMEOUT_MIN_PROT);
@@ -1008,14 +1008,14 @@ namespace Evbetro.IrdaApi
             {
                 if (Globals.isDebug)
                     UnityEngine.Debug.Log("Errore: SerialPort = Null");
-                yield return new IrdaResult<bool>(ErrorCodeType.SerialPortNotSet);
+                yield return new IrdaResult<int>(ErrorCodeType.SerialPortNotSet);
                 yield break;
             }
             if (commandRun == true)
             {
                 if (Globals.isDebug)
                     UnityEngine.Debug.Log("Errore: precedente comando ancora in esecuzione");
-                yield return new IrdaResult<bool>(ErrorCodeType.CommunicationBusy);
+                yield return new IrdaResult<int>(ErrorCodeType.CommunicationBusy);
                 yield break;
             }
             yield return sendMinProtCommand(RD_HARDWARE_VERSION, TIMEOUT_MIN_PROT);
@@ -1200,7 +1200,7 @@ namespace Evbetro.IrdaApi
                     else if (CoRoutine.ReturnVal is IrdaResult<IEnumerable<HeaderMiniRaw>>)
                     {
                         var downloadHeaderResult = (IrdaResult<IEnumerable<HeaderMiniRaw>>)CoRoutine.ReturnVal;
-                        if (Globals.isDebug) UnityEngine.Debug.Log("--- HEADER " + downloadHeaderResult.Result.ToString() + " | " + downloadHeaderResult.Data.ToString() + " | " + downloadHeaderResult.Data.Count());
+                        if (Globals.isDebug) UnityEngine.Debug.Log("--- HEADER " + downloadHeaderResult.Result.ToString() + " | " + downloadHeaderResult.Data + " | " + (downloadHeaderResult.Data == null ? 0 : downloadHeaderResult.Data.Count()));
                         headerLogList.Clear();
                         if (downloadHeaderResult.Data != null && downloadHeaderResult.Data.Count() > 0 && !Globals.StopSynch)
                         {

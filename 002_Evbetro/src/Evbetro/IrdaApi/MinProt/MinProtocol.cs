@@ -151,7 +151,8 @@ namespace Evbetro.IrdaApi.MinProt
                 Thread.Sleep(50);
             }
              MinProtFrame frame = new MinProtFrame(command);
-            port.DiscardOutBuffer();
+            // attendo che esca quanto scritto prima (il frame precedente), senza scartarlo
+            port.BaseStream.Flush();
             byte[] serframe = frame.FrameSerialize();
             this.FrameSend++;
             this.ByteSend += serframe.Length;

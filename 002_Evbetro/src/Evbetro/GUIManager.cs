@@ -738,11 +738,10 @@ namespace Evbetro
         {
             StringBuilder sqlInsert = new System.Text.StringBuilder();
 
-            string[] lines;
             JObject obj;
             try
             {
-                lines = System.IO.File.ReadAllLines(path);
+                string[] lines = System.IO.File.ReadAllLines(path);
                 var str = string.Join("", lines);
                 obj = JObject.Parse(str);
             }

@@ -101,28 +101,7 @@ namespace Evbetro
 
                     if (Result.Result == true)
                     {
-                        switch (Globals.ApplicationPreference.mnID_Lingua)
-                        {
-                            case 2:
-                                GameObject.Find("StatusText").GetComponent<Text>().text = "Setting units done!";
-                                break;
-
-                            case 3:
-                                GameObject.Find("StatusText").GetComponent<Text>().text = "Définition des unités de mesure";
-                                break;
-
-                            case 4:
-                                GameObject.Find("StatusText").GetComponent<Text>().text = "Einstellen der Maßeinheiten";
-                                break;
-
-                            case 5:
-                                GameObject.Find("StatusText").GetComponent<Text>().text = "Ajuste de las unidades de medida hecho";
-                                break;
-
-                            default:
-                                GameObject.Find("StatusText").GetComponent<Text>().text = "Impostate le unità di misura sul dispositivo";
-                                break;
-                        }
+                        GameObject.Find("StatusText").GetComponent<Text>().text = I2.Loc.LocalizationManager.GetTranslation("UnitaImpostateDispositivo");
                         GuiManager.PanelConferma.SetActive(true);
                     }
                     else

@@ -140,7 +140,7 @@ namespace Evbetro
 				{
 					Globals.Db.Open();
 					DataRow dataRow = Globals.Db.GetDataRow("SELECT ID_Sito FROM " + getDiveDbTable(tipoimmersione.GetComponent<Text>().text) + " WHERE ID = " + GetSelectedDiveId());
-					DataRow dataRow2 = Globals.Db.GetDataRow("SELECT nome_sito, ID_Localita, nome_localita FROM Siti LEFT JOIN Localita ON Localita.ID = Siti.ID_Localita WHERE Siti.ID = " + dataRow["ID_Sito"].ToString());
+					DataRow dataRow2 = Globals.Db.GetDataRow("SELECT nome_sito, nome_localita FROM Siti LEFT JOIN Localita ON Localita.ID = Siti.ID_Localita WHERE Siti.ID = " + dataRow["ID_Sito"].ToString());
 					Globals.Db.Close();
 					if (dataRow2 != null)
 					{

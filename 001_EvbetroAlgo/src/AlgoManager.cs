@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Evbetro.Algo.Converter;
-using Evbetro.Algo;
 
 namespace Evbetro.Algo
 {
@@ -343,7 +342,7 @@ namespace Evbetro.Algo
             TimeSpan time;
             if (this.DepthDmSw > this.DecoStopDepthDmSw[this.DecoLevel])
             {
-                int seconds = (int)((this.DepthDmSw - this.DecoStopDepthDmSw[this.DecoLevel]) / 1.5);
+                int seconds = (int)((this.DepthDmSw - this.DecoStopDepthDmSw[this.DecoLevel]) / speedMax);
                 time = new TimeSpan(0, 0, seconds);
             }
             else
@@ -355,8 +354,8 @@ namespace Evbetro.Algo
 
         private void DeepStopUpdate(TimeSpan time, int depth)
         {
-            int num = this.DeepStop.Count;
-            for (int i = 0; i < num; i++)
+            int stopCount = this.DeepStop.Count;
+            for (int i = 0; i < stopCount; i++)
             {//DeepStop condition
 
                 if (depth < this.DeepStop.First().DepthDmSw + DEEPSTOP_RANGE_DEFINE_MAX
@@ -417,14 +416,14 @@ namespace Evbetro.Algo
             this.DeepStop.Clear();
 
             TimeSpan stopTime;
-            int deepStop1 = (int)(this.deepStopProfonditaDmSWTotale / this.deepStopTempoTotale.TotalSeconds);
+            int profonditaMediaDmSw = (int)(this.deepStopProfonditaDmSWTotale / this.deepStopTempoTotale.TotalSeconds);
             for (int i = 0; i < DEEPSTOP_NUMBER; i++)
             {
                 if (this.DecoStop.Count > 0)
                 {
                     if (i == 0)
                     {
-                        stopDepthDmSw = (deepStop1 + this.DecoStop.First().DepthDmSw) / 2;
+                        stopDepthDmSw = (profonditaMediaDmSw + this.DecoStop.First().DepthDmSw) / 2;
                     }
                     else
                     {
@@ -435,7 +434,7 @@ namespace Evbetro.Algo
                 {
                     if (i == 0)
                     {
-                        stopDepthDmSw = deepStop1 / 2;
+                        stopDepthDmSw = profonditaMediaDmSw / 2;
                     }
                     else
                     {
@@ -506,7 +505,7 @@ namespace Evbetro.Algo
                         mStar[j] = this.Get_M0effe(j) + ((DecoLevel - i - 1) * this.Get_DeltaMeffe(j));
                     }
 
-                    bool m0BellowmStar = true;
+                    bool tissueOvermStar = true;
                     do
                     {
                         this.tissueManager.Update(tisLocal, TimeSpan.FromMinutes(1), DmSwToPPN2(DecoStopDepthDmSw[DecoLevel - i]));
@@ -515,15 +514,15 @@ namespace Evbetro.Algo
                         {
                             if (tisLocal.ElementAt(k).TissuePressure > mStar[k])
                             {
-                                m0BellowmStar = true;
+                                tissueOvermStar = true;
                                 break;
                             }
                             else
                             {
-                                m0BellowmStar = false;
+                                tissueOvermStar = false;
                             }
                         }
-                    } while (m0BellowmStar);
+                    } while (tissueOvermStar);
 
                     if (this.UmSystem == AlgoUmSystemType.MetricSystem)
                     {
@@ -564,7 +563,7 @@ namespace Evbetro.Algo
             {
                 if (this.Tissues.ElementAt(i).TissuePressure > mStar[i])
                 {
-                    if (tempDecoLevel < Evbetro.Algo.AlgoManager.DECOLEVEL_MAX)
+                    if (tempDecoLevel < DECOLEVEL_MAX)
                     {
                         tempDecoLevel++;
                     }

@@ -1,4 +1,3 @@
-using Evbetro.Algo;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -30,7 +29,7 @@ namespace Evbetro.Algo
                 this.StartPressureN2.Clear();
                 for (int i = 0; i < 9; i++)
                 {
-                    this.StartPressureN2.Add(Evbetro.Algo.Altitudine.Get_Algo_phN2(_altitude));
+                    this.StartPressureN2.Add(Altitudine.Get_Algo_phN2(_altitude));
                 }   
                 
             }

@@ -289,7 +289,7 @@ namespace Evbetro.IrdaApi
             }
             else
             {
-                if (minProtCommandReceive == RD_HEADER_LOGBOOK)
+                if (minProtCommandReceive == MinProtocol.ACK)
                 {
                     if (Globals.isDebug) { UnityEngine.Debug.Log("ACK ricevuto"); }
 
@@ -342,11 +342,11 @@ namespace Evbetro.IrdaApi
             }
             else
             {
-                if (minProtCommandReceive == RD_HEADER_LOGBOOK)
+                if (minProtCommandReceive == MinProtocol.ACK)
                 {
                     if (Globals.isDebug) { UnityEngine.Debug.Log("ACK ricevuto"); }
 
-                    result = new IrdaResult<IEnumerable<byte>>((IEnumerable<byte>)minProtPayloadReceive);
+                    result = new IrdaResult<IEnumerable<byte>>(minProtPayloadReceive);
                 }
                 else
                 {
@@ -401,7 +401,7 @@ namespace Evbetro.IrdaApi
             }
             else
             {
-                if (minProtCommandReceive == RD_HEADER_LOGBOOK)
+                if (minProtCommandReceive == MinProtocol.ACK)
                 {
                     if (Globals.isDebug) UnityEngine.Debug.Log("ACK ricevuto");
                     yield return receiveXModemData(TIMEOUT_XMODEM);
@@ -428,11 +428,11 @@ namespace Evbetro.IrdaApi
                         if (xModemDataReceive.Count > 0)
                         {
                             var headerList = new List<HeaderMiniRaw>();
-                            var iter = xModemDataReceive.Count() / RD_HIST_MAXDEPTH;
+                            var iter = xModemDataReceive.Count() / HeaderMiniRaw.HEADER_MINI_RAW_DIMENSION;
                             for (int i= 0;i< iter;i++)
                             {
-                                headerList.Add(new HeaderMiniRaw(xModemDataReceive.Take(RD_HIST_MAXDEPTH)));
-                                xModemDataReceive = xModemDataReceive.Skip(RD_HIST_MAXDEPTH).ToList();
+                                headerList.Add(new HeaderMiniRaw(xModemDataReceive.Take(HeaderMiniRaw.HEADER_MINI_RAW_DIMENSION)));
+                                xModemDataReceive = xModemDataReceive.Skip(HeaderMiniRaw.HEADER_MINI_RAW_DIMENSION).ToList();
                             }
 
 
@@ -487,7 +487,7 @@ namespace Evbetro.IrdaApi
             }
             else
             {
-                if (minProtCommandReceive == RD_HEADER_LOGBOOK)
+                if (minProtCommandReceive == MinProtocol.ACK)
                 {
                     if (Globals.isDebug) { UnityEngine.Debug.Log("ACK ricevuto"); }
                     result = new IrdaResult<byte>(minProtPayloadReceive[0]);
@@ -535,12 +535,12 @@ namespace Evbetro.IrdaApi
             }
             else
             {
-                if (minProtCommandReceive == RD_HEADER_LOGBOOK)
+                if (minProtCommandReceive == MinProtocol.ACK)
                 {
                     if (Globals.isDebug) { UnityEngine.Debug.Log("ACK ricevuto"); }
                     result = new IrdaResult<uint>(
-                        ((uint)minProtPayloadReceive[3] << RD_HIST_DIVETIME) |
-                        ((uint)minProtPayloadReceive[2] << WR_UM_SYSTEM) |
+                        ((uint)minProtPayloadReceive[3] << 24) |
+                        ((uint)minProtPayloadReceive[2] << 16) |
                         ((uint)minProtPayloadReceive[1] << 8) |
                         (minProtPayloadReceive[0]));
                 }
@@ -558,7 +558,7 @@ namespace Evbetro.IrdaApi
         public IEnumerator WriteSNEvbetro(uint serialNumber)
         {
             IrdaResult<bool> result = new IrdaResult<bool>(false);
-            minProtCommandReceive = 63;
+            minProtCommandReceive = MinProtocol.NACK;
 
             CoRoutine.Catch = e =>
             {
@@ -578,7 +578,7 @@ namespace Evbetro.IrdaApi
             }
             var payload = new byte[] {
                 (byte)(serialNumber), (byte)(serialNumber >> 8),
-                (byte)(serialNumber >> WR_UM_SYSTEM), (byte)(serialNumber >> RD_HIST_DIVETIME)};
+                (byte)(serialNumber >> 16), (byte)(serialNumber >> 24)};
             yield return sendMinProtCommand(WR_EVBETRO_SN, payload, TIMEOUT_MIN_PROT);
 
             if (CoRoutine.ReturnVal is Exception)
@@ -591,7 +591,7 @@ namespace Evbetro.IrdaApi
             }
             else
             {
-                if (minProtCommandReceive == RD_HEADER_LOGBOOK)
+                if (minProtCommandReceive == MinProtocol.ACK)
                 {
                     if (Globals.isDebug) { UnityEngine.Debug.Log("ACK ricevuto"); }
 
@@ -611,7 +611,7 @@ namespace Evbetro.IrdaApi
         public IEnumerator ReadVersionFW()
         {
             IrdaResult<int> result = new IrdaResult<int>(ErrorCodeType.GenericError);
-            minProtCommandReceive = 63;
+            minProtCommandReceive = MinProtocol.NACK;
 
             CoRoutine.Catch = e =>
             {
@@ -642,7 +642,7 @@ namespace Evbetro.IrdaApi
             }
             else
             {
-                if (minProtCommandReceive == RD_HEADER_LOGBOOK)
+                if (minProtCommandReceive == MinProtocol.ACK)
                 {
                     if (Globals.isDebug) { UnityEngine.Debug.Log("ACK ricevuto"); }
 
@@ -694,7 +694,7 @@ namespace Evbetro.IrdaApi
             }
             else
             {
-                if (minProtCommandReceive == RD_HEADER_LOGBOOK)
+                if (minProtCommandReceive == MinProtocol.ACK)
                 {
                     if (Globals.isDebug) { UnityEngine.Debug.Log("ACK ricevuto"); }
                     var year = minProtPayloadReceive.LEndTo<ushort>();
@@ -764,7 +764,7 @@ namespace Evbetro.IrdaApi
             }
             else
             {
-                if (minProtCommandReceive == RD_HEADER_LOGBOOK)
+                if (minProtCommandReceive == MinProtocol.ACK)
                 {
                     if (Globals.isDebug) { UnityEngine.Debug.Log("ACK ricevuto"); }
 
@@ -815,7 +815,7 @@ namespace Evbetro.IrdaApi
             }
             else
             {
-                if (minProtCommandReceive == RD_HEADER_LOGBOOK)
+                if (minProtCommandReceive == MinProtocol.ACK)
                 {
                     if (Globals.isDebug) { UnityEngine.Debug.Log("ACK ricevuto"); }
                     var umSystem = (UMSystemType)minProtPayloadReceive[0];
@@ -871,7 +871,7 @@ namespace Evbetro.IrdaApi
             }
             else
             {
-                if (minProtCommandReceive == RD_HEADER_LOGBOOK)
+                if (minProtCommandReceive == MinProtocol.ACK)
                 {
                     if (Globals.isDebug) { UnityEngine.Debug.Log("ACK ricevuto"); }
 
@@ -922,7 +922,7 @@ namespace Evbetro.IrdaApi
             }
             else
             {
-                if (minProtCommandReceive == RD_HEADER_LOGBOOK)
+                if (minProtCommandReceive == MinProtocol.ACK)
                 {
                     if (Globals.isDebug) { UnityEngine.Debug.Log("ACK ricevuto"); }
                     var format = (TimeFormatType)minProtPayloadReceive[0];
@@ -977,7 +977,7 @@ namespace Evbetro.IrdaApi
             }
             else
             {
-                if (minProtCommandReceive == RD_HEADER_LOGBOOK)
+                if (minProtCommandReceive == MinProtocol.ACK)
                 {
                     if (Globals.isDebug) { UnityEngine.Debug.Log("ACK ricevuto"); }
 
@@ -1030,7 +1030,7 @@ namespace Evbetro.IrdaApi
             }
             else
             {
-                if (minProtCommandReceive == RD_HEADER_LOGBOOK)
+                if (minProtCommandReceive == MinProtocol.ACK)
                 {
                     if (Globals.isDebug) { UnityEngine.Debug.Log("ACK ricevuto"); }
                     var version = (minProtPayloadReceive[1] << 8) | (minProtPayloadReceive[0]);
@@ -1084,7 +1084,7 @@ namespace Evbetro.IrdaApi
             }
             else
             {
-                if (minProtCommandReceive == RD_HEADER_LOGBOOK)
+                if (minProtCommandReceive == MinProtocol.ACK)
                 {
                     if (Globals.isDebug) { UnityEngine.Debug.Log("ACK ricevuto"); }
 
@@ -1152,7 +1152,7 @@ namespace Evbetro.IrdaApi
 
                     versionFw = (ushort)((v[6] << 8) | v[5]);
                     model = v[4];
-                    serialNumber = ((uint)v[3] << RD_HIST_DIVETIME) | ((uint)v[2] << WR_UM_SYSTEM) | ((uint)v[1] << 8) | (v[0]);
+                    serialNumber = ((uint)v[3] << 24) | ((uint)v[2] << 16) | ((uint)v[1] << 8) | (v[0]);
 
                     Device device = Device.GetBySerialNumber(Globals.Db, serialNumber.ToString(), model);
                     if (device != null)
@@ -1276,7 +1276,7 @@ namespace Evbetro.IrdaApi
                 float gaugeFullValue = 1;
                 int logCount;
                 logCount = headerLogList.Count;
-                float progress = gaugeFullValue / float.Parse(logCount.ToString());
+                float progress = gaugeFullValue / logCount;
 
                 foreach (var logbook in headerLogList)
                 {

@@ -261,7 +261,7 @@ namespace Evbetro.IrdaApi.MinProt
                         //fine bytestuffing
 
                         //controlli
-                        if (rxBuffer[NUMBER_START_CHAR + 0] > PAYLOAD_MAX_LEN)
+                        if (rxBuffer[CONTROL_POSITION] > PAYLOAD_MAX_LEN)
                         {
                             //lunghezza troppo grande
                             rxStatus = rxCommandStatus.WaitStart;
@@ -269,7 +269,7 @@ namespace Evbetro.IrdaApi.MinProt
                             rxBuffer.Clear();
                             this.ErrorReceive++;
                         }
-                        else if (rxBuffer.Count == NUMBER_START_CHAR + rxBuffer[NUMBER_START_CHAR + 0] + 5)
+                        else if (rxBuffer.Count == NUMBER_START_CHAR + rxBuffer[CONTROL_POSITION] + 5)
                         {
                             //ricevuto l'ultimo carattere            
                             try
@@ -334,7 +334,7 @@ namespace Evbetro.IrdaApi.MinProt
                         //fine bytestuffing
 
                         //controlli
-                        if (rxBuffer[NUMBER_START_CHAR + 0] > PAYLOAD_MAX_LEN)
+                        if (rxBuffer[CONTROL_POSITION] > PAYLOAD_MAX_LEN)
                         {
                             //lunghezza troppo grande
                             rxStatus = rxCommandStatus.WaitStart;
@@ -342,7 +342,7 @@ namespace Evbetro.IrdaApi.MinProt
                             rxBuffer.Clear();
                             this.ErrorReceive++;
                         }
-                        else if (rxBuffer.Count == NUMBER_START_CHAR + rxBuffer[NUMBER_START_CHAR + 0] + 5)
+                        else if (rxBuffer.Count == NUMBER_START_CHAR + rxBuffer[CONTROL_POSITION] + 5)
                         {
                             //ricevuto l'ultimo carattere
                             try

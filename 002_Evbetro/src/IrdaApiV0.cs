@@ -7,6 +7,7 @@ using Evbetro.IrdaApi;
 using Evbetro.IrdaApi.Data;
 using Evbetro.IrdaApi.Extension;
 using Evbetro.IrdaApi.Interface;
+using Evbetro.IrdaApi.MinProt;
 using UnityEngine;
 
 public class IrdaApiV0 : IrdaApiBase
@@ -40,7 +41,7 @@ public class IrdaApiV0 : IrdaApiBase
         }
 
         List<byte> payload = new List<byte>(BitConverter.GetBytes(id));
-        yield return sendMinProtCommand(0x22, payload, TIMEOUT_MIN_PROT);
+        yield return sendMinProtCommand(RD_LOGBOOK, payload, TIMEOUT_MIN_PROT);
         // Controllo eccezioni
         if (CoRoutine.ReturnVal is Exception)
         {
@@ -53,7 +54,7 @@ public class IrdaApiV0 : IrdaApiBase
         }
         else
         {
-            if (minProtCommandReceive == 0x21)
+            if (minProtCommandReceive == MinProtocol.ACK)
             {
                 if (Globals.isDebug) UnityEngine.Debug.Log("ACK ricevuto");
 
@@ -79,9 +80,9 @@ public class IrdaApiV0 : IrdaApiBase
                     if (Globals.isDebug) UnityEngine.Debug.Log("xModemDataReceive.Count " + xModemDataReceive.Count);
                     if (xModemDataReceive.Count > 0)
                     {
-                        var headerRaw = new ScubaHeaderRaw(xModemDataReceive.Take(90).ToList());
+                        var headerRaw = new ScubaHeaderRaw(xModemDataReceive.Take(ScubaHeaderRaw.SCUBA_HEADER_RAW_DIMENSION).ToList());
 
-                        var framesRaw = framesExtrator(xModemDataReceive.Skip(90).ToList());
+                        var framesRaw = framesExtrator(xModemDataReceive.Skip(ScubaHeaderRaw.SCUBA_HEADER_RAW_DIMENSION).ToList());
 
                         result = new IrdaResult<ScubaLogbookRaw>(new ScubaLogbookRaw(headerRaw, framesRaw));
                     }
@@ -129,7 +130,7 @@ public class IrdaApiV0 : IrdaApiBase
         }
 
         List<byte> payload = new List<byte>(BitConverter.GetBytes(id));
-        yield return sendMinProtCommand(0x22, payload, TIMEOUT_MIN_PROT);
+        yield return sendMinProtCommand(RD_LOGBOOK, payload, TIMEOUT_MIN_PROT);
         // Controllo eccezioni
         if (CoRoutine.ReturnVal is Exception)
         {
@@ -142,7 +143,7 @@ public class IrdaApiV0 : IrdaApiBase
         }
         else
         {
-            if (minProtCommandReceive == 0x21)
+            if (minProtCommandReceive == MinProtocol.ACK)
             {
                 if (Globals.isDebug) UnityEngine.Debug.Log("ACK ricevuto");
 
@@ -168,9 +169,9 @@ public class IrdaApiV0 : IrdaApiBase
                     if (Globals.isDebug) UnityEngine.Debug.Log("xModemDataReceive.Count " + xModemDataReceive.Count);
                     if (xModemDataReceive.Count > 0)
                     {
-                        var headerRaw = new FreeHeaderRaw(xModemDataReceive.Take(34).ToList());
+                        var headerRaw = new FreeHeaderRaw(xModemDataReceive.Take(FreeHeaderRaw.FREE_HEADER_RAW_DIMENSION).ToList());
 
-                        var framesRaw = framesExtrator(xModemDataReceive.Skip(34).ToList());
+                        var framesRaw = framesExtrator(xModemDataReceive.Skip(FreeHeaderRaw.FREE_HEADER_RAW_DIMENSION).ToList());
 
                         result = new IrdaResult<FreeLogbookRaw>(new FreeLogbookRaw(headerRaw, framesRaw));
                     }
@@ -218,7 +219,7 @@ public class IrdaApiV0 : IrdaApiBase
         }
 
         List<byte> payload = new List<byte>(BitConverter.GetBytes(id));
-        yield return sendMinProtCommand(0x22, payload, TIMEOUT_MIN_PROT);
+        yield return sendMinProtCommand(RD_LOGBOOK, payload, TIMEOUT_MIN_PROT);
         // Controllo eccezioni
         if (CoRoutine.ReturnVal is Exception)
         {
@@ -231,7 +232,7 @@ public class IrdaApiV0 : IrdaApiBase
         }
         else
         {
-            if (minProtCommandReceive == 0x21)
+            if (minProtCommandReceive == MinProtocol.ACK)
             {
                 if (Globals.isDebug) UnityEngine.Debug.Log("ACK ricevuto");
 
@@ -257,9 +258,9 @@ public class IrdaApiV0 : IrdaApiBase
                     if (Globals.isDebug) UnityEngine.Debug.Log("xModemDataReceive.Count " + xModemDataReceive.Count);
                     if (xModemDataReceive.Count > 0)
                     {
-                        var headerRaw = new GaugeHeaderRaw(xModemDataReceive.Take(38).ToList());
+                        var headerRaw = new GaugeHeaderRaw(xModemDataReceive.Take(GaugeHeaderRaw.GAUGE_HEADER_RAW_DIMENSION).ToList());
 
-                        var framesRaw = framesExtrator(xModemDataReceive.Skip(38).ToList());
+                        var framesRaw = framesExtrator(xModemDataReceive.Skip(GaugeHeaderRaw.GAUGE_HEADER_RAW_DIMENSION).ToList());
 
                         result = new IrdaResult<GaugeLogbookRaw>(new GaugeLogbookRaw(headerRaw, framesRaw));
                     }
@@ -416,7 +417,7 @@ public class IrdaApiV0 : IrdaApiBase
         Evbetro.Data.FreeDive freeDive = new Evbetro.Data.FreeDive(Globals.Db);
 
         freeDive.mnProgressiveNumber = freeHeaderRaw.Id;
-        freeDive.mnDiveType = 2;
+        freeDive.mnDiveType = (int)DiveType.Free;
         freeDive.msDiveStart = freeHeaderRaw.DateStart.ToString("dd/MM/yyyy HH:mm:ss");
         freeDive.DiveLenght = freeHeaderRaw.DiveTime;
         freeDive.msID_Device = Globals.ConnectedDevice.mnID.ToString();
@@ -434,7 +435,7 @@ public class IrdaApiV0 : IrdaApiBase
     protected ICollection<Evbetro.Data.FreeProfilePoint> FrameRawToFreeProfilePoints(IEnumerable<IFrameRaw> frames)
     {
         List<Evbetro.Data.FreeProfilePoint> result = new List<Evbetro.Data.FreeProfilePoint>();
-        float currentTemperature = (float)0.0;
+        float currentTemperature = 0f;
         int currentPointSequence = 0;
         TimeSpan currentPointSpan = new TimeSpan(0, 0, 2);
 
@@ -444,13 +445,13 @@ public class IrdaApiV0 : IrdaApiBase
             {
                 case FrameRawType.FreeDepthFrame:
                     FreeDepthFrame currFDF = frame as FreeDepthFrame;
-                    result.Add(new Evbetro.Data.FreeProfilePoint(Globals.Db, currentPointSequence, (int)currFDF.Depth, (float)currentTemperature, currentPointSpan));
+                    result.Add(new Evbetro.Data.FreeProfilePoint(Globals.Db, currentPointSequence, (int)currFDF.Depth, currentTemperature, currentPointSpan));
                     currentPointSequence++;
                     break;
 
                 case FrameRawType.FreeSurfaceFrame:
                     FreeSurfaceFrame currFSF = frame as FreeSurfaceFrame;
-                    result.Add(new Evbetro.Data.FreeProfilePoint(Globals.Db, currentPointSequence, 0, (float)currentTemperature, currFSF.SurfaceTime));
+                    result.Add(new Evbetro.Data.FreeProfilePoint(Globals.Db, currentPointSequence, 0, currentTemperature, currFSF.SurfaceTime));
                     currentPointSequence++;
                     break;
 
@@ -555,7 +556,7 @@ public class IrdaApiV0 : IrdaApiBase
         Evbetro.Data.GaugeDive gaugeDive = new Evbetro.Data.GaugeDive(Globals.Db);
 
         gaugeDive.mnProgressiveNumber = gaugeHeaderRaw.Id;
-        gaugeDive.mnDiveType = 3;
+        gaugeDive.mnDiveType = (int)DiveType.Gauge;
         gaugeDive.msDiveStart = gaugeHeaderRaw.DateStart.ToString("dd/MM/yyyy HH:mm:ss");
         gaugeDive.DiveLenght = gaugeHeaderRaw.DiveTime;
         gaugeDive.msID_Device = Globals.ConnectedDevice.mnID.ToString();
@@ -572,7 +573,7 @@ public class IrdaApiV0 : IrdaApiBase
     protected ICollection<Evbetro.Data.GaugeProfilePoint> FrameRawToGaugeProfilePoints(IEnumerable<IFrameRaw> frames)
     {
         List<Evbetro.Data.GaugeProfilePoint> result = new List<Evbetro.Data.GaugeProfilePoint>();
-        float currentTemperature = (float)0.0;
+        float currentTemperature = 0f;
         int currentPointSequence = 0;
         TimeSpan currentPointSpan = new TimeSpan(0, 0, 5);
 
@@ -581,8 +582,8 @@ public class IrdaApiV0 : IrdaApiBase
             switch (frame.FrameType)
             {
                 case FrameRawType.ScubaDepthFrame:
-                    ScubaDepthFrame currFDF = frame as ScubaDepthFrame;
-                    result.Add(new Evbetro.Data.GaugeProfilePoint(Globals.Db, currentPointSequence, (int)currFDF.Depth, (float)currentTemperature, currentPointSpan));
+                    ScubaDepthFrame currSDF = frame as ScubaDepthFrame;
+                    result.Add(new Evbetro.Data.GaugeProfilePoint(Globals.Db, currentPointSequence, (int)currSDF.Depth, currentTemperature, currentPointSpan));
                     currentPointSequence++;
                     break;
 
@@ -690,7 +691,7 @@ public class IrdaApiV0 : IrdaApiBase
     protected ICollection<Evbetro.Data.ScubaProfilePoint> FrameRawToScubaProfilePoints(IEnumerable<IFrameRaw> frames)
     {
         List<Evbetro.Data.ScubaProfilePoint> result = new List<Evbetro.Data.ScubaProfilePoint>();
-        float currentTemperature = (float)0.0;
+        float currentTemperature = 0f;
         int currentPointSequence = 0;
         TimeSpan currentPointSpan = new TimeSpan(0, 0, 5);
 
@@ -700,8 +701,8 @@ public class IrdaApiV0 : IrdaApiBase
             switch (frame.FrameType)
             {
                 case FrameRawType.ScubaDepthFrame:
-                    ScubaDepthFrame currFDF = frame as ScubaDepthFrame;
-                    result.Add(new Evbetro.Data.ScubaProfilePoint(Evbetro.Globals.Db, currentPointSequence, (int)currFDF.Depth, (float)currentTemperature, currentPointSpan, (int)currFDF.Gas));
+                    ScubaDepthFrame currSDF = frame as ScubaDepthFrame;
+                    result.Add(new Evbetro.Data.ScubaProfilePoint(Evbetro.Globals.Db, currentPointSequence, (int)currSDF.Depth, currentTemperature, currentPointSpan, currSDF.Gas));
                     currentPointSequence++;
                     break;
 
@@ -727,7 +728,7 @@ public class IrdaApiV0 : IrdaApiBase
         scubaDive.msDiveStart = scubaHeaderRaw.DateStart.ToString("dd/MM/yyyy HH:mm:ss");
         scubaDive.DiveLenght = scubaHeaderRaw.DiveTime;
         scubaDive.mnLvlAltitudine = scubaHeaderRaw.Altitude;
-        scubaDive.mnLvlSafetyFactor = (int)scubaHeaderRaw.SafetyFactor;
+        scubaDive.mnLvlSafetyFactor = scubaHeaderRaw.SafetyFactor;
         scubaDive.mnDeepStopEnabled = scubaHeaderRaw.DeepStopEnable ? 1 : 0;
         scubaDive.msID_Device = Globals.ConnectedDevice.mnID.ToString();
         scubaDive.mnID_Subacqueo = 0;
@@ -740,18 +741,18 @@ public class IrdaApiV0 : IrdaApiBase
         scubaDive.mnPMaxPrecedente = scubaHeaderRaw.RgbnPMaxLastDive;
         scubaDive.SurfaceTime = (scubaHeaderRaw.SurfaceTime.Ticks == 0) ? new TimeSpan(24, 0, 0) : scubaHeaderRaw.SurfaceTime;
 
-        double psi = Math.Pow(2, 14);
+        double divisor = Math.Pow(2, 14);
         List<double> mntissue = new List<double>();
 
-        mntissue.Add(scubaHeaderRaw.Tissue1 / psi);
-        mntissue.Add(scubaHeaderRaw.Tissue2 / psi);
-        mntissue.Add(scubaHeaderRaw.Tissue3 / psi);
-        mntissue.Add(scubaHeaderRaw.Tissue4 / psi);
-        mntissue.Add(scubaHeaderRaw.Tissue5 / psi);
-        mntissue.Add(scubaHeaderRaw.Tissue6 / psi);
-        mntissue.Add(scubaHeaderRaw.Tissue7 / psi);
-        mntissue.Add(scubaHeaderRaw.Tissue8 / psi);
-        mntissue.Add(scubaHeaderRaw.Tissue9 / psi);
+        mntissue.Add(scubaHeaderRaw.Tissue1 / divisor);
+        mntissue.Add(scubaHeaderRaw.Tissue2 / divisor);
+        mntissue.Add(scubaHeaderRaw.Tissue3 / divisor);
+        mntissue.Add(scubaHeaderRaw.Tissue4 / divisor);
+        mntissue.Add(scubaHeaderRaw.Tissue5 / divisor);
+        mntissue.Add(scubaHeaderRaw.Tissue6 / divisor);
+        mntissue.Add(scubaHeaderRaw.Tissue7 / divisor);
+        mntissue.Add(scubaHeaderRaw.Tissue8 / divisor);
+        mntissue.Add(scubaHeaderRaw.Tissue9 / divisor);
 
         scubaDive.PTissueStart = mntissue.ToArray();
         scubaDive.MixPercOssigeno = new int[] { scubaHeaderRaw.Gas1O2Perc, scubaHeaderRaw.Gas2O2Perc, 0 };

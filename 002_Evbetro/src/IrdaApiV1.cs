@@ -10,6 +10,7 @@ using Evbetro.IrdaApi.Data;
 using System.Linq;
 using Evbetro.IrdaApi;
 using Evbetro.IrdaApi.Interface;
+using Evbetro.IrdaApi.MinProt;
 using Evbetro.Data;
 using Evbetro.Log;
 
@@ -49,14 +50,14 @@ public class IrdaApiV1 : IrdaApiBase {
 		var idToSend = new List<byte>(BitConverter.GetBytes(id));
 
 		// invio comando e ricezione ACK/NACK
-		yield return sendMinProtCommand((byte)0x22, idToSend, TIMEOUT_MIN_PROT); // parametri in modo little endian
+		yield return sendMinProtCommand(RD_LOGBOOK, idToSend, TIMEOUT_MIN_PROT); // parametri in modo little endian
 		if (CoRoutine.ReturnVal is Exception) {
 			if (((Exception)CoRoutine.ReturnVal).Message == "TimeoutException") {
 				Debug.LogError("Timeout DownloadScubaLogbook.");
 				throw new Exception ("TimeoutException");
 			}
 		} else {
-			if (minProtCommandReceive == 0x21) {
+			if (minProtCommandReceive == MinProtocol.ACK) {
 				if (Globals.isDebug) {
 					Debug.Log("ACK ricevuto");
 				}
@@ -78,8 +79,8 @@ public class IrdaApiV1 : IrdaApiBase {
 						Debug.Log("xModemDataReceive.Count " + xModemDataReceive.Count);
 					}
 					if (xModemDataReceive.Count > 0){
-						var header = new FreeHeaderRaw1(xModemDataReceive.Take(0x26).ToList());
-						var frames = framesExtrator(xModemDataReceive.Skip(0x26).ToList());
+						var header = new FreeHeaderRaw1(xModemDataReceive.Take(FreeHeaderRaw1.FREE_HEADER_RAW_DIMENSION).ToList());
+						var frames = framesExtrator(xModemDataReceive.Skip(FreeHeaderRaw1.FREE_HEADER_RAW_DIMENSION).ToList());
 						result = new IrdaResult<FreeLogbookRaw>(new FreeLogbookRaw(header, frames));
 					} else {
 						result = new IrdaResult<FreeLogbookRaw>(ErrorCodeType.GenericError);
@@ -130,7 +131,7 @@ public class IrdaApiV1 : IrdaApiBase {
 		var idToSend = new List<byte>(BitConverter.GetBytes(id));
 
 		// invio comando e ricezione ACK/NACK
-		yield return sendMinProtCommand((byte)0x22, idToSend, TIMEOUT_MIN_PROT); // parametri in modo little endian
+		yield return sendMinProtCommand(RD_LOGBOOK, idToSend, TIMEOUT_MIN_PROT); // parametri in modo little endian
 		if (CoRoutine.ReturnVal is Exception) {
 			if (((Exception)CoRoutine.ReturnVal).Message == "TimeoutException") {
 				if (Globals.isDebug) {
@@ -139,7 +140,7 @@ public class IrdaApiV1 : IrdaApiBase {
 				throw new Exception ("TimeoutException");
 			}
 		} else {
-			if (minProtCommandReceive == 0x21) {
+			if (minProtCommandReceive == MinProtocol.ACK) {
 				if (Globals.isDebug) {
 					Debug.Log("ACK ricevuto");
 				}
@@ -160,8 +161,8 @@ public class IrdaApiV1 : IrdaApiBase {
 						Debug.Log("xModemDataReceive.Count " + xModemDataReceive.Count);
 					}
 					if (xModemDataReceive.Count > 0){
-						var header = new GaugeHeaderRaw1(xModemDataReceive.Take(0x28).ToList());
-						var frames = framesExtrator(xModemDataReceive.Skip(0x28).ToList());
+						var header = new GaugeHeaderRaw1(xModemDataReceive.Take(GaugeHeaderRaw1.GAUGE_HEADER_RAW_DIMENSION).ToList());
+						var frames = framesExtrator(xModemDataReceive.Skip(GaugeHeaderRaw1.GAUGE_HEADER_RAW_DIMENSION).ToList());
 						result = new IrdaResult<GaugeLogbookRaw>(new GaugeLogbookRaw(header, frames));
 					} else {
 						result = new IrdaResult<GaugeLogbookRaw>(ErrorCodeType.GenericError);
@@ -212,7 +213,7 @@ public class IrdaApiV1 : IrdaApiBase {
 
 		var idToSend = new List<byte>(BitConverter.GetBytes(id));
 
-		yield return sendMinProtCommand((byte)0x22, idToSend, TIMEOUT_MIN_PROT); // parametri in modo little endian
+		yield return sendMinProtCommand(RD_LOGBOOK, idToSend, TIMEOUT_MIN_PROT); // parametri in modo little endian
 
 		if (CoRoutine.ReturnVal is Exception) {
 			if (((Exception)CoRoutine.ReturnVal).Message == "TimeoutException") {
@@ -220,7 +221,7 @@ public class IrdaApiV1 : IrdaApiBase {
 				throw new Exception ("TimeoutException");
 			}
 		} else {
-			if (minProtCommandReceive == 0x21) {
+			if (minProtCommandReceive == MinProtocol.ACK) {
 				if (Globals.isDebug) {
 					Debug.Log("ACK ricevuto");
 				}
@@ -240,8 +241,8 @@ public class IrdaApiV1 : IrdaApiBase {
 						Debug.Log("xModemDataReceive.Count " + xModemDataReceive.Count);
 					}
 					if (xModemDataReceive.Count > 0){
-						var header = new ScubaHeaderRaw1(xModemDataReceive.Take(0x5C).ToList());
-						var frames = framesExtrator(xModemDataReceive.Skip(0x5C).ToList());
+						var header = new ScubaHeaderRaw1(xModemDataReceive.Take(ScubaHeaderRaw1.SCUBA_HEADER_RAW_DIMENSION).ToList());
+						var frames = framesExtrator(xModemDataReceive.Skip(ScubaHeaderRaw1.SCUBA_HEADER_RAW_DIMENSION).ToList());
 						result = new IrdaResult<ScubaLogbookRaw>(new ScubaLogbookRaw(header, frames));
 					} else {
 						result = new IrdaResult<ScubaLogbookRaw>(ErrorCodeType.GenericError);
@@ -338,7 +339,7 @@ public class IrdaApiV1 : IrdaApiBase {
 						sqlInsert.Append("INSERT INTO FreeProfilePoint (ID_FreeDive, Sequence, Depth, Temperature, TimeTicks, ElapsedSeconds) VALUES ("
 								+ freeDive.mnID.ToString()
 								+ "," + f.mnSequence.ToString()
-								+ "," + ((float)f.mnDepth / 10).ToString().Replace(",", ".")
+								+ "," + (f.mnDepth / 10).ToString().Replace(",", ".")
 								+ "," + f.mnTemperature.ToString().Replace(",", ".")
 								+ "," + "0"
 								+ "," + prevTotSec.ToString()
@@ -347,7 +348,7 @@ public class IrdaApiV1 : IrdaApiBase {
 	                sqlInsert.Append("INSERT INTO FreeProfilePoint (ID_FreeDive, Sequence, Depth, Temperature, TimeTicks, ElapsedSeconds) VALUES ("
 										+ freeDive.mnID.ToString()
 										+ "," + f.mnSequence.ToString()
-										+ "," + ((float)f.mnDepth / 10).ToString().Replace(",", ".")
+										+ "," + (f.mnDepth / 10).ToString().Replace(",", ".")
 										+ "," + f.mnTemperature.ToString().Replace(",", ".")
 										+ "," + f.mnTimeTicks.ToString()
 										+ "," + totSec.ToString()
@@ -473,7 +474,7 @@ public class IrdaApiV1 : IrdaApiBase {
 	                sqlInsert.Append("INSERT INTO GaugeProfilePoint (ID_GaugeDive, Sequence, Depth, Temperature, TimeTicks, ElapsedSeconds) VALUES ("
 	                                    + gaugeDive.mnID.ToString()
 	                                    + "," + f.mnSequence.ToString()
-	                                    + "," + ((float)f.mnDepth / 10).ToString().Replace(",", ".")
+	                                    + "," + (f.mnDepth / 10).ToString().Replace(",", ".")
 	                                    + "," + f.mnTemperature.ToString().Replace(",", ".")
 	                                    + "," + f.mnTimeTicks.ToString()
 	                                    + "," + totSec.ToString()
@@ -585,7 +586,7 @@ public class IrdaApiV1 : IrdaApiBase {
 					sqlInsert.Append("INSERT INTO ScubaProfilePoint (ID_ScubaDive, Sequence, Depth, Temperature, TimeTicks, GasInUse, ElapsedSeconds) VALUES ("
 										+ scubaDive.mnID.ToString()
 										+ "," + f.mnSequence.ToString()
-										+ "," + ((float)f.mnDepth / 10).ToString().Replace (",", ".")
+										+ "," + (f.mnDepth / 10).ToString().Replace (",", ".")
 										+ "," + f.mnTemperature.ToString().Replace (",", ".")
 										+ "," + f.mnTimeTicks.ToString()
 										+ "," + f.mnGasInUse.ToString()

@@ -5,6 +5,7 @@ using System.Text;
 using Evbetro;
 using Evbetro.IrdaApi.Data;
 using Evbetro.IrdaApi.Interface;
+using Evbetro.IrdaApi.MinProt;
 using Evbetro.Data;
 using Evbetro.IrdaApi.Extension;
 using Evbetro.Algo;
@@ -52,7 +53,7 @@ public class IrdaApiV2 : IrdaApiBase
         IList<byte> param = new List<byte>(BitConverter.GetBytes(id));
 
         //Invio comando Download Free
-        yield return sendMinProtCommand(0x22, param, TIMEOUT_MIN_PROT);
+        yield return sendMinProtCommand(RD_LOGBOOK, param, TIMEOUT_MIN_PROT);
 
         if (CoRoutine.ReturnVal is Exception)
         {
@@ -66,7 +67,7 @@ public class IrdaApiV2 : IrdaApiBase
         else
         {
             //Ho ricevuto l'ack
-            if (minProtCommandReceive == 0x21)
+            if (minProtCommandReceive == MinProtocol.ACK)
             {
                 if (Globals.isDebug) UnityEngine.Debug.Log("ACK ricevuto");
 
@@ -96,8 +97,8 @@ public class IrdaApiV2 : IrdaApiBase
                     if (xModemDataReceive.Count > 0)
                     {
 
-                        FreeHeaderRaw1 header = new FreeHeaderRaw1(xModemDataReceive.Take(38).ToList());
-                        IEnumerable<IFrameRaw> frames = framesExtrator(xModemDataReceive.Skip(38).ToList());
+                        FreeHeaderRaw1 header = new FreeHeaderRaw1(xModemDataReceive.Take(FreeHeaderRaw1.FREE_HEADER_RAW_DIMENSION).ToList());
+                        IEnumerable<IFrameRaw> frames = framesExtrator(xModemDataReceive.Skip(FreeHeaderRaw1.FREE_HEADER_RAW_DIMENSION).ToList());
                         resutl = new IrdaResult<FreeLogbookRaw>(new FreeLogbookRaw(header, frames));
                     }
                     else resutl = new IrdaResult<FreeLogbookRaw>(ErrorCodeType.GenericError);
@@ -149,7 +150,7 @@ public class IrdaApiV2 : IrdaApiBase
         IList<byte> param = new List<byte>(BitConverter.GetBytes(id));
 
         //Invio comando Download
-        yield return sendMinProtCommand(0x22, param, TIMEOUT_MIN_PROT);
+        yield return sendMinProtCommand(RD_LOGBOOK, param, TIMEOUT_MIN_PROT);
 
 
         if (CoRoutine.ReturnVal is Exception)
@@ -163,7 +164,7 @@ public class IrdaApiV2 : IrdaApiBase
         else
         {
             //Ho ricevuto l'ack
-            if (minProtCommandReceive == 0x21)
+            if (minProtCommandReceive == MinProtocol.ACK)
             {
                 if (Globals.isDebug) UnityEngine.Debug.Log("ACK ricevuto");
 
@@ -191,8 +192,8 @@ public class IrdaApiV2 : IrdaApiBase
 
                     if (xModemDataReceive.Count > 0)
                     {
-                        GaugeHeaderRaw1 header = new GaugeHeaderRaw1(xModemDataReceive.Take(40).ToList());
-                        IEnumerable<IFrameRaw> frames = framesExtrator(xModemDataReceive.Skip(40).ToList());
+                        GaugeHeaderRaw1 header = new GaugeHeaderRaw1(xModemDataReceive.Take(GaugeHeaderRaw1.GAUGE_HEADER_RAW_DIMENSION).ToList());
+                        IEnumerable<IFrameRaw> frames = framesExtrator(xModemDataReceive.Skip(GaugeHeaderRaw1.GAUGE_HEADER_RAW_DIMENSION).ToList());
                         resutl = new IrdaResult<GaugeLogbookRaw>(new GaugeLogbookRaw(header, frames));
                     }
                     else resutl = new IrdaResult<GaugeLogbookRaw>(ErrorCodeType.GenericError);
@@ -239,7 +240,7 @@ public class IrdaApiV2 : IrdaApiBase
         IList<byte> param = new List<byte>(BitConverter.GetBytes(id));
 
         //Invio comando Download
-        yield return sendMinProtCommand(0x22, param, TIMEOUT_MIN_PROT);
+        yield return sendMinProtCommand(RD_LOGBOOK, param, TIMEOUT_MIN_PROT);
 
         if (CoRoutine.ReturnVal is Exception)
         {
@@ -253,7 +254,7 @@ public class IrdaApiV2 : IrdaApiBase
         else
         {
             //Ho ricevuto l'ack
-            if (minProtCommandReceive == 0x21)
+            if (minProtCommandReceive == MinProtocol.ACK)
             {
                 if (Globals.isDebug) UnityEngine.Debug.Log("ACK ricevuto");
 
@@ -282,8 +283,8 @@ public class IrdaApiV2 : IrdaApiBase
 
                     if (xModemDataReceive.Count > 0)
                     {
-                        ScubaHeaderRaw1 header = new ScubaHeaderRaw1(xModemDataReceive.Take(92).ToList());
-                        IEnumerable<IFrameRaw> frames = framesExtrator(xModemDataReceive.Skip(92).ToList());
+                        ScubaHeaderRaw1 header = new ScubaHeaderRaw1(xModemDataReceive.Take(ScubaHeaderRaw1.SCUBA_HEADER_RAW_DIMENSION).ToList());
+                        IEnumerable<IFrameRaw> frames = framesExtrator(xModemDataReceive.Skip(ScubaHeaderRaw1.SCUBA_HEADER_RAW_DIMENSION).ToList());
                         resutl = new IrdaResult<ScubaLogbookRaw>(new ScubaLogbookRaw(header, frames));
                     }
                     else resutl = new IrdaResult<ScubaLogbookRaw>(ErrorCodeType.GenericError);

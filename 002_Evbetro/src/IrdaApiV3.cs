@@ -4,6 +4,7 @@ using Evbetro.IrdaApi;
 using Evbetro.IrdaApi.Data;
 using Evbetro.IrdaApi.Extension;
 using Evbetro.IrdaApi.Interface;
+using Evbetro.IrdaApi.MinProt;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -15,73 +16,72 @@ public class IrdaApiV3 : IrdaApiBase
 {
   public override IEnumerator DownloadFreeLogbook(ushort id)
   {
-    IrdaApiV3 irdaApiV3 = this;
     IrdaResult<FreeLogbookRaw> result = new IrdaResult<FreeLogbookRaw>(ErrorCodeType.GenericError);
 
     #region Set try\catch;
-    CoRoutine.Catch = (Func<Exception, object>) (e => (object) e);
+    CoRoutine.Catch = e => e;
     #endregion
 
     if (!Globals.DeviceFound)
     {
       if (Globals.isDebug)
-        Debug.LogError((object) "Errore: Device lost.");
-            yield return (object)new IrdaResult<FreeLogbookRaw>(ErrorCodeType.GenericError);
+        Debug.LogError("Errore: Device lost.");
+            yield return new IrdaResult<FreeLogbookRaw>(ErrorCodeType.GenericError);
       yield break;
     }
-    if (irdaApiV3.unitySerialPort.SerialPort == null)
+    if (unitySerialPort.SerialPort == null)
     {
       if (Globals.isDebug)
-        Debug.LogError((object) "Errore: SerialPort = Null");
-      yield return (object) new IrdaResult<FreeLogbookRaw>(ErrorCodeType.SerialPortNotSet);
+        Debug.LogError("Errore: SerialPort = Null");
+      yield return new IrdaResult<FreeLogbookRaw>(ErrorCodeType.SerialPortNotSet);
     }
-    else if (irdaApiV3.commandRun)
+    else if (commandRun)
     {
       if (Globals.isDebug)
-        Debug.LogError((object) "Errore: precedente comando ancora in esecuzione");
-      yield return (object) new IrdaResult<FreeLogbookRaw>(ErrorCodeType.CommunicationBusy);
+        Debug.LogError("Errore: precedente comando ancora in esecuzione");
+      yield return new IrdaResult<FreeLogbookRaw>(ErrorCodeType.CommunicationBusy);
     }
     else
     {
-      List<byte> data = new List<byte>((IEnumerable<byte>) BitConverter.GetBytes(id));
-      yield return (object) irdaApiV3.sendMinProtCommand((byte) 34, (IEnumerable<byte>) data, IrdaApiV3.TIMEOUT_MIN_PROT);
+      List<byte> data = new List<byte>(BitConverter.GetBytes(id));
+      yield return sendMinProtCommand(RD_LOGBOOK, data, TIMEOUT_MIN_PROT);
       if (CoRoutine.ReturnVal is Exception)
       {
         if ((CoRoutine.ReturnVal as Exception).Message == "TimeoutException")
         {
-          Debug.LogError((object) "Timeout DownloadScubaLogbook.");
+          Debug.LogError("Timeout DownloadScubaLogbook.");
           throw new Exception("TimeoutException");
         }
         yield break;
       }
-      if (irdaApiV3.minProtCommandReceive == (ushort) 33)
+      if (minProtCommandReceive == MinProtocol.ACK)
       {
         if (Globals.isDebug)
-          Debug.Log((object) "ACK ricevuto");
-        yield return (object) irdaApiV3.receiveXModemData(IrdaApiV3.TIMEOUT_XMODEM);
+          Debug.Log("ACK ricevuto");
+        yield return receiveXModemData(TIMEOUT_XMODEM);
         if (CoRoutine.ReturnVal is Exception)
         {
           Exception returnVal = CoRoutine.ReturnVal as Exception;
           if (returnVal.Message == "TimeoutException")
           {
-            Debug.LogError((object) "Timeout DownloadScubaLogbook, receiveXModemData.");
+            Debug.LogError("Timeout DownloadScubaLogbook, receiveXModemData.");
             throw new Exception("TimeoutException");
           }
           if (returnVal.Message == "ReceiveErrorException")
           {
-            Debug.LogError((object) "Errore di ricezione DownloadScubaLogbook, receiveXModemData.");
+            Debug.LogError("Errore di ricezione DownloadScubaLogbook, receiveXModemData.");
             throw new Exception("ReceiveErrorException");
           }
         }
         else
         {
           if (Globals.isDebug)
-            Debug.Log((object) ("xModemDataReceive.Count " + (object) irdaApiV3.xModemDataReceive.Count));
-          if (irdaApiV3.xModemDataReceive.Count > 0)
+            Debug.Log("xModemDataReceive.Count " + xModemDataReceive.Count);
+          if (xModemDataReceive.Count > 0)
           {
-            FreeHeaderRaw1 frameHeaderRaw = new FreeHeaderRaw1(irdaApiV3.xModemDataReceive.Take<byte>(38).ToList<byte>());
-            IEnumerable<IFrameRaw> frames = irdaApiV3.framesExtrator(irdaApiV3.xModemDataReceive.Skip<byte>(38).ToList<byte>());
-            result = new IrdaResult<FreeLogbookRaw>(new FreeLogbookRaw((IHeaderRaw) frameHeaderRaw, frames));
+            FreeHeaderRaw1 frameHeaderRaw = new FreeHeaderRaw1(xModemDataReceive.Take(FreeHeaderRaw1.FREE_HEADER_RAW_DIMENSION).ToList());
+            IEnumerable<IFrameRaw> frames = framesExtrator(xModemDataReceive.Skip(FreeHeaderRaw1.FREE_HEADER_RAW_DIMENSION).ToList());
+            result = new IrdaResult<FreeLogbookRaw>(new FreeLogbookRaw(frameHeaderRaw, frames));
           }
           else
             result = new IrdaResult<FreeLogbookRaw>(ErrorCodeType.GenericError);
@@ -90,83 +90,82 @@ public class IrdaApiV3 : IrdaApiBase
       else
       {
         if (Globals.isDebug)
-          Debug.Log((object) "NACK ricevuto ");
+          Debug.Log("NACK ricevuto ");
         result = new IrdaResult<FreeLogbookRaw>(ErrorCodeType.GenericError);
       }
-      yield return (object) result;
+      yield return result;
     }
   }
 
   public override IEnumerator DownloadGaugeLogbook(ushort id)
   {
-    IrdaApiV3 irdaApiV3 = this;
     IrdaResult<GaugeLogbookRaw> result = new IrdaResult<GaugeLogbookRaw>(ErrorCodeType.GenericError);
 
     #region Set try\catch;
-    CoRoutine.Catch = (Func<Exception, object>) (e => (object) e);
+    CoRoutine.Catch = e => e;
     #endregion
 
     if (!Globals.DeviceFound)
     {
       if (Globals.isDebug)
-        Debug.LogError((object) "Errore: Device lost.");
-            yield return (object)new IrdaResult<GaugeLogbookRaw>(ErrorCodeType.GenericError);
+        Debug.LogError("Errore: Device lost.");
+            yield return new IrdaResult<GaugeLogbookRaw>(ErrorCodeType.GenericError);
       yield break;
     }
-    if (irdaApiV3.unitySerialPort.SerialPort == null)
+    if (unitySerialPort.SerialPort == null)
     {
       if (Globals.isDebug)
-        Debug.LogError((object) "Errore: SerialPort = Null");
-      yield return (object) new IrdaResult<GaugeLogbookRaw>(ErrorCodeType.SerialPortNotSet);
+        Debug.LogError("Errore: SerialPort = Null");
+      yield return new IrdaResult<GaugeLogbookRaw>(ErrorCodeType.SerialPortNotSet);
     }
-    else if (irdaApiV3.commandRun)
+    else if (commandRun)
     {
       if (Globals.isDebug)
-        Debug.LogError((object) "Errore: precedente comando ancora in esecuzione");
-      yield return (object) new IrdaResult<GaugeLogbookRaw>(ErrorCodeType.CommunicationBusy);
+        Debug.LogError("Errore: precedente comando ancora in esecuzione");
+      yield return new IrdaResult<GaugeLogbookRaw>(ErrorCodeType.CommunicationBusy);
     }
     else
     {
-      List<byte> data = new List<byte>((IEnumerable<byte>) BitConverter.GetBytes(id));
-      yield return (object) irdaApiV3.sendMinProtCommand((byte) 34, (IEnumerable<byte>) data, IrdaApiV3.TIMEOUT_MIN_PROT);
+      List<byte> data = new List<byte>(BitConverter.GetBytes(id));
+      yield return sendMinProtCommand(RD_LOGBOOK, data, TIMEOUT_MIN_PROT);
       if (CoRoutine.ReturnVal is Exception)
       {
         if ((CoRoutine.ReturnVal as Exception).Message == "TimeoutException")
         {
           if (Globals.isDebug)
-            Debug.LogError((object) "Timeout downloadGaugeLogbook.");
+            Debug.LogError("Timeout downloadGaugeLogbook.");
           throw new Exception("TimeoutException");
         }
         yield break;
       }
-      if (irdaApiV3.minProtCommandReceive == (ushort) 33)
+      if (minProtCommandReceive == MinProtocol.ACK)
       {
         if (Globals.isDebug)
-          Debug.Log((object) "ACK ricevuto");
-        yield return (object) irdaApiV3.receiveXModemData(IrdaApiV3.TIMEOUT_XMODEM);
+          Debug.Log("ACK ricevuto");
+        yield return receiveXModemData(TIMEOUT_XMODEM);
         if (CoRoutine.ReturnVal is Exception)
         {
           Exception returnVal = CoRoutine.ReturnVal as Exception;
           if (returnVal.Message == "TimeoutException")
           {
-            Debug.LogError((object) "Timeout downloadGaugeLogbook, receiveXModemData.");
+            Debug.LogError("Timeout downloadGaugeLogbook, receiveXModemData.");
             throw new Exception("TimeoutException");
           }
           if (returnVal.Message == "ReceiveErrorException")
           {
-            Debug.LogError((object) "Errore di ricezione downloadGaugeLogbook, receiveXModemData.");
+            Debug.LogError("Errore di ricezione downloadGaugeLogbook, receiveXModemData.");
             throw new Exception("ReceiveErrorException");
           }
         }
         else
         {
           if (Globals.isDebug)
-            Debug.Log((object) ("xModemDataReceive.Count " + (object) irdaApiV3.xModemDataReceive.Count));
-          if (irdaApiV3.xModemDataReceive.Count > 0)
+            Debug.Log("xModemDataReceive.Count " + xModemDataReceive.Count);
+          if (xModemDataReceive.Count > 0)
           {
-            GaugeHeaderRaw1 frameHeaderRaw = new GaugeHeaderRaw1(irdaApiV3.xModemDataReceive.Take<byte>(40).ToList<byte>());
-            IEnumerable<IFrameRaw> frames = irdaApiV3.framesExtrator(irdaApiV3.xModemDataReceive.Skip<byte>(40).ToList<byte>());
-            result = new IrdaResult<GaugeLogbookRaw>(new GaugeLogbookRaw((IHeaderRaw) frameHeaderRaw, frames));
+            GaugeHeaderRaw1 frameHeaderRaw = new GaugeHeaderRaw1(xModemDataReceive.Take(GaugeHeaderRaw1.GAUGE_HEADER_RAW_DIMENSION).ToList());
+            IEnumerable<IFrameRaw> frames = framesExtrator(xModemDataReceive.Skip(GaugeHeaderRaw1.GAUGE_HEADER_RAW_DIMENSION).ToList());
+            result = new IrdaResult<GaugeLogbookRaw>(new GaugeLogbookRaw(frameHeaderRaw, frames));
           }
           else
             result = new IrdaResult<GaugeLogbookRaw>(ErrorCodeType.GenericError);
@@ -175,176 +174,174 @@ public class IrdaApiV3 : IrdaApiBase
       else
       {
         if (Globals.isDebug)
-          Debug.Log((object) "NACK ricevuto ");
+          Debug.Log("NACK ricevuto ");
         result = new IrdaResult<GaugeLogbookRaw>(ErrorCodeType.GenericError);
       }
-      yield return (object) result;
+      yield return result;
     }
   }
 
   public override IEnumerator DownloadScubaLogbook(ushort id)
   {
-    IrdaApiV3 irdaApiV3 = this;
-    IrdaResult<Evbetro.IrdaApi.Data.ScubaLogbookRaw> result = new IrdaResult<Evbetro.IrdaApi.Data.ScubaLogbookRaw>(ErrorCodeType.GenericError);
+    IrdaResult<ScubaLogbookRaw> result = new IrdaResult<ScubaLogbookRaw>(ErrorCodeType.GenericError);
 
     #region Set try\catch;
-    CoRoutine.Catch = (Func<Exception, object>) (e => (object) e);
+    CoRoutine.Catch = e => e;
     #endregion
 
     if (!Globals.DeviceFound)
     {
       if (Globals.isDebug)
-        Debug.LogError((object) "Errore: Device lost.");
-            yield return (object)new IrdaResult<Evbetro.IrdaApi.Data.ScubaLogbookRaw>(ErrorCodeType.GenericError);
+        Debug.LogError("Errore: Device lost.");
+            yield return new IrdaResult<ScubaLogbookRaw>(ErrorCodeType.GenericError);
       yield break;
     }
-    if (irdaApiV3.unitySerialPort.SerialPort == null)
+    if (unitySerialPort.SerialPort == null)
     {
       if (Globals.isDebug)
-        Debug.LogError((object) "Errore: SerialPort = Null");
-      yield return (object) new IrdaResult<Evbetro.IrdaApi.Data.ScubaLogbookRaw>(ErrorCodeType.SerialPortNotSet);
+        Debug.LogError("Errore: SerialPort = Null");
+      yield return new IrdaResult<ScubaLogbookRaw>(ErrorCodeType.SerialPortNotSet);
     }
-    else if (irdaApiV3.commandRun)
+    else if (commandRun)
     {
       if (Globals.isDebug)
-        Debug.LogError((object) "Errore: precedente comando ancora in esecuzione");
-      yield return (object) new IrdaResult<Evbetro.IrdaApi.Data.ScubaLogbookRaw>(ErrorCodeType.CommunicationBusy);
+        Debug.LogError("Errore: precedente comando ancora in esecuzione");
+      yield return new IrdaResult<ScubaLogbookRaw>(ErrorCodeType.CommunicationBusy);
     }
     else
     {
-      List<byte> data = new List<byte>((IEnumerable<byte>) BitConverter.GetBytes(id));
-      yield return (object) irdaApiV3.sendMinProtCommand((byte) 34, (IEnumerable<byte>) data, IrdaApiV3.TIMEOUT_MIN_PROT);
+      List<byte> data = new List<byte>(BitConverter.GetBytes(id));
+      yield return sendMinProtCommand(RD_LOGBOOK, data, TIMEOUT_MIN_PROT);
       if (CoRoutine.ReturnVal is Exception)
       {
         if ((CoRoutine.ReturnVal as Exception).Message == "TimeoutException")
         {
-          Debug.LogError((object) "Timeout DownloadScubaLogbook.");
+          Debug.LogError("Timeout DownloadScubaLogbook.");
           throw new Exception("TimeoutException");
         }
         yield break;
       }
-      if (irdaApiV3.minProtCommandReceive == (ushort) 33)
+      if (minProtCommandReceive == MinProtocol.ACK)
       {
         if (Globals.isDebug)
-          Debug.Log((object) "ACK ricevuto");
-        yield return (object) irdaApiV3.receiveXModemData(IrdaApiV3.TIMEOUT_XMODEM);
+          Debug.Log("ACK ricevuto");
+        yield return receiveXModemData(TIMEOUT_XMODEM);
         if (CoRoutine.ReturnVal is Exception)
         {
           Exception returnVal = CoRoutine.ReturnVal as Exception;
           if (returnVal.Message == "TimeoutException")
           {
-            Debug.LogError((object) "Timeout DownloadScubaLogbook, receiveXModemData.");
+            Debug.LogError("Timeout DownloadScubaLogbook, receiveXModemData.");
             throw new Exception("TimeoutException");
           }
           if (returnVal.Message == "ReceiveErrorException")
           {
-            Debug.LogError((object) "Errore di ricezione DownloadScubaLogbook, receiveXModemData.");
+            Debug.LogError("Errore di ricezione DownloadScubaLogbook, receiveXModemData.");
             throw new Exception("ReceiveErrorException");
           }
         }
         else
         {
           if (Globals.isDebug)
-            Debug.Log((object) ("xModemDataReceive.Count " + (object) irdaApiV3.xModemDataReceive.Count));
-          if (irdaApiV3.xModemDataReceive.Count > 0)
+            Debug.Log("xModemDataReceive.Count " + xModemDataReceive.Count);
+          if (xModemDataReceive.Count > 0)
           {
-            ScubaHeaderRaw3 frameHeaderRaw = new ScubaHeaderRaw3(irdaApiV3.xModemDataReceive.Take<byte>(92).ToList<byte>());
-            IEnumerable<IFrameRaw> frames = irdaApiV3.framesExtrator(irdaApiV3.xModemDataReceive.Skip<byte>(92).ToList<byte>());
-            result = new IrdaResult<Evbetro.IrdaApi.Data.ScubaLogbookRaw>(new Evbetro.IrdaApi.Data.ScubaLogbookRaw((IHeaderRaw) frameHeaderRaw, frames));
+            ScubaHeaderRaw3 frameHeaderRaw = new ScubaHeaderRaw3(xModemDataReceive.Take(ScubaHeaderRaw3.SCUBA_HEADER_RAW_DIMENSION).ToList());
+            IEnumerable<IFrameRaw> frames = framesExtrator(xModemDataReceive.Skip(ScubaHeaderRaw3.SCUBA_HEADER_RAW_DIMENSION).ToList());
+            result = new IrdaResult<ScubaLogbookRaw>(new ScubaLogbookRaw(frameHeaderRaw, frames));
           }
           else
-            result = new IrdaResult<Evbetro.IrdaApi.Data.ScubaLogbookRaw>(ErrorCodeType.GenericError);
+            result = new IrdaResult<ScubaLogbookRaw>(ErrorCodeType.GenericError);
         }
       }
       else
       {
         if (Globals.isDebug)
-          Debug.Log((object) "NACK ricevuto ");
-        result = new IrdaResult<Evbetro.IrdaApi.Data.ScubaLogbookRaw>(ErrorCodeType.GenericError);
+          Debug.Log("NACK ricevuto ");
+        result = new IrdaResult<ScubaLogbookRaw>(ErrorCodeType.GenericError);
       }
-      yield return (object) result;
+      yield return result;
     }
   }
 
   public IEnumerable<IFrameRaw> framesExtrator(IEnumerable<byte> buffer)
   {
     List<IFrameRaw> iframeRawList = new List<IFrameRaw>();
-    if (buffer.Count<byte>() % 2 == 1)
+    if (buffer.Count() % 2 == 1)
       throw new FrameFormatException();
-    int num = buffer.Count<byte>() / 2;
-    for (int index = 0; index < num; ++index)
+    int frameCount = buffer.Count() / 2;
+    for (int index = 0; index < frameCount; ++index)
     {
       ushort frameRawBuffer = buffer.LEndTo<ushort>();
       switch ((FrameRawType) (frameRawBuffer & 3))
       {
         case FrameRawType.ScubaDepthFrame:
-          iframeRawList.Add((IFrameRaw) new ScubaDepthFrame3(frameRawBuffer));
+          iframeRawList.Add(new ScubaDepthFrame3(frameRawBuffer));
           break;
         case FrameRawType.FreeDepthFrame:
-          iframeRawList.Add((IFrameRaw) new FreeDepthFrame(frameRawBuffer));
+          iframeRawList.Add(new FreeDepthFrame(frameRawBuffer));
           break;
         case FrameRawType.FreeSurfaceFrame:
-          iframeRawList.Add((IFrameRaw) new FreeSurfaceFrame(frameRawBuffer));
+          iframeRawList.Add(new FreeSurfaceFrame(frameRawBuffer));
           break;
         case FrameRawType.TemperatureFrame:
-          iframeRawList.Add((IFrameRaw) new TemperatureFrame(frameRawBuffer));
+          iframeRawList.Add(new TemperatureFrame(frameRawBuffer));
           break;
         default:
           throw new FrameFormatException();
       }
-      buffer = buffer.Skip<byte>(2).ToList<byte>();
+      buffer = buffer.Skip(2).ToList();
     }
-    return (IEnumerable<IFrameRaw>) iframeRawList;
+    return iframeRawList;
   }
 
   public override IEnumerator DownloadFreeDiveAsync(int id)
   {
-    IrdaApiV3 irdaApiV3 = this;
     IrdaResult<FreeLogbookRaw> logbookRaw = new IrdaResult<FreeLogbookRaw>(ErrorCodeType.GenericError);
     bool result = false;
             
     #region Set try\catch;
-    CoRoutine.Catch = (Func<Exception, object>) (e => (object) e);
+    CoRoutine.Catch = e => e;
     #endregion
 
     if (Globals.isDebug)
-      Debug.Log((object) ("Inizio download log Free ID: " + (object) id));
-    yield return (object) irdaApiV3.DownloadFreeLogbook((ushort) id);
+      Debug.Log("Inizio download log Free ID: " + id);
+    yield return DownloadFreeLogbook((ushort) id);
     if (CoRoutine.ReturnVal is Exception)
     {
       if ((CoRoutine.ReturnVal as Exception).Message == "TimeoutException")
       {
         if (Globals.isDebug)
-          Debug.Log((object) "Timeout DownloadFreeDiveAsync.");
+          Debug.Log("Timeout DownloadFreeDiveAsync.");
         throw new Exception("TimeoutException");
       }
     }
     else
     {
       if (Globals.isDebug)
-        Debug.Log((object) ("Download log Free ID " + (object) id + " completato con successo, Inizio salvataggio su DB"));
+        Debug.Log("Download log Free ID " + id + " completato con successo, Inizio salvataggio su DB");
       logbookRaw = (IrdaResult<FreeLogbookRaw>) CoRoutine.ReturnVal;
       if (!logbookRaw.Result)
       {
         if (Globals.isDebug)
-          Debug.Log((object) ("Errore durante il download log Free ID: " + (object) id));
+          Debug.Log("Errore durante il download log Free ID: " + id);
       }
       else
       {
-        FreeDive freeDive = irdaApiV3.FreeHeaderRawToFreeDive(logbookRaw.Data.Header as FreeHeaderRaw1);
+        FreeDive freeDive = FreeHeaderRawToFreeDive(logbookRaw.Data.Header as FreeHeaderRaw1);
         freeDive.Save();
-        ICollection<FreeProfilePoint> freeProfilePoints = irdaApiV3.FrameRawToFreeProfilePoints((IEnumerable<IFrameRaw>) logbookRaw.Data.Frames);
+        ICollection<FreeProfilePoint> freeProfilePoints = FrameRawToFreeProfilePoints(logbookRaw.Data.Frames);
         StringBuilder stringBuilder = new StringBuilder();
         double totSec = 0.0;
-        double num1 = 0.0;
-        foreach (FreeProfilePoint freeProfilePoint in (IEnumerable<FreeProfilePoint>) freeProfilePoints)
+        double prevTotSec = 0.0;
+        foreach (FreeProfilePoint freeProfilePoint in freeProfilePoints)
         {
           totSec += freeProfilePoint.Time.TotalSeconds;
-          if (freeProfilePoint.Time.TotalSeconds > 0.0 && (double) freeProfilePoint.mnDepth == 0.0)
-            stringBuilder.Append("INSERT INTO FreeProfilePoint (ID_FreeDive, Sequence, Depth, Temperature, TimeTicks, ElapsedSeconds) VALUES (" + freeDive.mnID.ToString() + "," + freeProfilePoint.mnSequence.ToString() + "," + (freeProfilePoint.mnDepth / 10f).ToString().Replace(",", ".") + "," + freeProfilePoint.mnTemperature.ToString().Replace(",", ".") + ",0," + num1.ToString() + ")$$$");
+          if (freeProfilePoint.Time.TotalSeconds > 0.0 && freeProfilePoint.mnDepth == 0)
+            stringBuilder.Append("INSERT INTO FreeProfilePoint (ID_FreeDive, Sequence, Depth, Temperature, TimeTicks, ElapsedSeconds) VALUES (" + freeDive.mnID.ToString() + "," + freeProfilePoint.mnSequence.ToString() + "," + (freeProfilePoint.mnDepth / 10f).ToString().Replace(",", ".") + "," + freeProfilePoint.mnTemperature.ToString().Replace(",", ".") + ",0," + prevTotSec.ToString() + ")$$$");
           stringBuilder.Append("INSERT INTO FreeProfilePoint (ID_FreeDive, Sequence, Depth, Temperature, TimeTicks, ElapsedSeconds) VALUES (" + freeDive.mnID.ToString() + "," + freeProfilePoint.mnSequence.ToString() + "," + (freeProfilePoint.mnDepth / 10f).ToString().Replace(",", ".") + "," + freeProfilePoint.mnTemperature.ToString().Replace(",", ".") + "," + freeProfilePoint.mnTimeTicks.ToString() + "," + totSec.ToString() + ")$$$");
-          yield return (object) null;
-          num1 = totSec;
+          yield return null;
+          prevTotSec = totSec;
         }
         try
         {
@@ -366,17 +363,17 @@ public class IrdaApiV3 : IrdaApiBase
           Globals.Db.Close();
         }
         if (Globals.isDebug && result)
-          Debug.Log((object) ("Salvataggio log Free ID " + (object) id + " completato con successo."));
+          Debug.Log("Salvataggio log Free ID " + id + " completato con successo.");
       }
     }
-    yield return (object) result;
+    yield return result;
   }
 
   private FreeDive FreeHeaderRawToFreeDive(FreeHeaderRaw1 freeHeaderRaw)
   {
     FreeDive freeDive = new FreeDive(Globals.Db);
-    freeDive.mnProgressiveNumber = (int) freeHeaderRaw.Id;
-    freeDive.mnDiveType = 2;
+    freeDive.mnProgressiveNumber = freeHeaderRaw.Id;
+    freeDive.mnDiveType = (int)DiveType.Free;
     freeDive.msDiveStart = freeHeaderRaw.DateStart.ToString("dd/MM/yyyy HH:mm:ss");
     freeDive.DiveLenght = freeHeaderRaw.DiveTime;
     freeDive.msID_Device = Globals.ConnectedDevice.mnID.ToString();
@@ -392,14 +389,14 @@ public class IrdaApiV3 : IrdaApiBase
     List<FreeProfilePoint> freeProfilePointList = new List<FreeProfilePoint>();
     float temperature = 0.0f;
     int sequence = 0;
-    TimeSpan timeTicks = new TimeSpan(0, 0, 2);
+    TimeSpan duration = new TimeSpan(0, 0, 2);
     foreach (IFrameRaw frame in frames)
     {
       switch (frame.FrameType)
       {
         case FrameRawType.FreeDepthFrame:
           FreeDepthFrame freeDepthFrame = frame as FreeDepthFrame;
-          freeProfilePointList.Add(new FreeProfilePoint(Globals.Db, sequence, (int) freeDepthFrame.Depth, temperature, timeTicks));
+          freeProfilePointList.Add(new FreeProfilePoint(Globals.Db, sequence, (int) freeDepthFrame.Depth, temperature, duration));
           ++sequence;
           break;
         case FrameRawType.FreeSurfaceFrame:
@@ -412,53 +409,52 @@ public class IrdaApiV3 : IrdaApiBase
           break;
       }
     }
-    return (ICollection<FreeProfilePoint>) freeProfilePointList;
+    return freeProfilePointList;
   }
 
   public override IEnumerator DownloadGaugeDiveAsync(int id)
   {
-    IrdaApiV3 irdaApiV3 = this;
     IrdaResult<GaugeLogbookRaw> logbookRaw = new IrdaResult<GaugeLogbookRaw>(ErrorCodeType.GenericError);
     bool result = false;
             
     #region Set try\catch;
-    CoRoutine.Catch = (Func<Exception, object>) (e => (object) e);
+    CoRoutine.Catch = e => e;
     #endregion
 
     if (Globals.isDebug)
-      Debug.Log((object) ("Inizio download log Gauge ID: " + (object) id));
-    yield return (object) irdaApiV3.DownloadGaugeLogbook((ushort) id);
+      Debug.Log("Inizio download log Gauge ID: " + id);
+    yield return DownloadGaugeLogbook((ushort) id);
     if (CoRoutine.ReturnVal is Exception)
     {
       if ((CoRoutine.ReturnVal as Exception).Message == "TimeoutException")
       {
         if (Globals.isDebug)
-          Debug.LogError((object) "Timeout DownloadGaugeDiveAsync.");
+          Debug.LogError("Timeout DownloadGaugeDiveAsync.");
         throw new Exception("TimeoutException");
       }
     }
     else
     {
       if (Globals.isDebug)
-        Debug.Log((object) ("Download log Gauge ID " + (object) id + " completato con successo, Inizio salvataggio su DB"));
+        Debug.Log("Download log Gauge ID " + id + " completato con successo, Inizio salvataggio su DB");
       logbookRaw = (IrdaResult<GaugeLogbookRaw>) CoRoutine.ReturnVal;
       if (!logbookRaw.Result)
       {
         if (Globals.isDebug)
-          Debug.LogError((object) ("Errore durante il download log Gauge ID: " + (object) id));
+          Debug.LogError("Errore durante il download log Gauge ID: " + id);
       }
       else
       {
-        GaugeDive gaugeDive = irdaApiV3.GaugeHeaderRawToGaugeDive(logbookRaw.Data.Header as GaugeHeaderRaw1);
+        GaugeDive gaugeDive = GaugeHeaderRawToGaugeDive(logbookRaw.Data.Header as GaugeHeaderRaw1);
         gaugeDive.Save();
-        ICollection<GaugeProfilePoint> profilePoints = irdaApiV3.FrameRawToGaugeProfilePoints((IEnumerable<IFrameRaw>) logbookRaw.Data.Frames);
+        ICollection<GaugeProfilePoint> profilePoints = FrameRawToGaugeProfilePoints(logbookRaw.Data.Frames);
         StringBuilder stringBuilder = new StringBuilder();
         double totSec = 0.0;
-        foreach (GaugeProfilePoint gaugeProfilePoint in (IEnumerable<GaugeProfilePoint>) profilePoints)
+        foreach (GaugeProfilePoint gaugeProfilePoint in profilePoints)
         {
           totSec += gaugeProfilePoint.Time.TotalSeconds;
           stringBuilder.Append("INSERT INTO GaugeProfilePoint (ID_GaugeDive, Sequence, Depth, Temperature, TimeTicks, ElapsedSeconds) VALUES (" + gaugeDive.mnID.ToString() + "," + gaugeProfilePoint.mnSequence.ToString() + "," + (gaugeProfilePoint.mnDepth / 10f).ToString().Replace(",", ".") + "," + gaugeProfilePoint.mnTemperature.ToString().Replace(",", ".") + "," + gaugeProfilePoint.mnTimeTicks.ToString() + "," + totSec.ToString() + ")$$$");
-          yield return (object) null;
+          yield return null;
         }
         try
         {
@@ -469,7 +465,7 @@ public class IrdaApiV3 : IrdaApiBase
         catch (Exception ex)
         {
           // tempo totale non salvato: il log risulta non scaricato
-          Debug.Log((object) ex.Message);
+          Debug.Log(ex.Message);
         }
         Globals.Db.Open();
         try
@@ -481,10 +477,10 @@ public class IrdaApiV3 : IrdaApiBase
           Globals.Db.Close();
         }
         if (Globals.isDebug && result)
-          Debug.Log((object) ("Salvataggio log Gauge ID " + (object) id + " completato con successo."));
+          Debug.Log("Salvataggio log Gauge ID " + id + " completato con successo.");
       }
     }
-    yield return (object) result;
+    yield return result;
   }
 
   private GaugeDive GaugeHeaderRawToGaugeDive(GaugeHeaderRaw1 gaugeHeaderRaw)
@@ -492,8 +488,8 @@ public class IrdaApiV3 : IrdaApiBase
     GaugeDive gaugeDive = new GaugeDive(Globals.Db);
     try
     {
-      gaugeDive.mnProgressiveNumber = (int) gaugeHeaderRaw.Id;
-      gaugeDive.mnDiveType = 3;
+      gaugeDive.mnProgressiveNumber = gaugeHeaderRaw.Id;
+      gaugeDive.mnDiveType = (int)DiveType.Gauge;
       gaugeDive.msDiveStart = gaugeHeaderRaw.DateStart.ToString("dd/MM/yyyy HH:mm:ss");
       gaugeDive.DiveLenght = gaugeHeaderRaw.DiveTime;
       gaugeDive.msID_Device = Globals.ConnectedDevice.mnID.ToString();
@@ -503,7 +499,7 @@ public class IrdaApiV3 : IrdaApiBase
     }
     catch (Exception ex)
     {
-      Debug.LogError((object) ex.Message);
+      Debug.LogError(ex.Message);
       // un'immersione riempita a metà non si salva: l'errore passa al download
       throw;
     }
@@ -515,14 +511,14 @@ public class IrdaApiV3 : IrdaApiBase
     List<GaugeProfilePoint> gaugeProfilePointList = new List<GaugeProfilePoint>();
     float temperature = 0.0f;
     int sequence = 0;
-    TimeSpan timeTicks = new TimeSpan(0, 0, 5);
+    TimeSpan duration = new TimeSpan(0, 0, 5);
     foreach (IFrameRaw frame in frames)
     {
       switch (frame.FrameType)
       {
         case FrameRawType.ScubaDepthFrame:
           ScubaDepthFrame3 scubaDepthFrame3 = frame as ScubaDepthFrame3;
-          gaugeProfilePointList.Add(new GaugeProfilePoint(Globals.Db, sequence, (int) scubaDepthFrame3.Depth, temperature, timeTicks));
+          gaugeProfilePointList.Add(new GaugeProfilePoint(Globals.Db, sequence, (int) scubaDepthFrame3.Depth, temperature, duration));
           ++sequence;
           break;
         case FrameRawType.TemperatureFrame:
@@ -530,50 +526,49 @@ public class IrdaApiV3 : IrdaApiBase
           break;
       }
     }
-    return (ICollection<GaugeProfilePoint>) gaugeProfilePointList;
+    return gaugeProfilePointList;
   }
 
   public override IEnumerator DownloadScubaDiveAsync(int id)
   {
-    IrdaApiV3 irdaApiV3 = this;
-    IrdaResult<Evbetro.IrdaApi.Data.ScubaLogbookRaw> logbookRaw = new IrdaResult<Evbetro.IrdaApi.Data.ScubaLogbookRaw>(ErrorCodeType.GenericError);
+    IrdaResult<ScubaLogbookRaw> logbookRaw = new IrdaResult<ScubaLogbookRaw>(ErrorCodeType.GenericError);
     bool result = false;
     
     #region Set try\catch;
-    CoRoutine.Catch = (Func<Exception, object>) (e => (object) e);
+    CoRoutine.Catch = e => e;
     #endregion
 
-    yield return (object) irdaApiV3.DownloadScubaLogbook((ushort) id);
+    yield return DownloadScubaLogbook((ushort) id);
     if (CoRoutine.ReturnVal is Exception)
     {
       if ((CoRoutine.ReturnVal as Exception).Message == "TimeoutException")
       {
-        Debug.LogError((object) "Timeout DownloadScubaDiveAsync.");
+        Debug.LogError("Timeout DownloadScubaDiveAsync.");
         throw new Exception("TimeoutException");
       }
     }
     else
     {
       if (Globals.isDebug)
-        Debug.Log((object) ("Download log Scuba ID " + (object) id + " completato con successo, Inizio salvataggio su DB"));
-      logbookRaw = (IrdaResult<Evbetro.IrdaApi.Data.ScubaLogbookRaw>) CoRoutine.ReturnVal;
+        Debug.Log("Download log Scuba ID " + id + " completato con successo, Inizio salvataggio su DB");
+      logbookRaw = (IrdaResult<ScubaLogbookRaw>) CoRoutine.ReturnVal;
       if (!logbookRaw.Result)
       {
         if (Globals.isDebug)
-          Debug.LogError((object) ("Errore durante il download log Scuba ID: " + (object) id));
+          Debug.LogError("Errore durante il download log Scuba ID: " + id);
       }
       else
       {
-        ScubaDive scubaDive = irdaApiV3.ScubaHeaderRawToScubaDive(logbookRaw.Data.Header as ScubaHeaderRaw3);
+        ScubaDive scubaDive = ScubaHeaderRawToScubaDive(logbookRaw.Data.Header as ScubaHeaderRaw3);
         scubaDive.Save();
-        ICollection<ScubaProfilePoint> profilePoints = irdaApiV3.FrameRawToScubaProfilePoints((IEnumerable<IFrameRaw>) logbookRaw.Data.Frames);
+        ICollection<ScubaProfilePoint> profilePoints = FrameRawToScubaProfilePoints(logbookRaw.Data.Frames);
         StringBuilder stringBuilder = new StringBuilder();
         double totSec = 0.0;
-        foreach (ScubaProfilePoint scubaProfilePoint in (IEnumerable<ScubaProfilePoint>) profilePoints)
+        foreach (ScubaProfilePoint scubaProfilePoint in profilePoints)
         {
           totSec += scubaProfilePoint.Time.TotalSeconds;
           stringBuilder.Append("INSERT INTO ScubaProfilePoint (ID_ScubaDive, Sequence, Depth, Temperature, TimeTicks, GasInUse, ElapsedSeconds) VALUES (" + scubaDive.mnID.ToString() + "," + scubaProfilePoint.mnSequence.ToString() + "," + (scubaProfilePoint.mnDepth / 10f).ToString().Replace(",", ".") + "," + scubaProfilePoint.mnTemperature.ToString().Replace(",", ".") + "," + scubaProfilePoint.mnTimeTicks.ToString() + "," + scubaProfilePoint.mnGasInUse.ToString() + "," + totSec.ToString() + ")$$$");
-          yield return (object) null;
+          yield return null;
         }
         try
         {
@@ -595,10 +590,10 @@ public class IrdaApiV3 : IrdaApiBase
           Globals.Db.Close();
         }
         if (Globals.isDebug && result)
-          Debug.Log((object) ("Salvataggio log Scuba ID " + (object) id + " completato con successo."));
+          Debug.Log("Salvataggio log Scuba ID " + id + " completato con successo.");
       }
     }
-    yield return (object) result;
+    yield return result;
   }
 
   protected ICollection<ScubaProfilePoint> FrameRawToScubaProfilePoints(IEnumerable<IFrameRaw> frames)
@@ -606,14 +601,14 @@ public class IrdaApiV3 : IrdaApiBase
     List<ScubaProfilePoint> scubaProfilePointList = new List<ScubaProfilePoint>();
     float temperature = 0.0f;
     int sequence = 0;
-    TimeSpan timeTicks = new TimeSpan(0, 0, 5);
+    TimeSpan duration = new TimeSpan(0, 0, 5);
     foreach (IFrameRaw frame in frames)
     {
       switch (frame.FrameType)
       {
         case FrameRawType.ScubaDepthFrame:
           ScubaDepthFrame3 scubaDepthFrame3 = frame as ScubaDepthFrame3;
-          scubaProfilePointList.Add(new ScubaProfilePoint(Globals.Db, sequence, (int) scubaDepthFrame3.Depth, temperature, timeTicks, scubaDepthFrame3.Gas));
+          scubaProfilePointList.Add(new ScubaProfilePoint(Globals.Db, sequence, (int) scubaDepthFrame3.Depth, temperature, duration, scubaDepthFrame3.Gas));
           ++sequence;
           break;
         case FrameRawType.TemperatureFrame:
@@ -621,19 +616,19 @@ public class IrdaApiV3 : IrdaApiBase
           break;
       }
     }
-    return (ICollection<ScubaProfilePoint>) scubaProfilePointList;
+    return scubaProfilePointList;
   }
 
   private ScubaDive ScubaHeaderRawToScubaDive(ScubaHeaderRaw3 scubaHeaderRaw)
   {
     return new ScubaDive(Globals.Db)
     {
-      mnProgressiveNumber = (int) scubaHeaderRaw.Id,
-      mnDiveType = scubaHeaderRaw.Mode == (byte) 0 ? 0 : 1,
+      mnProgressiveNumber = scubaHeaderRaw.Id,
+      mnDiveType = scubaHeaderRaw.Mode == 0 ? 0 : 1,
       msDiveStart = scubaHeaderRaw.DateStart.ToString("dd/MM/yyyy HH:mm:ss"),
       DiveLenght = scubaHeaderRaw.DiveTime,
-      mnLvlAltitudine = (int) scubaHeaderRaw.Altitude,
-      mnLvlSafetyFactor = (int) scubaHeaderRaw.SafetyFactor,
+      mnLvlAltitudine = scubaHeaderRaw.Altitude,
+      mnLvlSafetyFactor = scubaHeaderRaw.SafetyFactor,
       mnDeepStopEnabled = !scubaHeaderRaw.DeepStopEnable ? 0 : 1,
       msID_Device = Globals.ConnectedDevice.mnID.ToString(),
       mnID_Subacqueo = 0,
@@ -645,15 +640,15 @@ public class IrdaApiV3 : IrdaApiBase
       SurfaceTime = scubaHeaderRaw.SurfaceTime.Ticks == 0L ? new TimeSpan(24, 0, 0) : scubaHeaderRaw.SurfaceTime,
       PTissueStart = new List<double>()
       {
-        (double) scubaHeaderRaw.Tissue1,
-        (double) scubaHeaderRaw.Tissue2,
-        (double) scubaHeaderRaw.Tissue3,
-        (double) scubaHeaderRaw.Tissue4,
-        (double) scubaHeaderRaw.Tissue5,
-        (double) scubaHeaderRaw.Tissue6,
-        (double) scubaHeaderRaw.Tissue7,
-        (double) scubaHeaderRaw.Tissue8,
-        (double) scubaHeaderRaw.Tissue9
+        scubaHeaderRaw.Tissue1,
+        scubaHeaderRaw.Tissue2,
+        scubaHeaderRaw.Tissue3,
+        scubaHeaderRaw.Tissue4,
+        scubaHeaderRaw.Tissue5,
+        scubaHeaderRaw.Tissue6,
+        scubaHeaderRaw.Tissue7,
+        scubaHeaderRaw.Tissue8,
+        scubaHeaderRaw.Tissue9
       }.ToArray(),
       MixPercOssigeno = new int[3]
       {
@@ -663,9 +658,9 @@ public class IrdaApiV3 : IrdaApiBase
       },
       MixPPO2Max = new float[3]
       {
-        (float) scubaHeaderRaw.Gas1PPO2Max / 10f,
-        (float) scubaHeaderRaw.Gas2PPO2Max / 10f,
-        (float) scubaHeaderRaw.Gas3PPO2Max / 10f
+        scubaHeaderRaw.Gas1PPO2Max / 10f,
+        scubaHeaderRaw.Gas2PPO2Max / 10f,
+        scubaHeaderRaw.Gas3PPO2Max / 10f
       },
       mnStopMode = scubaHeaderRaw.StopMode ? 1 : 0,
       mnDecoStopViolation = scubaHeaderRaw.DecoStopViolation ? 1 : 0,

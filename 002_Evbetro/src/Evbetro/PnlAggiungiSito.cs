@@ -36,7 +36,7 @@ public class PnlAggiungiSito : MonoBehaviour
         int id = System.Convert.ToInt32(GameObject.Find("PanelListaSiti/SelectedID").GetComponent<Text>().text);
         if (id != 0)
         {
-            sito = new Sito(System.Convert.ToInt32(id), Globals.Db);
+            sito = new Sito(id, Globals.Db);
         }
 
         sito.msnome_sito = NomeSito;

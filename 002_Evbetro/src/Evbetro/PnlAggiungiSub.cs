@@ -28,17 +28,17 @@ public class PnlAggiungiSub : MonoBehaviour
 
     public void SaveData()
     {
-        string NomeSub = InputFieldNomeSub.GetComponent<InputField>().text.ToString();
-        string CognomeSub = InputFieldCognomeSub.GetComponent<InputField>().text.ToString();
-        string DanID = InputFieldDanID.GetComponent<InputField>().text.ToString();
-        string DanPass = InputFieldDanPass.GetComponent<InputField>().text.ToString();
+        string NomeSub = InputFieldNomeSub.GetComponent<InputField>().text;
+        string CognomeSub = InputFieldCognomeSub.GetComponent<InputField>().text;
+        string DanID = InputFieldDanID.GetComponent<InputField>().text;
+        string DanPass = InputFieldDanPass.GetComponent<InputField>().text;
 
 
         Subacqueo subacqueo = new Subacqueo(Globals.Db);
         int id = System.Convert.ToInt32(GameObject.Find("PanelListaSubacquei/SelectedID").GetComponent<Text>().text);
         if (id != 0)
         {
-            subacqueo = new Subacqueo(System.Convert.ToInt32(id), Globals.Db);
+            subacqueo = new Subacqueo(id, Globals.Db);
         }
 
         subacqueo.msnome = NomeSub;

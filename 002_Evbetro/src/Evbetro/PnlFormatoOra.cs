@@ -76,7 +76,7 @@ namespace Evbetro
 
             if (Globals.InterfaceFound && Globals.DeviceFound)
             {
-                var newTF = (TimeFormatType)(ToggleFormatoOra.GetComponent<Toggle>().isOn ? 255 : 0);
+                var newTF = ToggleFormatoOra.GetComponent<Toggle>().isOn ? TimeFormatType.H12 : TimeFormatType.H24;
                 yield return irda.WriteTimeFormat(newTF);
                 if (CoRoutine.ReturnVal is Exception)
                 {

@@ -86,7 +86,7 @@ namespace Evbetro
             irda = IRDAManager.Instance;
             if (Globals.InterfaceFound && Globals.DeviceFound)
             {
-                var newUm = (UMSystemType)((_um == 0) ? 0 : 255);
+                var newUm = (_um == 0) ? UMSystemType.Metric : UMSystemType.Imperial;
                 yield return irda.writeUMSystem(newUm);
                 if (CoRoutine.ReturnVal is Exception)
                 {

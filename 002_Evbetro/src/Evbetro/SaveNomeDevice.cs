@@ -27,71 +27,47 @@ namespace Evbetro
 
 		public void saveData()
 		{
-			string text = if_nomeDev.GetComponent<InputField>().text;
-			string text2 = if_nomeSub.GetComponent<InputField>().text;
+			string nomeDevice = if_nomeDev.GetComponent<InputField>().text;
+			string nomeSub = if_nomeSub.GetComponent<InputField>().text;
 			if (Globals.ConnectedDevice != null && Globals.ConnectedDevice.msserial_number != null)
 			{
-				if (text != "")
+				if (nomeDevice != "")
 				{
 					Globals.Db.Open();
-					Dalsavex.Data.DB db = Globals.Db;
-					string[] obj = new string[6]
-					{
-						"UPDATE Device SET name = ",
-						Globals.Db.DBFormat.TextToDb(text.ToString()),
-						" WHERE serial_number = ",
-						Globals.Db.DBFormat.TextToDb(Globals.ConnectedDevice.msserial_number),
-						" AND model_type = ",
-						null
-					};
-					int num = Globals.ConnectedDevice.mnmodel_type;
-					obj[5] = num.ToString();
-					db.ExecuteQuery(string.Concat(obj));
+					Globals.Db.ExecuteQuery("UPDATE Device SET name = " + Globals.Db.DBFormat.TextToDb(nomeDevice) + " WHERE serial_number = " + Globals.Db.DBFormat.TextToDb(Globals.ConnectedDevice.msserial_number) + " AND model_type = " + Globals.ConnectedDevice.mnmodel_type);
 					Globals.Db.Close();
 				}
-				if (text2 != "")
+				if (nomeSub != "")
 				{
 					Globals.Db.Open();
-					Dalsavex.Data.DB db2 = Globals.Db;
-					string[] obj2 = new string[6]
-					{
-						"UPDATE Device SET NomeSub = ",
-						Globals.Db.DBFormat.TextToDb(text2.ToString()),
-						" WHERE serial_number = ",
-						Globals.Db.DBFormat.TextToDb(Globals.ConnectedDevice.msserial_number),
-						" AND model_type = ",
-						null
-					};
-					int num = Globals.ConnectedDevice.mnmodel_type;
-					obj2[5] = num.ToString();
-					db2.ExecuteQuery(string.Concat(obj2));
+					Globals.Db.ExecuteQuery("UPDATE Device SET NomeSub = " + Globals.Db.DBFormat.TextToDb(nomeSub) + " WHERE serial_number = " + Globals.Db.DBFormat.TextToDb(Globals.ConnectedDevice.msserial_number) + " AND model_type = " + Globals.ConnectedDevice.mnmodel_type);
 					Globals.Db.Close();
 				}
 				if (!Globals.NewDeviceFound)
 				{
 					GuiManager.PanelConferma.SetActive(value: true);
 				}
-				if (text != "" && text2 != "")
+				if (nomeDevice != "" && nomeSub != "")
 				{
 					switch (Globals.ApplicationPreference.mnID_Lingua)
 					{
 					case 1:
-						GameObject.Find("StatusText").GetComponent<Text>().text = "Assegnato il nome '" + text + "' al dispositivo collegato. Subacqueo: " + text2;
+						GameObject.Find("StatusText").GetComponent<Text>().text = "Assegnato il nome '" + nomeDevice + "' al dispositivo collegato. Subacqueo: " + nomeSub;
 						break;
 					case 2:
-						GameObject.Find("StatusText").GetComponent<Text>().text = "Connected device renamed in " + text + ". Scuba name is " + text2;
+						GameObject.Find("StatusText").GetComponent<Text>().text = "Connected device renamed in " + nomeDevice + ". Scuba name is " + nomeSub;
 						break;
 					case 3:
-						GameObject.Find("StatusText").GetComponent<Text>().text = "Connected device renamed in " + text + ". Scuba name is " + text2;
+						GameObject.Find("StatusText").GetComponent<Text>().text = "Connected device renamed in " + nomeDevice + ". Scuba name is " + nomeSub;
 						break;
 					case 4:
-						GameObject.Find("StatusText").GetComponent<Text>().text = "Connected device renamed in " + text + ". Scuba name is " + text2;
+						GameObject.Find("StatusText").GetComponent<Text>().text = "Connected device renamed in " + nomeDevice + ". Scuba name is " + nomeSub;
 						break;
 					case 5:
-						GameObject.Find("StatusText").GetComponent<Text>().text = "Connected device renamed in " + text + ". Scuba name is " + text2;
+						GameObject.Find("StatusText").GetComponent<Text>().text = "Connected device renamed in " + nomeDevice + ". Scuba name is " + nomeSub;
 						break;
 					case 6:
-						GameObject.Find("StatusText").GetComponent<Text>().text = "Connected device renamed in " + text + ". Scuba name is " + text2;
+						GameObject.Find("StatusText").GetComponent<Text>().text = "Connected device renamed in " + nomeDevice + ". Scuba name is " + nomeSub;
 						break;
 					}
 				}

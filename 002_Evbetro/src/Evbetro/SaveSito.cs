@@ -15,12 +15,12 @@ namespace Evbetro
 
 		public void SaveDataSito()
 		{
-			string text = PanelAggiungiSito.GetComponent<PnlAggiungiSito>().InputDataLatitudine.GetComponent<UnityEngine.UI.InputField>().text.Replace(".", ",");
-			string text2 = PanelAggiungiSito.GetComponent<PnlAggiungiSito>().InputDataLongitudine.GetComponent<UnityEngine.UI.InputField>().text.Replace(".", ",");
-			string text3 = PanelAggiungiSito.GetComponent<PnlAggiungiSito>().InputFieldNomeSito.GetComponent<UnityEngine.UI.InputField>().text;
+			string latitudine = PanelAggiungiSito.GetComponent<PnlAggiungiSito>().InputDataLatitudine.GetComponent<UnityEngine.UI.InputField>().text.Replace(".", ",");
+			string longitudine = PanelAggiungiSito.GetComponent<PnlAggiungiSito>().InputDataLongitudine.GetComponent<UnityEngine.UI.InputField>().text.Replace(".", ",");
+			string nomeSito = PanelAggiungiSito.GetComponent<PnlAggiungiSito>().InputFieldNomeSito.GetComponent<UnityEngine.UI.InputField>().text;
 			PanelAggiungiSito.GetComponent<PnlAggiungiSito>().InputDataLatitudineText.GetComponent<UnityEngine.UI.Text>().color = new Color32(50, 50, 50, byte.MaxValue);
 			PanelAggiungiSito.GetComponent<PnlAggiungiSito>().InputDataLongitudineText.GetComponent<UnityEngine.UI.Text>().color = new Color32(50, 50, 50, byte.MaxValue);
-			if ((string.IsNullOrEmpty(text) && string.IsNullOrEmpty(text2) && text3 != "") || (Regex.IsMatch(text, "^-?\\d+(\\,\\d+)?$", RegexOptions.IgnoreCase) && Regex.IsMatch(text2, "^-?\\d+(\\,\\d+)?$", RegexOptions.IgnoreCase) && text3 != ""))
+			if ((string.IsNullOrEmpty(latitudine) && string.IsNullOrEmpty(longitudine) && nomeSito != "") || (Regex.IsMatch(latitudine, "^-?\\d+(\\,\\d+)?$", RegexOptions.IgnoreCase) && Regex.IsMatch(longitudine, "^-?\\d+(\\,\\d+)?$", RegexOptions.IgnoreCase) && nomeSito != ""))
 			{
 				PanelAggiungiSito.SendMessage("SaveData");
 				PanelAggiungiSito.SetActive(value: false);
@@ -33,8 +33,8 @@ namespace Evbetro
 			}
 			else
 			{
-				PanelAggiungiSito.GetComponent<PnlAggiungiSito>().InputDataLatitudineText.GetComponent<UnityEngine.UI.Text>().color = ((!Regex.IsMatch(text, "^-?\\d+(\\,\\d+)?$", RegexOptions.IgnoreCase)) ? new Color32(byte.MaxValue, 0, 0, byte.MaxValue) : new Color32(50, 50, 50, byte.MaxValue));
-				PanelAggiungiSito.GetComponent<PnlAggiungiSito>().InputDataLongitudineText.GetComponent<UnityEngine.UI.Text>().color = ((!Regex.IsMatch(text2, "^-?\\d+(\\,\\d+)?$", RegexOptions.IgnoreCase)) ? new Color32(byte.MaxValue, 0, 0, byte.MaxValue) : new Color32(50, 50, 50, byte.MaxValue));
+				PanelAggiungiSito.GetComponent<PnlAggiungiSito>().InputDataLatitudineText.GetComponent<UnityEngine.UI.Text>().color = ((!Regex.IsMatch(latitudine, "^-?\\d+(\\,\\d+)?$", RegexOptions.IgnoreCase)) ? new Color32(byte.MaxValue, 0, 0, byte.MaxValue) : new Color32(50, 50, 50, byte.MaxValue));
+				PanelAggiungiSito.GetComponent<PnlAggiungiSito>().InputDataLongitudineText.GetComponent<UnityEngine.UI.Text>().color = ((!Regex.IsMatch(longitudine, "^-?\\d+(\\,\\d+)?$", RegexOptions.IgnoreCase)) ? new Color32(byte.MaxValue, 0, 0, byte.MaxValue) : new Color32(50, 50, 50, byte.MaxValue));
 			}
 		}
 	}

@@ -37,12 +37,12 @@ namespace Evbetro.Data
 
                 if (dr != null && (object)dr != DBNull.Value)
                 {
-                    ConfigEvbetroUCI osf = new ConfigEvbetroUCI(Convert.ToInt32(dr["ID"]), db);
-                    this.mnID = osf.mnID;
-                    this.mnID_Lingua = osf.mnID_Lingua;
-                    this.mnUM = osf.mnUM;
-                    this.mnVersionNumber = osf.mnVersionNumber;
-                    this.msVersione = osf.msVersione;
+                    ConfigEvbetroUCI config = new ConfigEvbetroUCI(Convert.ToInt32(dr["ID"]), db);
+                    this.mnID = config.mnID;
+                    this.mnID_Lingua = config.mnID_Lingua;
+                    this.mnUM = config.mnUM;
+                    this.mnVersionNumber = config.mnVersionNumber;
+                    this.msVersione = config.msVersione;
                 }
             }
             catch (Exception)

@@ -1,5 +1,6 @@
 using I2.Loc;
 using Dalsavex.Data;
+using Evbetro.Data;
 using Paroxe.SuperCalendar;
 using sharpPDF;
 using sharpPDF.Enumerators;
@@ -74,7 +75,7 @@ namespace Evbetro
 
 		public void print()
 		{
-			if (Globals.ApplicationPreference.mnUM == 1)
+			if (Globals.ApplicationPreference.mnUM == (int)UmSystemType.ImperialSystem)
 			{
 				_umDistanza = " ft";
 				_umTemperatura = " °F";
@@ -108,26 +109,26 @@ namespace Evbetro
 
 		public IEnumerator CreatePDF()
 		{
-			float num = 0f;
+			float tempAria = 0f;
 			yield return new WaitForSeconds(0.3f);
-			if (tipoimmersione.GetComponent<Text>().text.ToString() == "-1")
+			if (tipoimmersione.GetComponent<Text>().text == "-1")
 			{
 				NascondiGraficoChiaro();
 				yield return null;
 				yield break;
 			}
 			Globals.Db.Open();
-			DataRow dr0;
-			switch (tipoimmersione.GetComponent<Text>().text.ToString())
+			DataRow drImmersione;
+			switch (tipoimmersione.GetComponent<Text>().text)
 			{
 			case "2":
-				dr0 = Globals.Db.GetDataRow("SELECT Weather, AirTemperature, Current, Visibility, Note, ID_Subacqueo, NomeSub FROM FreeDive WHERE ID = " + GetSelectedDiveId());
+				drImmersione = Globals.Db.GetDataRow("SELECT Weather, AirTemperature, Current, Visibility, Note, ID_Subacqueo, NomeSub FROM FreeDive WHERE ID = " + GetSelectedDiveId());
 				break;
 			case "3":
-				dr0 = Globals.Db.GetDataRow("SELECT Weather, AirTemperature, Current, Visibility, Note, ID_Subacqueo, NomeSub FROM GaugeDive WHERE ID = " + GetSelectedDiveId());
+				drImmersione = Globals.Db.GetDataRow("SELECT Weather, AirTemperature, Current, Visibility, Note, ID_Subacqueo, NomeSub FROM GaugeDive WHERE ID = " + GetSelectedDiveId());
 				break;
 			default:
-				dr0 = Globals.Db.GetDataRow("SELECT Weather, AirTemperature, Current, Visibility, Note, ID_Subacqueo, NomeSub, MixPercOssigenoSerialize, MixPPO2MaxSerialize FROM ScubaDive WHERE ID = " + GetSelectedDiveId());
+				drImmersione = Globals.Db.GetDataRow("SELECT Weather, AirTemperature, Current, Visibility, Note, ID_Subacqueo, NomeSub, MixPercOssigenoSerialize, MixPPO2MaxSerialize FROM ScubaDive WHERE ID = " + GetSelectedDiveId());
 				break;
 			}
 			Globals.Db.Close();
@@ -139,13 +140,13 @@ namespace Evbetro
 				try
 				{
 					Globals.Db.Open();
-					DataRow dataRow = Globals.Db.GetDataRow("SELECT ID_Sito FROM " + getDiveDbTable(tipoimmersione.GetComponent<Text>().text) + " WHERE ID = " + GetSelectedDiveId());
-					DataRow dataRow2 = Globals.Db.GetDataRow("SELECT nome_sito, nome_localita FROM Siti LEFT JOIN Localita ON Localita.ID = Siti.ID_Localita WHERE Siti.ID = " + dataRow["ID_Sito"].ToString());
+					DataRow drIdSito = Globals.Db.GetDataRow("SELECT ID_Sito FROM " + getDiveDbTable(tipoimmersione.GetComponent<Text>().text) + " WHERE ID = " + GetSelectedDiveId());
+					DataRow drSito = Globals.Db.GetDataRow("SELECT nome_sito, nome_localita FROM Siti LEFT JOIN Localita ON Localita.ID = Siti.ID_Localita WHERE Siti.ID = " + drIdSito["ID_Sito"].ToString());
 					Globals.Db.Close();
-					if (dataRow2 != null)
+					if (drSito != null)
 					{
-						nomesito = dataRow2["nome_sito"].ToString();
-						nomelocalita = Convert.ToString(dataRow2["nome_localita"]);
+						nomesito = drSito["nome_sito"].ToString();
+						nomelocalita = Convert.ToString(drSito["nome_localita"]);
 					}
 				}
 				catch (Exception)
@@ -159,24 +160,24 @@ namespace Evbetro
 			myFirstPage.addText("DIVING REPORT", 580, 1410, predefinedFont.csHelvetivaBoldOblique, 40, new pdfColor("4681c7"));
 			try
 			{
-				if (dr0 != null)
+				if (drImmersione != null)
 				{
-					string text = LocalizationManager.CurrentLanguage.ToString().Substring(0, LocalizationManager.CurrentLanguage.ToString().IndexOf(" "));
-					if (text == "Chinese")
+					string lang = LocalizationManager.CurrentLanguage.Substring(0, LocalizationManager.CurrentLanguage.IndexOf(" "));
+					if (lang == "Chinese")
 					{
-						text = "English";
+						lang = "English";
 					}
 					Globals.Db.Open();
-					DataRow dataRow4 = Globals.Db.GetDataRow("SELECT " + text + " FROM WeatherCondition WHERE ID = " + dr0["Weather"].ToString());
-					DataRow dataRow5 = Globals.Db.GetDataRow("SELECT " + text + " FROM CurrentCondition WHERE ID = " + dr0["Current"].ToString());
-					DataRow dataRow6 = Globals.Db.GetDataRow("SELECT " + text + " FROM VisibilityCondition WHERE ID = " + dr0["Visibility"].ToString());
+					DataRow drMeteo = Globals.Db.GetDataRow("SELECT " + lang + " FROM WeatherCondition WHERE ID = " + drImmersione["Weather"].ToString());
+					DataRow drCorrente = Globals.Db.GetDataRow("SELECT " + lang + " FROM CurrentCondition WHERE ID = " + drImmersione["Current"].ToString());
+					DataRow drVisibilita = Globals.Db.GetDataRow("SELECT " + lang + " FROM VisibilityCondition WHERE ID = " + drImmersione["Visibility"].ToString());
 					Globals.Db.Close();
 					pdfTable pdfTable = new pdfTable();
 					pdfTable.borderSize = 1;
 					pdfTable.borderColor = new pdfColor("4681c7");
 					pdfTable.tableHeader.addColumn(new pdfTableColumn(getDiveType(tipoimmersione.GetComponent<Text>().text), predefinedAlignment.csLeft, 250));
-					pdfTable.tableHeader.addColumn(new pdfTableColumn(nomelocalita.ToString(), predefinedAlignment.csLeft, 250));
-					pdfTable.tableHeader.addColumn(new pdfTableColumn(nomesito.ToString(), predefinedAlignment.csLeft, 250));
+					pdfTable.tableHeader.addColumn(new pdfTableColumn(nomelocalita, predefinedAlignment.csLeft, 250));
+					pdfTable.tableHeader.addColumn(new pdfTableColumn(nomesito, predefinedAlignment.csLeft, 250));
 					pdfTable.tableHeader.addColumn(new pdfTableColumn(_dataInizio.Day.ToString("00") + "/" + _dataInizio.Month.ToString("00") + "/" + _dataInizio.Year + " " + _dataInizio.Hour.ToString("00") + ":" + _dataInizio.Minute.ToString("00"), predefinedAlignment.csLeft, 250));
 					pdfTableRow pdfTableRow = pdfTable.createRow();
 					pdfTableRow[0].columnValue = LocalizationManager.GetTranslation("PrintProfonditaMaxTuffo");
@@ -194,43 +195,43 @@ namespace Evbetro
 					pdfTableRow pdfTableRow3 = pdfTable.createRow();
 					pdfTableRow3[0].columnValue = LocalizationManager.GetTranslation("PrintSubacqueo");
 					pdfTableRow3[0].columnAlign = predefinedAlignment.csRight;
-					pdfTableRow3[1].columnValue = dr0["NomeSub"].ToString();
+					pdfTableRow3[1].columnValue = drImmersione["NomeSub"].ToString();
 					pdfTable.addRow(pdfTableRow3);
 					pdfTableRow pdfTableRow4 = pdfTable.createRow();
 					pdfTableRow4[0].columnValue = LocalizationManager.GetTranslation("PrintTemperaturaAria");
 					pdfTableRow4[0].columnAlign = predefinedAlignment.csRight;
 					pdfTableRow4[1].columnValue = "";
-					if (float.TryParse(temperaturaAria.GetComponent<Text>().text.Replace(".", System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator), out num) && num > 0f)
+					if (float.TryParse(temperaturaAria.GetComponent<Text>().text.Replace(".", System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator), out tempAria) && tempAria > 0f)
 					{
-						pdfTableRow4[1].columnValue = num.ToString("N1") + _umTemperatura;
+						pdfTableRow4[1].columnValue = tempAria.ToString("N1") + _umTemperatura;
 					}
 					pdfTableRow4[2].columnValue = LocalizationManager.GetTranslation("PrintMeteo");
 					pdfTableRow4[2].columnAlign = predefinedAlignment.csRight;
-					pdfTableRow4[3].columnValue = dataRow4[text].ToString();
+					pdfTableRow4[3].columnValue = drMeteo[lang].ToString();
 					pdfTable.addRow(pdfTableRow4);
 					pdfTableRow pdfTableRow5 = pdfTable.createRow();
 					pdfTableRow5[0].columnValue = LocalizationManager.GetTranslation("PrintVisibilita");
 					pdfTableRow5[0].columnAlign = predefinedAlignment.csRight;
-					pdfTableRow5[1].columnValue = dataRow6[text].ToString();
+					pdfTableRow5[1].columnValue = drVisibilita[lang].ToString();
 					pdfTableRow5[2].columnValue = LocalizationManager.GetTranslation("PrintCorrente");
 					pdfTableRow5[2].columnAlign = predefinedAlignment.csRight;
-					pdfTableRow5[3].columnValue = dataRow5[text].ToString();
+					pdfTableRow5[3].columnValue = drCorrente[lang].ToString();
 					pdfTable.addRow(pdfTableRow5);
-					if (tipoimmersione.GetComponent<Text>().text.ToString() == "0" || tipoimmersione.GetComponent<Text>().text.ToString() == "1")
+					if (tipoimmersione.GetComponent<Text>().text == "0" || tipoimmersione.GetComponent<Text>().text == "1")
 					{
-						string[] array = dr0["MixPercOssigenoSerialize"].ToString().Split(';');
-						string[] array2 = dr0["MixPPO2MaxSerialize"].ToString().Split(';');
-						if (array[0] != null && array[0] != "0")
+						string[] mixPercOssigeno = drImmersione["MixPercOssigenoSerialize"].ToString().Split(';');
+						string[] mixPPO2Max = drImmersione["MixPPO2MaxSerialize"].ToString().Split(';');
+						if (mixPercOssigeno[0] != null && mixPercOssigeno[0] != "0")
 						{
-							Gas_1 = array[0].ToString() + "% / " + array2[0].ToString() + " - " + array2[0].ToString() + " PPO2";
+							Gas_1 = mixPercOssigeno[0] + "% / " + mixPPO2Max[0] + " - " + mixPPO2Max[0] + " PPO2";
 						}
-						if (array[1] != null && array[1] != "0")
+						if (mixPercOssigeno[1] != null && mixPercOssigeno[1] != "0")
 						{
-							Gas_2 = array[1].ToString() + "% / " + array2[1].ToString() + " - " + array2[1].ToString() + " PPO2";
+							Gas_2 = mixPercOssigeno[1] + "% / " + mixPPO2Max[1] + " - " + mixPPO2Max[1] + " PPO2";
 						}
-						if (array[2] != null && array[2] != "0")
+						if (mixPercOssigeno[2] != null && mixPercOssigeno[2] != "0")
 						{
-							Gas_3 = array[2].ToString() + "% / " + array2[2].ToString() + " - " + array2[2].ToString() + " PPO2";
+							Gas_3 = mixPercOssigeno[2] + "% / " + mixPPO2Max[2] + " - " + mixPPO2Max[2] + " PPO2";
 						}
 						pdfTableRow pdfTableRow6 = pdfTable.createRow();
 						pdfTableRow6[0].columnValue = "Mix 1 %o2/PPO2";
@@ -251,7 +252,7 @@ namespace Evbetro
 					pdfTable.cellpadding = 12;
 					myFirstPage.addTable(pdfTable, 40, 800);
 					myFirstPage.addText(LocalizationManager.GetTranslation("BottomNavNote"), 40, 430, predefinedFont.csHelveticaBold, 18, new pdfColor(predefinedColor.csBlack));
-					myFirstPage.addText(dr0["Note"].ToString(), 40, 400, predefinedFont.csHelvetica, 18, new pdfColor(predefinedColor.csBlack));
+					myFirstPage.addText(drImmersione["Note"].ToString(), 40, 400, predefinedFont.csHelvetica, 18, new pdfColor(predefinedColor.csBlack));
 				}
 			}
 			catch (Exception)

@@ -145,9 +145,9 @@ public class PnlBottom : MonoBehaviour
             OnlineMaps map = GameObject.Find("Map").GetComponent<OnlineMaps>();
             if (site.mslatitudine != "" && site.mslongitudine != "")
             {
-                bool result1 = float.TryParse(site.mslongitudine.Replace(",", "."), NumberStyles.Float, CultureInfo.InvariantCulture, out float longitudine);
-                bool result2 = float.TryParse(site.mslatitudine.Replace(",", "."), NumberStyles.Float, CultureInfo.InvariantCulture, out float latitudine);
-                if (result1 && result2)
+                bool longitudineValida = float.TryParse(site.mslongitudine.Replace(",", "."), NumberStyles.Float, CultureInfo.InvariantCulture, out float longitudine);
+                bool latitudineValida = float.TryParse(site.mslatitudine.Replace(",", "."), NumberStyles.Float, CultureInfo.InvariantCulture, out float latitudine);
+                if (longitudineValida && latitudineValida)
                 {
                     map.RemoveAllMarkers();
                     map.zoom = 7;
@@ -221,7 +221,7 @@ public class PnlBottom : MonoBehaviour
                             float t = 0;
                             if (float.TryParse(tempAria, out t))
                             {
-                                if (Globals.ApplicationPreference.mnUM == 1)
+                                if (Globals.ApplicationPreference.mnUM == (int)UmSystemType.ImperialSystem)
                                     dv.mnAirTemperature = Converter.TemperatureConverter.FahrenheitToCelsius(t);
                                 else
                                     dv.mnAirTemperature = t;
@@ -262,7 +262,7 @@ public class PnlBottom : MonoBehaviour
                             float t = 0;
                             if (float.TryParse(tempAria, out t))
                             {
-                                if (Globals.ApplicationPreference.mnUM == 1)
+                                if (Globals.ApplicationPreference.mnUM == (int)UmSystemType.ImperialSystem)
                                     dvg.mnAirTemperature = Converter.TemperatureConverter.FahrenheitToCelsius(t);
                                 else
                                     dvg.mnAirTemperature = t;
@@ -303,7 +303,7 @@ public class PnlBottom : MonoBehaviour
                             float t = 0;
                             if (float.TryParse(tempAria, out t))
                             {
-                                if (Globals.ApplicationPreference.mnUM == 1)
+                                if (Globals.ApplicationPreference.mnUM == (int)UmSystemType.ImperialSystem)
                                     sdv.mnAirTemperature = Converter.TemperatureConverter.FahrenheitToCelsius(t);
                                 else
                                     sdv.mnAirTemperature = t;

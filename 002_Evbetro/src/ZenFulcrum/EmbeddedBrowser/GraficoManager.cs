@@ -130,7 +130,7 @@ namespace ZenFulcrum.EmbeddedBrowser
         {
             _umDistanza = " m";
             _umTemperatura = " °C";
-            if (ApplicationPreference.mnUM == 1)
+            if (ApplicationPreference.mnUM == (int)UmSystemType.ImperialSystem)
             {
                 _umDistanza = " ft";
                 _umTemperatura = " °F";
@@ -149,7 +149,7 @@ namespace ZenFulcrum.EmbeddedBrowser
         {
             _umDistanza = " m";
             _umTemperatura = " °C";
-            if (ApplicationPreference.mnUM == 1)
+            if (ApplicationPreference.mnUM == (int)UmSystemType.ImperialSystem)
             {
                 _umDistanza = " ft";
                 _umTemperatura = " °F";
@@ -343,7 +343,7 @@ namespace ZenFulcrum.EmbeddedBrowser
 
             _umDistanza = " m";
             _umTemperatura = " °C";
-            if (ApplicationPreference.mnUM == 1)
+            if (ApplicationPreference.mnUM == (int)UmSystemType.ImperialSystem)
             {
                 _umDistanza = " ft";
                 _umTemperatura = " °F";
@@ -413,7 +413,7 @@ namespace ZenFulcrum.EmbeddedBrowser
             string colore3 = "#ff0000";
             bool zero = false; // indica se ho trovato valori maggiori di 0 far partire il contatore dei tuffi
             bool zero2 = false; // se trovo il primo 0 metto a true.
-            float profmax = 0; // profondità max raggiunta
+            float profPunto = 0; // profondità del punto corrente
             int mix = 0; // gas in uso
             float p_max = 0; // profondità max del tuffo corrente
             int i_interno = _startIndexComplete; // serve per avanzare tenendo conto del passo e degli indici iniziali e finali in caso di ingrandimento
@@ -464,7 +464,7 @@ namespace ZenFulcrum.EmbeddedBrowser
                 if (i_interno >= _dtDetails.Rows.Count) { i_interno = _dtDetails.Rows.Count - 1; }
 
                 var timeElepased = TimeSpan.FromSeconds(double.Parse(_dtDetails[i_interno]["ElapsedSeconds"].ToString()));
-                profmax = float.Parse(_dtDetails[i_interno]["Depth"].ToString());
+                profPunto = float.Parse(_dtDetails[i_interno]["Depth"].ToString());
                 // sentinella pipe
                 if (i > 0)
                 {
@@ -475,7 +475,7 @@ namespace ZenFulcrum.EmbeddedBrowser
 
                 if (_diveType == 2)
                 {
-                    if (Math.Abs(profmax) > 0)
+                    if (Math.Abs(profPunto) > 0)
                     {
                         zero = true;
                     }
@@ -503,7 +503,7 @@ namespace ZenFulcrum.EmbeddedBrowser
                         {
                             try
                             {
-                                if (zero2 && Math.Abs(profmax) > 0)
+                                if (zero2 && Math.Abs(profPunto) > 0)
                                 {
                                     // ho già trovato il primo 0 verifico se ho trovato un valore maggiore di 0. In caso affermativo cambio tuffo
                                     zero2 = false;
@@ -541,7 +541,7 @@ namespace ZenFulcrum.EmbeddedBrowser
                                 throw;
                             }
 
-                            if (profmax == 0 && i != 0)
+                            if (profPunto == 0 && i != 0)
                             {
                                 try
                                 {
@@ -566,7 +566,7 @@ namespace ZenFulcrum.EmbeddedBrowser
 
                             try
                             {
-                                if (profmax == 0)
+                                if (profPunto == 0)
                                 {
                                     // ho trovato il primo 0, metto a true il flag che verifica l'esistenza di valori diversi da 0
                                     zero2 = true;
@@ -647,7 +647,7 @@ namespace ZenFulcrum.EmbeddedBrowser
                                    timeElepased.Minutes.ToString("00") + ":" +
                                    timeElepased.Seconds.ToString("00") + "\",");
                     var depthFull = _dtDetails[i_interno]["Depth"].ToString();
-                    if (ApplicationPreference.mnUM == 1)
+                    if (ApplicationPreference.mnUM == (int)UmSystemType.ImperialSystem)
                     {
                         depthFull = (
                                 DmSwToUMConverter.Instance.Convert(
@@ -715,12 +715,12 @@ namespace ZenFulcrum.EmbeddedBrowser
 
             grafico.Append("]");
 
-            float Profondita = float.Parse(_drTMin["TMin"].ToString()) - 3;
-            float Temperatura = float.Parse(_drPMax["PMax"].ToString()) + 5;
-            if (ApplicationPreference.mnUM == 1)
+            float temperaturaMinGrafico = float.Parse(_drTMin["TMin"].ToString()) - 3;
+            float profonditaMaxGrafico = float.Parse(_drPMax["PMax"].ToString()) + 5;
+            if (ApplicationPreference.mnUM == (int)UmSystemType.ImperialSystem)
             {
-                Temperatura = float.Parse(
-                    DmSwToUMConverter.Instance.Convert((Temperatura * 10).ToString(), null).ToString());
+                profonditaMaxGrafico = float.Parse(
+                    DmSwToUMConverter.Instance.Convert((profonditaMaxGrafico * 10).ToString(), null).ToString());
             }
 
             if (_diveType == 2)
@@ -728,7 +728,7 @@ namespace ZenFulcrum.EmbeddedBrowser
                 _lblVelocitaDiscesa.GetComponent<Text>().text = calcolaVDiscesa(_dtDetails, (p_max * 10).ToString(), _elencoTuffi[_selectedtDive].mnStartIndex, _elencoTuffi[_selectedtDive].mnEndIndex - 2);
                 _lblVelocitaRisalita.GetComponent<Text>().text = calcolaVRisalita(_dtDetails, (p_max * 10).ToString(), _elencoTuffi[_selectedtDive].mnStartIndex, _elencoTuffi[_selectedtDive].mnEndIndex - 2);
                 _lblProfonditaMax.GetComponent<Text>().text = p_max.ToString("N1") + _umDistanza;
-                if (ApplicationPreference.mnUM == 1)
+                if (ApplicationPreference.mnUM == (int)UmSystemType.ImperialSystem)
                 {
                     _lblProfonditaMax.GetComponent<Text>().text = (Convert.ToDouble(DmSwToUMConverter.Instance.Convert((p_max * 10).ToString(), null)).ToString("N0") + _umDistanza);
                 }
@@ -740,9 +740,9 @@ namespace ZenFulcrum.EmbeddedBrowser
             _panelBrowser.CallFunction("impostaDati", grafico.ToString(),
                 dteDiveStart.ToString("dd/MM/yyyy HH:mm"),
                 _drSito["nome_sito"].ToString(),
-                CelsiusToUMConverter.Instance.Convert(Profondita.ToString(), null).ToString(),
+                CelsiusToUMConverter.Instance.Convert(temperaturaMinGrafico.ToString(), null).ToString(),
                 CelsiusToUMConverter.Instance.Convert(_drTMax["TMax"].ToString(), null).ToString(),
-                Temperatura.ToString(),
+                profonditaMaxGrafico.ToString(),
                 ApplicationPreference.mnUM,
                 _diveType,
                 ApplicationPreference.mnID_Lingua);
@@ -750,9 +750,9 @@ namespace ZenFulcrum.EmbeddedBrowser
             _panelBrowserLight.CallFunction("impostaDati", grafico.ToString(),
                 dteDiveStart.ToString("dd/MM/yyyy HH:mm"),
                 _drSito["nome_sito"].ToString(),
-                CelsiusToUMConverter.Instance.Convert(Profondita.ToString(), null).ToString(),
+                CelsiusToUMConverter.Instance.Convert(temperaturaMinGrafico.ToString(), null).ToString(),
                 CelsiusToUMConverter.Instance.Convert(_drTMax["TMax"].ToString(), null).ToString(),
-                Temperatura.ToString(),
+                profonditaMaxGrafico.ToString(),
                 ApplicationPreference.mnUM,
                 _diveType,
                 ApplicationPreference.mnID_Lingua);
@@ -806,7 +806,7 @@ namespace ZenFulcrum.EmbeddedBrowser
             OraInizio.GetComponent<Paroxe.SuperCalendar.Calendar>().DateTime = dteDiveStart;
             Durata.GetComponent<Text>().text = ElapsedSecondsTs.ToString();
             ProfonditaMax.GetComponent<Text>().text = float.Parse(_drPMax["PMax"].ToString()).ToString("N1") + _umDistanza;
-            if (ApplicationPreference.mnUM == 1)
+            if (ApplicationPreference.mnUM == (int)UmSystemType.ImperialSystem)
             {
                 ProfonditaMax.GetComponent<Text>().text = (float.Parse(DmSwToUMConverter.Instance.Convert(float.Parse(_drPMax["PMax"].ToString()) * 10, null).ToString()).ToString("N1") + _umDistanza);
             }
@@ -838,28 +838,28 @@ namespace ZenFulcrum.EmbeddedBrowser
             {
                 if (_MixPercOssigeno[0] != null && _MixPercOssigeno[0] != "0")
                 {
-                    Gas_1.GetComponent<Text>().text = _MixPercOssigeno[0].ToString() + "%";
+                    Gas_1.GetComponent<Text>().text = _MixPercOssigeno[0] + "%";
                     if (_MixPPO2Max[0] != null && _MixPPO2Max[0] != "0")
                     {
-                        Gas_1.GetComponent<Text>().text += " - " + _MixPPO2Max[0].ToString() + " PPO2";
+                        Gas_1.GetComponent<Text>().text += " - " + _MixPPO2Max[0] + " PPO2";
                     }
                 }
 
                 if (_MixPercOssigeno[1] != null && _MixPercOssigeno[1] != "0")
                 {
-                    Gas_2.GetComponent<Text>().text = _MixPercOssigeno[1].ToString() + "%";
+                    Gas_2.GetComponent<Text>().text = _MixPercOssigeno[1] + "%";
                     if (_MixPPO2Max[1] != null && _MixPPO2Max[1] != "0")
                     {
-                        Gas_2.GetComponent<Text>().text += " - " + _MixPPO2Max[1].ToString() + " PPO2";
+                        Gas_2.GetComponent<Text>().text += " - " + _MixPPO2Max[1] + " PPO2";
                     }
                 }
 
                 if (_MixPercOssigeno[2] != null && _MixPercOssigeno[2] != "0")
                 {
-                    Gas_3.GetComponent<Text>().text = _MixPercOssigeno[2].ToString() + "%";
+                    Gas_3.GetComponent<Text>().text = _MixPercOssigeno[2] + "%";
                     if (_MixPPO2Max[2] != null && _MixPPO2Max[2] != "0")
                     {
-                        Gas_3.GetComponent<Text>().text += " - " + _MixPPO2Max[2].ToString() + " PPO2";
+                        Gas_3.GetComponent<Text>().text += " - " + _MixPPO2Max[2] + " PPO2";
                     }
                 }
 
@@ -976,7 +976,7 @@ namespace ZenFulcrum.EmbeddedBrowser
             {
                 var r = _dtDetails.Rows[index];
                 var ElapsedSecondsTs = TimeSpan.FromSeconds(double.Parse(r["ElapsedSeconds"].ToString()));
-                if (ApplicationPreference.mnUM == 1)
+                if (ApplicationPreference.mnUM == (int)UmSystemType.ImperialSystem)
                 {
                     _lblProfondita.GetComponent<Text>().text = (Convert.ToDouble(DmSwToUMConverter.Instance.Convert((float.Parse(r["Depth"].ToString()) * 10).ToString(), null)).ToString("N0") + _umDistanza);
                 }
@@ -1023,7 +1023,7 @@ namespace ZenFulcrum.EmbeddedBrowser
                                         .ToString("N0") + _umDistanza + " - " +
                                     _profilePoints.ElementAt(index).DeepStop.First().StopTime.TotalMinutes.ToString("N0") +
                                     " min.";
-                                if (ApplicationPreference.mnUM == 1)
+                                if (ApplicationPreference.mnUM == (int)UmSystemType.ImperialSystem)
                                 {
                                     _lblProssimaSostaProfonda.GetComponent<Text>().text = decimal
                                             .Parse(_profilePoints.ElementAt(index).DeepStop.First().DepthFootSw.ToString())
@@ -1044,7 +1044,7 @@ namespace ZenFulcrum.EmbeddedBrowser
                                     .GetComponent<Text>().text =
                                     decimal.Parse(_profilePoints.ElementAt(index).DecoStop.First().DepthMtSw.ToString()).ToString("N0") + _umDistanza + " - " + _profilePoints.ElementAt(index).DecoStop.First().StopTime.TotalMinutes.ToString("N0") + " min.";
 
-                                if (ApplicationPreference.mnUM == 1)
+                                if (ApplicationPreference.mnUM == (int)UmSystemType.ImperialSystem)
                                 {
 
                                     _lblProssimaSosta
@@ -1090,7 +1090,7 @@ namespace ZenFulcrum.EmbeddedBrowser
                                         .ToString("N0") + _umDistanza + " - " +
                                     _profilePoints.ElementAt(index).DeepStop.First().StopTime.TotalMinutes.ToString("N0") +
                                     " min.";
-                                if (ApplicationPreference.mnUM == 1)
+                                if (ApplicationPreference.mnUM == (int)UmSystemType.ImperialSystem)
                                 {
                                     _lblProssimaSostaProfonda.GetComponent<Text>().text = decimal
                                             .Parse(_profilePoints.ElementAt(index).DeepStop.First().DepthFootSw.ToString())
@@ -1112,7 +1112,7 @@ namespace ZenFulcrum.EmbeddedBrowser
                                         .ToString("N0") + _umDistanza + " - " +
                                     _profilePoints.ElementAt(index).DecoStop.First().StopTime.TotalMinutes.ToString("N0") +
                                     " min.";
-                                if (ApplicationPreference.mnUM == 1)
+                                if (ApplicationPreference.mnUM == (int)UmSystemType.ImperialSystem)
                                 {
                                     _lblProssimaSosta
                                         .GetComponent<Text>().text = decimal
@@ -1198,14 +1198,14 @@ namespace ZenFulcrum.EmbeddedBrowser
 
             time = TimeSpan.FromSeconds(stop_time- start_time);
             float pmt = float.Parse(prof_max_dm) / 10;
-            if (ApplicationPreference.mnUM == 1)
+            if (ApplicationPreference.mnUM == (int)UmSystemType.ImperialSystem)
             {
                 pmt = float.Parse(prof_max_dm);
             }
             float vdiscesa = (pmt / (float)time.TotalSeconds) * 60;
 
             var strvdiscesa = vdiscesa.ToString("N0");
-            if (ApplicationPreference.mnUM == 1)
+            if (ApplicationPreference.mnUM == (int)UmSystemType.ImperialSystem)
             {
                 strvdiscesa =
                     DmSwToUMConverter.Instance.Convert(Math.Round(decimal.Parse(strvdiscesa), 0), null).ToString();
@@ -1231,20 +1231,20 @@ namespace ZenFulcrum.EmbeddedBrowser
             }
             time = TimeSpan.FromSeconds(stop_time - start_time);
             float pmt = float.Parse(prof_max_dm) / 10;
-            if (ApplicationPreference.mnUM == 1)
+            if (ApplicationPreference.mnUM == (int)UmSystemType.ImperialSystem)
             {
                 pmt = float.Parse(prof_max_dm);
             }
-            float vdiscesa = (pmt / (float)time.TotalSeconds) * 60;
+            float vrisalita = (pmt / (float)time.TotalSeconds) * 60;
 
-            var strvdiscesa = vdiscesa.ToString("N0");
-            if (ApplicationPreference.mnUM == 1)
+            var strvrisalita = vrisalita.ToString("N0");
+            if (ApplicationPreference.mnUM == (int)UmSystemType.ImperialSystem)
             {
-                strvdiscesa =
-                    DmSwToUMConverter.Instance.Convert(Math.Round(decimal.Parse(strvdiscesa), 0), null).ToString();
+                strvrisalita =
+                    DmSwToUMConverter.Instance.Convert(Math.Round(decimal.Parse(strvrisalita), 0), null).ToString();
             }
 
-            return strvdiscesa + _umDistanza + "/min";
+            return strvrisalita + _umDistanza + "/min";
         }
 
         private IEnumerable<ScubaSimulatedProfilePointViewModel> renderGraficoSecondario(int idScubaDive)
@@ -1300,28 +1300,28 @@ namespace ZenFulcrum.EmbeddedBrowser
 
                 algoSetup.GasMixAviable
                     .Add(new MixGas(
-                        int.Parse(this._MixPercOssigeno[0].ToString()),
-                        float.Parse(this._MixPPO2Max[0].ToString()))
+                        int.Parse(this._MixPercOssigeno[0]),
+                        float.Parse(this._MixPPO2Max[0]))
                         );
 
                 if (scubaDive.mnDiveType == 1)
                 {
                     algoSetup.GasMixAviable
                         .Add(new MixGas(
-                            int.Parse(this._MixPercOssigeno[1].ToString()),
-                            float.Parse(this._MixPPO2Max[1].ToString()))
+                            int.Parse(this._MixPercOssigeno[1]),
+                            float.Parse(this._MixPPO2Max[1]))
                             );
 
                     algoSetup.GasMixAviable
                         .Add(new MixGas(
-                            int.Parse(this._MixPercOssigeno[2].ToString()),
-                            float.Parse(this._MixPPO2Max[2].ToString()))
+                            int.Parse(this._MixPercOssigeno[2]),
+                            float.Parse(this._MixPPO2Max[2]))
                             );
                 }
 
                 var algo = new AlgoManager(algoSetup);
                 var algostatus = algo.GetStatus();
-                var subM = ApplicationPreference.mnUM == (int)UmSystemType.MetricSystem
+                var umSystem = ApplicationPreference.mnUM == (int)UmSystemType.MetricSystem
                     ? UmSystemType.MetricSystem
                     : UmSystemType.ImperialSystem;
                 var scubaSimulatedProfilePointViewModel =
@@ -1329,7 +1329,7 @@ namespace ZenFulcrum.EmbeddedBrowser
                         (int)(float.Parse(this._dtDetails[0]["Depth"].ToString()) * 10),
                         float.Parse(this._dtDetails[0]["Temperature"].ToString()),
                         algostatus.DiveTime,
-                        subM,
+                        umSystem,
                         algostatus);
 
                 profilePoints.Add(scubaSimulatedProfilePointViewModel);
@@ -1348,7 +1348,7 @@ namespace ZenFulcrum.EmbeddedBrowser
                                 (int)(float.Parse(r["Depth"].ToString()) * 10),
                                 float.Parse(r["Temperature"].ToString()),
                                 result.DiveTime,
-                                subM,
+                                umSystem,
                                 result);
 
                             profilePoints.Add(scubaSimulatedProfilePointViewModel);
@@ -1382,8 +1382,8 @@ namespace ZenFulcrum.EmbeddedBrowser
         private string getTissueValues(int indexPoint)
         {
             var builder = new StringBuilder();
-            int num = 1;
-            string temperatura = null;
+            int numeroTessuto = 1;
+            string pressione = null;
             builder.Append("{\"maxtissuevalue\": \"" +
                         this.MaxTissuePressure.ToString("N2").Replace(",", ".") +
                         "\",\"dummy\": 0},");
@@ -1392,15 +1392,15 @@ namespace ZenFulcrum.EmbeddedBrowser
             {
                 double dPressureToPrint = double.Parse((ts.TissuePressure / 1000d).ToString());
 
-                if (temperatura == null)
+                if (pressione == null)
                 {
-                    temperatura = dPressureToPrint.ToString("N2");
+                    pressione = dPressureToPrint.ToString("N2");
                 }
 
-                temperatura = dPressureToPrint.ToString("N2");
-                builder.Append("{\"category\": \"0" + num + "\",\"column-1\": " +
+                pressione = dPressureToPrint.ToString("N2");
+                builder.Append("{\"category\": \"0" + numeroTessuto + "\",\"column-1\": " +
                                dPressureToPrint.ToString("N2").Replace(",", ".") + "},");
-                num++;
+                numeroTessuto++;
             }
 
             builder.Remove(builder.Length - 1, 1);

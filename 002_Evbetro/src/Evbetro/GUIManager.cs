@@ -401,13 +401,13 @@ namespace Evbetro
                 if (path.IndexOf(".json") == -1)
                     path = path + ".json";
 
-                System.Text.StringBuilder sqlInsert = new System.Text.StringBuilder();
+                System.Text.StringBuilder json = new System.Text.StringBuilder();
                 int j = 0;
 
                 //APRO IL DATABASE
                 Globals.Db.Open();
 
-                DataTable ConfigEvbetroUCI_RESTORE_DATATABLE = Globals.Db.GetDataTable("SELECT ID, ID_Lingua, UM FROM ConfigEvbetroUCI");
+                DataTable ConfigEvbetroUCI_DATATABLE = Globals.Db.GetDataTable("SELECT ID, ID_Lingua, UM FROM ConfigEvbetroUCI");
                 DataTable Device_DATATABLE = Globals.Db.GetDataTable("SELECT ID, model_type, fw_version, serial_number, name, ultima_sincronizzazione, NomeSub, Dan_ID, Dan_Password FROM Device");
                 DataTable FreeDive_DATATABLE = Globals.Db.GetDataTable("SELECT ID, ProgressiveNumber, DiveType, DiveStart, DiveLenghtTicks, Weather, AirTemperature, Current, Visibility, Note, ID_Subacqueo, ID_Sito, ID_Device, NomeSub, TotalElapsedSeconds FROM FreeDive");
                 DataTable FreeProfilePointsDIVEDT = Globals.Db.GetDataTable("SELECT ID, ID_FreeDive, Sequence, Depth, Temperature, TimeTicks, ElapsedSeconds FROM FreeProfilePoint");
@@ -424,33 +424,33 @@ namespace Evbetro
 
 
                 j = 0;
-                sqlInsert.Append("{\"ConfigEvbetroUCI\":[");
-                foreach (DataRow r in ConfigEvbetroUCI_RESTORE_DATATABLE.Rows)
+                json.Append("{\"ConfigEvbetroUCI\":[");
+                foreach (DataRow r in ConfigEvbetroUCI_DATATABLE.Rows)
                 {
                     string[] columnNameArray = JsonConvert.SerializeObject(r.Keys).Replace("[", "").Replace("]", "").Split(',');
                     object[] values = new object[r.Values.Count];
                     r.Values.CopyTo(values, 0);
                     if (j != 0)
                     {
-                        sqlInsert.Append(",");
+                        json.Append(",");
                     }
-                    sqlInsert.Append("{");
+                    json.Append("{");
                     for (int i = 0; i < r.Count; i++)
                     {
                         if (i != 0)
                         {
-                            sqlInsert.Append(",");
+                            json.Append(",");
                         }
-                        sqlInsert.Append(columnNameArray[i].ToString() + ":" + JsonConvert.ToString(values[i].ToString()));
+                        json.Append(columnNameArray[i].ToString() + ":" + JsonConvert.ToString(values[i].ToString()));
                     }
-                    sqlInsert.Append("}");
+                    json.Append("}");
                     j++;
                 }
-                sqlInsert.AppendLine("],");
+                json.AppendLine("],");
 
                 ///SUBACQUEI 
                 j = 0;
-                sqlInsert.Append("\"Subacquei\":[");
+                json.Append("\"Subacquei\":[");
                 foreach (DataRow r in Subacquei_DATATABLE.Rows)
                 {
                     string[] columnNameArray = JsonConvert.SerializeObject(r.Keys).Replace("[", "").Replace("]", "").Split(',');
@@ -458,26 +458,26 @@ namespace Evbetro
                     r.Values.CopyTo(values, 0);
                     if (j != 0)
                     {
-                        sqlInsert.Append(",");
+                        json.Append(",");
                     }
-                    sqlInsert.Append("{");
+                    json.Append("{");
                     for (int i = 0; i < r.Count; i++)
                     {
                         if (i != 0)
                         {
-                            sqlInsert.Append(",");
+                            json.Append(",");
                         }
-                        sqlInsert.Append(columnNameArray[i].ToString() + ":" + JsonConvert.ToString(values[i].ToString()));
+                        json.Append(columnNameArray[i].ToString() + ":" + JsonConvert.ToString(values[i].ToString()));
                     }
-                    sqlInsert.Append("}");
+                    json.Append("}");
                     j++;
                 }
-                sqlInsert.AppendLine("],");
+                json.AppendLine("],");
 
 
                 ///DEVICE 
                 j = 0;
-                sqlInsert.Append("\"Device\":[");
+                json.Append("\"Device\":[");
                 foreach (DataRow r in Device_DATATABLE.Rows)
                 {
                     string[] columnNameArray = JsonConvert.SerializeObject(r.Keys).Replace("[", "").Replace("]", "").Split(',');
@@ -485,24 +485,24 @@ namespace Evbetro
                     r.Values.CopyTo(values, 0);
                     if (j != 0)
                     {
-                        sqlInsert.Append(",");
+                        json.Append(",");
                     }
-                    sqlInsert.Append("{");
+                    json.Append("{");
                     for (int i = 0; i < r.Count; i++)
                     {
                         if (i != 0)
                         {
-                            sqlInsert.Append(",");
+                            json.Append(",");
                         }
-                        sqlInsert.Append(columnNameArray[i].ToString() + ":" + JsonConvert.ToString(values[i].ToString()));
+                        json.Append(columnNameArray[i].ToString() + ":" + JsonConvert.ToString(values[i].ToString()));
                     }
-                    sqlInsert.Append("}");
+                    json.Append("}");
                     j++;
                 }
-                sqlInsert.AppendLine("],");
+                json.AppendLine("],");
 
                 j = 0;
-                sqlInsert.Append("\"Localita\":[");
+                json.Append("\"Localita\":[");
                 foreach (DataRow r in Localita_DATATABLE.Rows)
                 {
                     string[] columnNameArray = JsonConvert.SerializeObject(r.Keys).Replace("[", "").Replace("]", "").Split(',');
@@ -510,25 +510,25 @@ namespace Evbetro
                     r.Values.CopyTo(values, 0);
                     if (j != 0)
                     {
-                        sqlInsert.Append(",");
+                        json.Append(",");
                     }
-                    sqlInsert.Append("{");
+                    json.Append("{");
                     for (int i = 0; i < r.Count; i++)
                     {
                         if (i != 0)
                         {
-                            sqlInsert.Append(",");
+                            json.Append(",");
                         }
-                        sqlInsert.Append(columnNameArray[i].ToString() + ":" + JsonConvert.ToString(values[i].ToString()));
+                        json.Append(columnNameArray[i].ToString() + ":" + JsonConvert.ToString(values[i].ToString()));
                     }
-                    sqlInsert.Append("}");
+                    json.Append("}");
                     j++;
                 }
-                sqlInsert.AppendLine("],");
+                json.AppendLine("],");
 
                 ///SITI 
                 j = 0;
-                sqlInsert.Append("\"Siti\":[");
+                json.Append("\"Siti\":[");
                 foreach (DataRow r in Siti_DATATABLE.Rows)
                 {
                     string[] columnNameArray = JsonConvert.SerializeObject(r.Keys).Replace("[", "").Replace("]", "").Split(',');
@@ -536,25 +536,25 @@ namespace Evbetro
                     r.Values.CopyTo(values, 0);
                     if (j != 0)
                     {
-                        sqlInsert.Append(",");
+                        json.Append(",");
                     }
-                    sqlInsert.Append("{");
+                    json.Append("{");
                     for (int i = 0; i < r.Count; i++)
                     {
                         if (i != 0)
                         {
-                            sqlInsert.Append(",");
+                            json.Append(",");
                         }
-                        sqlInsert.Append(columnNameArray[i].ToString() + ":" + JsonConvert.ToString(values[i].ToString()));
+                        json.Append(columnNameArray[i].ToString() + ":" + JsonConvert.ToString(values[i].ToString()));
                     }
-                    sqlInsert.Append("}");
+                    json.Append("}");
                     j++;
                 }
-                sqlInsert.AppendLine("],");
+                json.AppendLine("],");
 
 
                 j = 0;
-                sqlInsert.Append(@"""FreeDive"":[");
+                json.Append(@"""FreeDive"":[");
                 foreach (DataRow r in FreeDive_DATATABLE.Rows)
                 {
                     string[] columnNameArray = JsonConvert.SerializeObject(r.Keys).Replace("[", "").Replace("]", "").Split(',');
@@ -562,26 +562,26 @@ namespace Evbetro
                     r.Values.CopyTo(values, 0);
                     if (j != 0)
                     {
-                        sqlInsert.Append(",");
+                        json.Append(",");
                     }
-                    sqlInsert.Append("{");
+                    json.Append("{");
                     for (int i = 0; i < r.Count; i++)
                     {
                         if (i != 0)
                         {
-                            sqlInsert.Append(",");
+                            json.Append(",");
                         }
-                        sqlInsert.Append(columnNameArray[i].ToString() + ":" + JsonConvert.ToString(values[i].ToString()));
+                        json.Append(columnNameArray[i].ToString() + ":" + JsonConvert.ToString(values[i].ToString()));
                     }
-                    sqlInsert.Append("}");
+                    json.Append("}");
                     j++;
                 }
-                sqlInsert.AppendLine("],");
+                json.AppendLine("],");
 
                 
 
                 j = 0;
-                sqlInsert.Append(@"""FreeProfilePoint"":[");
+                json.Append(@"""FreeProfilePoint"":[");
                 foreach (DataRow r in FreeProfilePointsDIVEDT.Rows)
                 {
                     string[] columnNameArray = JsonConvert.SerializeObject(r.Keys).Replace("[", "").Replace("]", "").Split(',');
@@ -589,25 +589,25 @@ namespace Evbetro
                     r.Values.CopyTo(values, 0);
                     if (j != 0)
                     {
-                        sqlInsert.Append(",");
+                        json.Append(",");
                     }
-                    sqlInsert.Append("{");
+                    json.Append("{");
                     for (int i = 0; i < r.Count; i++)
                     {
                         if (i != 0)
                         {
-                            sqlInsert.Append(",");
+                            json.Append(",");
                         }
-                        sqlInsert.Append(columnNameArray[i].ToString() + ":" + JsonConvert.ToString(values[i].ToString().Replace(",",".")));
+                        json.Append(columnNameArray[i].ToString() + ":" + JsonConvert.ToString(values[i].ToString().Replace(",",".")));
                     }
-                    sqlInsert.Append("}");
+                    json.Append("}");
                     j++;
                 }
-                sqlInsert.AppendLine("],");
+                json.AppendLine("],");
 
 
                 j = 0;
-                sqlInsert.Append(@"""GaugeDive"":[");
+                json.Append(@"""GaugeDive"":[");
 
                 foreach (DataRow r in GaugeDive_DATATABLE.Rows)
                 {
@@ -616,27 +616,27 @@ namespace Evbetro
                     r.Values.CopyTo(values, 0);
                     if (j != 0)
                     {
-                        sqlInsert.Append(",");
+                        json.Append(",");
                     }
-                    sqlInsert.Append("{");
+                    json.Append("{");
                     for (int i = 0; i < r.Count; i++)
                     {
                         if (i != 0)
                         {
-                            sqlInsert.Append(",");
+                            json.Append(",");
                         }
-                        sqlInsert.Append(columnNameArray[i].ToString() + ":" + JsonConvert.ToString(values[i].ToString()));
+                        json.Append(columnNameArray[i].ToString() + ":" + JsonConvert.ToString(values[i].ToString()));
                     }
-                    sqlInsert.Append("}");
+                    json.Append("}");
                     j++;
                 }
-                sqlInsert.AppendLine("],");
+                json.AppendLine("],");
 
                 
                 
 
                 j = 0;
-                sqlInsert.Append(@"""GaugeProfilePoint"":[");
+                json.Append(@"""GaugeProfilePoint"":[");
                 foreach (DataRow r in GaugeProfilePointsDIVEDT.Rows)
                 {
                     string[] columnNameArray = JsonConvert.SerializeObject(r.Keys).Replace("[", "").Replace("]", "").Split(',');
@@ -644,24 +644,24 @@ namespace Evbetro
                     r.Values.CopyTo(values, 0);
                     if (j != 0)
                     {
-                        sqlInsert.Append(",");
+                        json.Append(",");
                     }
-                    sqlInsert.Append("{");
+                    json.Append("{");
                     for (int i = 0; i < r.Count; i++)
                     {
                         if (i != 0)
                         {
-                            sqlInsert.Append(",");
+                            json.Append(",");
                         }
-                        sqlInsert.Append(columnNameArray[i].ToString() + ":" + JsonConvert.ToString(values[i].ToString().Replace(",", ".")));
+                        json.Append(columnNameArray[i].ToString() + ":" + JsonConvert.ToString(values[i].ToString().Replace(",", ".")));
                     }
-                    sqlInsert.Append("}");
+                    json.Append("}");
                     j++;
                 }
-                sqlInsert.AppendLine("],");
+                json.AppendLine("],");
 
                 j = 0;
-                sqlInsert.Append(@"""ScubaDive"":[");
+                json.Append(@"""ScubaDive"":[");
                 foreach (DataRow r in ScubaDive_DATATABLE.Rows)
                 {
                     string[] columnNameArray = JsonConvert.SerializeObject(r.Keys).Replace("[", "").Replace("]", "").Split(',');
@@ -669,24 +669,24 @@ namespace Evbetro
                     r.Values.CopyTo(values, 0);
                     if (j != 0)
                     {
-                        sqlInsert.Append(",");
+                        json.Append(",");
                     }
-                    sqlInsert.Append("{");
+                    json.Append("{");
                     for (int i = 0; i < r.Count; i++)
                     {
                         if (i != 0)
                         {
-                            sqlInsert.Append(",");
+                            json.Append(",");
                         }
-                        sqlInsert.Append(columnNameArray[i].ToString() + ":" + JsonConvert.ToString(values[i].ToString()));
+                        json.Append(columnNameArray[i].ToString() + ":" + JsonConvert.ToString(values[i].ToString()));
                     }
-                    sqlInsert.Append("}");
+                    json.Append("}");
                     j++;
                 }
-                sqlInsert.AppendLine("],");
+                json.AppendLine("],");
 
                 j = 0;
-                sqlInsert.Append(@"""ScubaProfilePoint"":[");
+                json.Append(@"""ScubaProfilePoint"":[");
                 foreach (DataRow r in ScubaProfilePointsDIVEDT.Rows)
                 {
                     string[] columnNameArray = JsonConvert.SerializeObject(r.Keys).Replace("[", "").Replace("]", "").Split(',');
@@ -694,23 +694,23 @@ namespace Evbetro
                     r.Values.CopyTo(values, 0);
                     if (j != 0)
                     {
-                        sqlInsert.Append(",");
+                        json.Append(",");
                     }
-                    sqlInsert.Append("{");
+                    json.Append("{");
                     for (int i = 0; i < r.Count; i++)
                     {
                         if (i != 0)
                         {
-                            sqlInsert.Append(",");
+                            json.Append(",");
                         }
-                        sqlInsert.Append(columnNameArray[i].ToString() + ":" + JsonConvert.ToString(values[i].ToString().Replace(",", ".")));
+                        json.Append(columnNameArray[i].ToString() + ":" + JsonConvert.ToString(values[i].ToString().Replace(",", ".")));
                     }
-                    sqlInsert.Append("}");
+                    json.Append("}");
                     j++;
                 }
-                sqlInsert.AppendLine("]}");
+                json.AppendLine("]}");
 
-                System.IO.File.WriteAllText(path, sqlInsert.ToString());
+                System.IO.File.WriteAllText(path, json.ToString());
 
             }
             catch (System.Exception ex)
@@ -785,7 +785,7 @@ namespace Evbetro
                     }
                 }
 
-                proporzione = float.Parse(costanteResetSpinner.ToString()) * 100 / totalRighe / 100;
+                proporzione = (float)costanteResetSpinner * 100 / totalRighe / 100;
                 LoadingBar.GetComponent<Image>().fillAmount = proporzione;
 
                 foreach (var props in obj.Children())

@@ -18,8 +18,7 @@ namespace Evbetro
             QualitySettings.vSyncCount = 0;
             Application.targetFrameRate = 15;
 
-            string tempPath = @"C:\Evbetro";
-            string debugfile = System.IO.Path.Combine(tempPath, "device.txt");
+            string debugfile = System.IO.Path.Combine(Globals.DestFolder, Globals.DeviceTxtFile);
                 if (System.IO.File.Exists(debugfile))
                     File.Delete(debugfile);
 

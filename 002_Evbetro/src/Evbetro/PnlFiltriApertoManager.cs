@@ -61,12 +61,9 @@ namespace Evbetro
             Dropdown _dd = GameObject.Find("DropdownPuntoImmersione").GetComponent<Dropdown>();
             _dd.options.Clear();
 
-            DataRow _foo;
-
             foreach (DataRow row in Globals.DtSiti.Rows)
             {
-                _foo = row;
-                _dd.options.Add(new Dropdown.OptionData() { text = _foo["nome_sito"].ToString() });
+                _dd.options.Add(new Dropdown.OptionData() { text = row["nome_sito"].ToString() });
             }
             //workaround bug unity che non aggiorna dropdown
             _dd.value = 1;

@@ -26,8 +26,8 @@ namespace Evbetro
             if (Globals.ConnectedDevice != null)
             {
                 Aggiungi(trovate, Globals.ConnectedDevice.DtScuba, -1);
-                Aggiungi(trovate, Globals.ConnectedDevice.DtFree, 2);
-                Aggiungi(trovate, Globals.ConnectedDevice.DtGauge, 3);
+                Aggiungi(trovate, Globals.ConnectedDevice.DtFree, (int)DiveMemoryType.Free);
+                Aggiungi(trovate, Globals.ConnectedDevice.DtGauge, (int)DiveMemoryType.Gauge);
             }
             trovate = trovate.OrderByDescending(t => DataImmersione(t.Value)).ToList();
             Elenco = trovate.Select(t => t.Key).ToList();

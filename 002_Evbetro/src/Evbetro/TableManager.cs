@@ -46,10 +46,10 @@ namespace Evbetro {
 			}
 			tableLingue.StartRenderEngine();
 			Globals.Db.Open();
-			Dalsavex.Data.DataRow row1 = Globals.Db.GetDataRow("SELECT ID_Lingua FROM ConfigEvbetroUCI WHERE ID = 1");
+			Dalsavex.Data.DataRow config = Globals.Db.GetDataRow("SELECT ID_Lingua FROM ConfigEvbetroUCI WHERE ID = 1");
 			Globals.Db.Close();
-			GameObject.Find("GrigliaLingue").GetComponent<Table>().SetSelected(0, (Convert.ToInt32(row1["ID_Lingua"].ToString()) - 1));
-			GameObject.Find("PanelImpostaLingua").SendMessage("setLingua", Convert.ToInt32(row1["ID_Lingua"].ToString()));
+			GameObject.Find("GrigliaLingue").GetComponent<Table>().SetSelected(0, (Convert.ToInt32(config["ID_Lingua"].ToString()) - 1));
+			GameObject.Find("PanelImpostaLingua").SendMessage("setLingua", Convert.ToInt32(config["ID_Lingua"].ToString()));
 		}
 
 

@@ -742,19 +742,19 @@ public class IrdaApiV0 : IrdaApiBase
         scubaDive.SurfaceTime = (scubaHeaderRaw.SurfaceTime.Ticks == 0) ? new TimeSpan(24, 0, 0) : scubaHeaderRaw.SurfaceTime;
 
         double divisor = Math.Pow(2, 14);
-        List<double> mntissue = new List<double>();
+        List<double> tissues = new List<double>();
 
-        mntissue.Add(scubaHeaderRaw.Tissue1 / divisor);
-        mntissue.Add(scubaHeaderRaw.Tissue2 / divisor);
-        mntissue.Add(scubaHeaderRaw.Tissue3 / divisor);
-        mntissue.Add(scubaHeaderRaw.Tissue4 / divisor);
-        mntissue.Add(scubaHeaderRaw.Tissue5 / divisor);
-        mntissue.Add(scubaHeaderRaw.Tissue6 / divisor);
-        mntissue.Add(scubaHeaderRaw.Tissue7 / divisor);
-        mntissue.Add(scubaHeaderRaw.Tissue8 / divisor);
-        mntissue.Add(scubaHeaderRaw.Tissue9 / divisor);
+        tissues.Add(scubaHeaderRaw.Tissue1 / divisor);
+        tissues.Add(scubaHeaderRaw.Tissue2 / divisor);
+        tissues.Add(scubaHeaderRaw.Tissue3 / divisor);
+        tissues.Add(scubaHeaderRaw.Tissue4 / divisor);
+        tissues.Add(scubaHeaderRaw.Tissue5 / divisor);
+        tissues.Add(scubaHeaderRaw.Tissue6 / divisor);
+        tissues.Add(scubaHeaderRaw.Tissue7 / divisor);
+        tissues.Add(scubaHeaderRaw.Tissue8 / divisor);
+        tissues.Add(scubaHeaderRaw.Tissue9 / divisor);
 
-        scubaDive.PTissueStart = mntissue.ToArray();
+        scubaDive.PTissueStart = tissues.ToArray();
         scubaDive.MixPercOssigeno = new int[] { scubaHeaderRaw.Gas1O2Perc, scubaHeaderRaw.Gas2O2Perc, 0 };
         scubaDive.MixPPO2Max = new float[] { (float)scubaHeaderRaw.Gas1PPO2Max / 10, (float)scubaHeaderRaw.Gas2PPO2Max / 10, 0 };
 

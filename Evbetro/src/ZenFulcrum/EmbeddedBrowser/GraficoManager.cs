@@ -441,7 +441,7 @@ namespace ZenFulcrum.EmbeddedBrowser
             // Controlla il numero di record da riempire nei dati, se superano la soglia impostata setta il passo per arrivare al numero da verificare
             if (_numero_record >= _recordMassimiDaVisualizzare)
             {
-                _stepPunti = float.Parse(_numero_record.ToString()) / float.Parse(_recordMassimiDaVisualizzare.ToString());
+                _stepPunti = (float)_numero_record / _recordMassimiDaVisualizzare;
                 _numero_record = _recordMassimiDaVisualizzare;
             }
             else
@@ -708,7 +708,7 @@ namespace ZenFulcrum.EmbeddedBrowser
 
             if (_numero_record >= _recordDaVisualizzare)
             {
-                _stepPunti = float.Parse(_numero_record.ToString()) / float.Parse(_recordDaVisualizzare.ToString());
+                _stepPunti = (float)_numero_record / _recordDaVisualizzare;
                 _numero_record = _recordDaVisualizzare;
 
             }
@@ -1284,10 +1284,10 @@ namespace ZenFulcrum.EmbeddedBrowser
 
                     //Parametri di sistema
                     DeepStopEnabled = scubaDive.mnDeepStopEnabled == 1,
-                    SurfaceTime = TimeSpan.FromTicks(long.Parse(scubaDive.mnSurfaceTimeTicks.ToString())),
+                    SurfaceTime = TimeSpan.FromTicks(scubaDive.mnSurfaceTimeTicks),
                     Rgbm_Enne = scubaDive.mnRgbm_Enne,
 
-                    MaxPressurePrevDive = double.Parse(scubaDive.mnPMaxPrecedente.ToString()), //LastPressureHPa
+                    MaxPressurePrevDive = scubaDive.mnPMaxPrecedente, //LastPressureHPa
                     StartPressureN2 = oPTissueStart,
                     SpeedFactorPenalization =
                         scubaDive.mnStartSpeedFactorAlarmStatus == 1 //HypepModAlarm e RapidAscentAlarm
